@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using Bluetooth;
+using Localization;
+using GalveTec.Common;
+using GalveTec.Helpers;
+using GalveTec.Models;
+
+namespace GalveTec
+{
+    public partial class Carreras : Window
+    {
+        #region VARIABLE
+
+        /// <summary>
+        /// One display text per flag status, read once when the class loads and shared by all
+        /// instances.
+        /// </summary>
+        private static readonly Dictionary<FlagStatus, string> _resourceKeyMap = new()
+        {
+            [FlagStatus.Nada] = StringTable.CachedString139(),
+            [FlagStatus.Practices] = StringTable.CachedString140(),
+            [FlagStatus.Qualify] = StringTable.CachedString141(),
+            [FlagStatus.QualifyOk] = StringTable.CachedString142(),
+            [FlagStatus.PracticesRacing] = StringTable.CachedString143(),
+            [FlagStatus.QualifyRacing] = StringTable.CachedString144(),
+            [FlagStatus.Racing] = StringTable.CachedString145(),
+            [FlagStatus.Meta1] = StringTable.CachedString146(),
+            [FlagStatus.Meta2] = StringTable.CachedString147(),
+            [FlagStatus.Meta3] = StringTable.CachedString148(),
+            [FlagStatus.Meta] = StringTable.CachedString149(),
+            [FlagStatus.PitLane] = StringTable.CachedString150(),
+            [FlagStatus.JumpStart] = StringTable.CachedString151(),
+            [FlagStatus.Meta1Off] = StringTable.CachedString152(),
+            [FlagStatus.Meta2Off] = StringTable.CachedString153(),
+            [FlagStatus.Meta3Off] = StringTable.CachedString154(),
+            [FlagStatus.MetaOff] = StringTable.CachedString155(),
+            [FlagStatus.JumpStartOff] = StringTable.CachedString156(),
+            [FlagStatus.RetiradoOff] = StringTable.CachedString157(),
+            [FlagStatus.MandoOff] = StringTable.CachedString158(),
+            [FlagStatus.Retirado] = StringTable.CachedString159()
+        };
+
+        #endregion
+
+        /// <summary>
+        /// Clears the pit-lane flag first; the toggle image is refreshed only where a pit lane
+        /// exists.
+        /// </summary>
+        private void ResetInputs()
+        {
+            pitLaneActive = false;
+
+            if (VarGlobal.PitLaneExiste)
+            {
+                UpdateToggleImage();
+            }
+
+            // Inicializar textboxs
+            lapsTextBox.Text = StringTable.CachedString15();
+            hoursTextBox.Text = StringTable.CachedString15();
+            minutesTextBox.Text = StringTable.CachedString15();
+            secondsTextBox.Text = StringTable.CachedString15();
+            millisTextBox.Text = StringTable.CachedString15();
+
+            // The time and race inputs are refreshed after every textbox is reset, so they see the
+            // cleared values.
+            UpdateTimeInputs();
+            UpdateRaceInputs();
+        }
+
+        private void CheckCountdownState()
+        {
+            // The finish check runs only while the chronometer counts in the On direction, and
+            // only once per race: raceState moves from Disconnected to Connected here and
+            // StartRace sets it back.
+            if (chronometer.DireccionConteo == ToggleState.On)
+            {
+                if (raceState == LinkStatus.Disconnected)
+                {
+                    raceState = LinkStatus.Connected;
+                    CheckFinishConditions();
+                }
+            }
+            // The board is pushed on every call, whether or not the countdown branch ran.
+            PushPositionsToBoard();
+        }
+
+        /// <summary>
+        /// Sets the lights to green and raceState to Disconnected before the clock starts, so the
+        /// first countdown check sees a fresh race. Exceptions are swallowed, so a failure part-way
+        /// leaves the steps already done in place.
+        /// </summary>
+        private void StartRace()
+        {
+            try
+            {
+                StartRaceStatistics();
+                EstadoGlobal.EstadoSemaforo = SemaforoStatus.Verde;
+                raceState = LinkStatus.Disconnected;
+
+                string duration = GetRaceTimeText();
+                chronometer.SetTimeFromString(duration);
+                chronometer.IsEnabled = true;
+                chronometer.Start();
+
+                foreach (PosicionPistaModel lP in positions)
+                {
+                    // Cars whose status IsFlagBlocking reports keep their status and lap counts;
+                    // only the others are put to Racing and reset.
+                    if (!IsFlagBlocking(lP.StatusRacer))
+                    {
+                        lP.StatusRacer = FlagStatus.Racing;
+                        ApplyFlagStatus(lP, FlagStatus.Racing);
+
+                        // Reiniciar el tiempoMarcha de cada coche antes de comenzar una nueva vuelta
+                        lP.TiempoSensorAnterior = 0;
+                        lP.Vueltas = 0;
+                        lapCounts[lP.PosMem] = 0;
+                    }
+                }
+
+                RefreshRacersList();
+                RefreshLeaderboard();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void RefreshDisplay()
+        {
+            UpdateDisplay();
+        }
+
+        private void UpdateBoard()
+        {
+            PushPositionsToBoard();
+        }
+
+        private void RemoveRetiredCars()
+        {
+            try
+            {
+                int lRetirado = 0;
+                List<int> RetiradoId = new();
+
+                // Walks the list backwards so RemoveAt does not shift the indexes still to be
+                // visited.
+                for (int i = positions.Count - 1; i >= 0; i--)
+                {
+                    // Every status EsEstadoOff reports is removed, whatever flag it is; the
+                    // removed PosMem values are collected in RetiradoId.
+                    if (FlagStatusHelper.EsEstadoOff(positions[i].StatusRacer))
+                    {
+                        RetiradoId.Add(positions[i].PosMem);
+                        positions.RemoveAt(i);
+                        lRetirado++;
+                    }
+                }
+
+                // Nothing removed means standings, board and list are left untouched.
+                if (lRetirado == 0)
+                    return;
+
+                if (lRetirado > 0)
+                {
+                    RebuildStandings();
+                    PushPositionsToBoard();
+                    RefreshRacersList();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void UpdateBoardAfterChange()
+        {
+            PushPositionsToBoard();
+        }
+
+        private void UpdateStartButtonEnabled()
+        {
+            resetButton.IsEnabled = IsMultiMonitorLayout();
+
+            InvokeLayoutUpdate();
+        }
+
+        private void UpdateStartButtonCaption()
+        {
+            // A disabled reset button always shows the same image, whatever the board visibility.
+            if (!resetButton.IsEnabled)
+            {
+                LoadFlagImage(StringTable.CachedString160());
+                return;
+            }
+
+            LoadFlagImage(isBoardVisible ? StringTable.CachedString162() : StringTable.CachedString161());
+        }
+
+        private void StartBoardTracking()
+        {
+            // The tracking timer starts only when the board is shown and the podium window exists
+            // and is visible.
+            if (isBoardVisible && podiumWindow != null && podiumWindow.IsVisible)
+            {
+                // Each call builds a new handler and timer ticking every 500 ms; nothing here
+                // keeps a reference to stop an earlier one.
+                var handler = new RaceTimerHandler();
+                handler.Race = this;
+                handler.Timer = new DispatcherTimer
+                {
+                    Interval = TimeSpan.FromMilliseconds(500)
+                };
+                handler.Timer.Tick += handler.OnTimerTick;
+                handler.Timer.Start();
+            }
+        }
+
+        private void RefreshInteractivity()
+        {
+            foreach (PosicionPistaModel pos in positions)
+            {
+                pos.ActualizarInteractividadSegunEstado();
+            }
+        }
+
+        private void UpdateTransportButtons()
+        {
+            // The images are looked up in each button's template by name; a null result skips that
+            // image and the enabled states still change.
+            var img1 = firstActionButton.Template.FindName(StringTable.CachedString163(), firstActionButton) as Image;
+            var img2 = secondActionButton.Template.FindName(StringTable.CachedString164(), secondActionButton) as Image;
+
+            // Playing and paused differ only in the second button's image; in both the other three
+            // buttons are enabled.
+            if (musicPlayer.IsPlaying)
+            {
+                if (img1 != null) img1.Source = new BitmapImage(new Uri(StringTable.CachedString165(), UriKind.Relative));
+                if (img2 != null) img2.Source = new BitmapImage(new Uri(StringTable.CachedString166(), UriKind.Relative));
+                secondActionButton.IsEnabled = true;
+                thirdActionButton.IsEnabled = true;
+                fourthActionButton.IsEnabled = true;
+            }
+            else if (musicPlayer.IsPaused)
+            {
+                if (img1 != null) img1.Source = new BitmapImage(new Uri(StringTable.CachedString165(), UriKind.Relative));
+                if (img2 != null) img2.Source = new BitmapImage(new Uri(StringTable.CachedString167(), UriKind.Relative));
+                secondActionButton.IsEnabled = true;
+                thirdActionButton.IsEnabled = true;
+                fourthActionButton.IsEnabled = true;
+            }
+            else
+            {
+                if (img1 != null) img1.Source = new BitmapImage(new Uri(StringTable.CachedString168(), UriKind.Relative));
+                if (img2 != null) img2.Source = new BitmapImage(new Uri(StringTable.CachedString166(), UriKind.Relative));
+                secondActionButton.IsEnabled = false;
+                thirdActionButton.IsEnabled = false;
+                fourthActionButton.IsEnabled = false;
+            }
+        }
+
+        private void OnRowsLoaded(object sender, RoutedEventArgs e)
+        {
+            ResizeRowsToWindow();
+        }
+    }
+}

@@ -1,0 +1,44 @@
+namespace GalveTec.Properties
+{
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "17.14.0.0")]
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+        public static Settings Default
+        {
+            get
+            {
+                return defaultInstance;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSetting()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public int DelayEntreComandos
+        {
+            get
+            {
+                return ((int)(this["DelayEntreComandos"]));
+            }
+            set
+            {
+                this["DelayEntreComandos"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSetting()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        public bool CalibracionRealizada
+        {
+            get
+            {
+                return ((bool)(this["CalibracionRealizada"]));
+            }
+            set
+            {
+                this["CalibracionRealizada"] = value;
+            }
+        }
+    }
+}
