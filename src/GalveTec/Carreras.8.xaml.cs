@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using Path = System.Windows.Shapes.Path;
 using GalveTec.Common;
-using GalveTec.Database;
 using GalveTec.Models;
 using GalveTec.ViewModels;
 using GalveTec.Helpers;

@@ -388,7 +388,7 @@ namespace GalveTec
         {
             foreach (var columnConfig in columnSpecs)
             {
-                this.PositionGrid.ColumnDefinitions.Add(new ColumnDefinition
+                this.PositionGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition
                 {
                     Width = new GridLength(columnConfig.Width),
                     MinWidth = columnConfig.MinWidth
@@ -479,8 +479,8 @@ namespace GalveTec
 
             // A missing pilot or team gives null here. CreateCell shows fallback text and id 0 for
             // those cells.
-            var piloto = dataModel.Pilotos.FirstOrDefault(p => p.Id == coche.IdPiloto);
-            var escuderia = dataModel.Escuderias.FirstOrDefault(e => e.Id == coche.IdEscuderia);
+            var piloto = dataModel.Pilotos.FirstOrDefault(p => p.Id == coche.PilotoID);
+            var escuderia = dataModel.Escuderias.FirstOrDefault(e => e.Id == coche.EscuderiaID);
 
             AddRowBackground(normalizadoIndice);
             this.AddRowCells(normalizadoIndice, mando, coche, piloto, escuderia, rowNumber);

@@ -11,7 +11,7 @@ namespace Localization
     /// whose fields are all static, so instances carry no fields for it to arrange.
     /// </summary>
     [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-    internal class StringTable
+    internal partial class StringTable
     {
         /// <summary>
         /// The encoded text of every entry, read only through DecodeAndCache. It must be assigned

@@ -88,6 +88,15 @@ namespace GalveTec.Common
         public static int posMemTem { get; set; }
 
         public static int contChunckReset { get; set; } = 0;
+
+        // Selection kinds of PlantillaListado, and the image subfolders and default pictures for them.
+        public const string SeleccionPilotos = "Pilotos";
+        public const string SeleccionEscuderias = "Escuderias";
+        public const string DirectorioPilotos = "Pilotos";
+        public const string DirectorioEscuderias = "Escuderias";
+        public const string NombreRecursoPilotoPorDefecto = "piloto";
+        public const string NombreRecursoEscuderiaPorDefecto = "escuderia";
+        public const string RUTA_IMAGEN_PORDEFECTO = "placeholder";
         public static string PistaNombre = "";
 
         /// <summary>

@@ -1,0 +1,9 @@
+namespace Bluetooth
+{
+    /// <summary>
+    /// Kind of a table column (ColumnDefinition.Type).
+    /// </summary>
+    public enum SensorMode
+    {
+    }
+}
