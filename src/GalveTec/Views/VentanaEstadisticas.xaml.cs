@@ -843,9 +843,9 @@ namespace GalveTec.Views
 
             // Encabezado
             writer.WriteLine(StringTable.fxu());
-            writer.WriteLine($"{StringTable.fxv()}{datosCargados.Carrera.NombrePista}");
+            writer.WriteLine($"{StringTable.fxv()}{EscaparCampoCsv(datosCargados.Carrera.NombrePista, separador)}");
             writer.WriteLine($"{StringTable.fxw()}{datosCargados.Carrera.Fecha.ToString(StringTable.fuz())}");
-            writer.WriteLine($"{StringTable.fxx()}{datosCargados.Carrera.TipoVueltas}");
+            writer.WriteLine($"{StringTable.fxx()}{EscaparCampoCsv(datosCargados.Carrera.TipoVueltas, separador)}");
             writer.WriteLine($"{StringTable.fxy()}{datosCargados.Carrera.DuracionTotal}");
             writer.WriteLine();
 
@@ -853,31 +853,33 @@ namespace GalveTec.Views
             writer.WriteLine(StringTable.fxz());
             writer.WriteLine(StringTable.fya());
 
-            // Unlike the standings tab, this counts every lap, including those with zero time. It
-            // also takes the minimum and average over all of them, so TotalVueltas and MejorTiempo
-            // can differ from what the grid shows.
+            // Like the standings tab, only laps with a positive time count for the lap total, the
+            // best time and the average speed.
             var clasificacion = datosCargados.Vueltas
                 .GroupBy(v => v.CocheID)
-                .Select(g => new
+                .Select(g =>
                 {
-                    Posicion = ObtenerPosicionFinal(g.Key),
-                    NombrePiloto = ObtenerNombrePiloto(g.First().PilotoID),
-                    NombreCoche = ObtenerNombreCoche(g.Key),
-                    TotalVueltas = g.Count(),
-                    MejorTiempo = g.Min(v => v.Tiempo),
-                    VelocidadPromedio = g.Average(v => v.VelocidadKmh),
-                    EstadoFinal = TraducirFlag(g.OrderByDescending(v => v.NumeroVuelta).First().FlagStatus)
+                    var vueltasConTiempo = g.Where(v => v.Tiempo > 0).ToList();
+                    return new
+                    {
+                        Posicion = ObtenerPosicionFinal(g.Key),
+                        NombrePiloto = ObtenerNombrePiloto(g.First().PilotoID),
+                        NombreCoche = ObtenerNombreCoche(g.Key),
+                        TotalVueltas = vueltasConTiempo.Count,
+                        MejorTiempo = vueltasConTiempo.Any() ? vueltasConTiempo.Min(v => v.Tiempo) : 0,
+                        VelocidadPromedio = vueltasConTiempo.Any() ? vueltasConTiempo.Average(v => v.VelocidadKmh) : 0,
+                        EstadoFinal = TraducirFlag(g.OrderByDescending(v => v.NumeroVuelta).First().FlagStatus)
+                    };
                 })
                 .OrderBy(p => p.Posicion)
                 .ToList();
 
             foreach (var piloto in clasificacion)
             {
-                // Fields are joined with the separator as they are, so a name containing the
-                // separator splits into extra columns.
-                writer.WriteLine($"{piloto.Posicion}{separador}{piloto.NombrePiloto}{separador}{piloto.NombreCoche}{separador}" +
-                                $"{piloto.TotalVueltas}{separador}{piloto.MejorTiempo.ToString(StringTable.fpj())}{separador}{FormatearTiempo(piloto.MejorTiempo)}{separador}" +
-                                $"{piloto.VelocidadPromedio.ToString(StringTable.fvc())}{separador}{piloto.EstadoFinal}");
+                // Text fields are escaped, so a name containing the separator stays one column.
+                writer.WriteLine($"{piloto.Posicion}{separador}{EscaparCampoCsv(piloto.NombrePiloto, separador)}{separador}{EscaparCampoCsv(piloto.NombreCoche, separador)}{separador}" +
+                                $"{piloto.TotalVueltas}{separador}{EscaparCampoCsv(piloto.MejorTiempo.ToString(StringTable.fpj()), separador)}{separador}{EscaparCampoCsv(FormatearTiempo(piloto.MejorTiempo), separador)}{separador}" +
+                                $"{EscaparCampoCsv(piloto.VelocidadPromedio.ToString(StringTable.fvc()), separador)}{separador}{EscaparCampoCsv(piloto.EstadoFinal, separador)}");
             }
 
             writer.WriteLine();
@@ -902,10 +904,25 @@ namespace GalveTec.Views
 
             foreach (var vuelta in detalleVueltas)
             {
-                writer.WriteLine($"{vuelta.NumeroVuelta}{separador}{vuelta.NombrePiloto}{separador}{vuelta.NombreCoche}{separador}" +
-                                $"{vuelta.Tiempo.ToString(StringTable.fpj())}{separador}{vuelta.TiempoFormateado}{separador}" +
-                                $"{vuelta.VelocidadKmh.ToString(StringTable.fvc())}{separador}{vuelta.Estado}{separador}{vuelta.Hora}");
+                writer.WriteLine($"{vuelta.NumeroVuelta}{separador}{EscaparCampoCsv(vuelta.NombrePiloto, separador)}{separador}{EscaparCampoCsv(vuelta.NombreCoche, separador)}{separador}" +
+                                $"{EscaparCampoCsv(vuelta.Tiempo.ToString(StringTable.fpj()), separador)}{separador}{EscaparCampoCsv(vuelta.TiempoFormateado, separador)}{separador}" +
+                                $"{EscaparCampoCsv(vuelta.VelocidadKmh.ToString(StringTable.fvc()), separador)}{separador}{EscaparCampoCsv(vuelta.Estado, separador)}{separador}{EscaparCampoCsv(vuelta.Hora, separador)}");
             }
+        }
+
+        /// <summary>
+        /// Quotes a CSV field that holds the separator, a quote or a line break, doubling its
+        /// quotes; any other field is written as it is.
+        /// </summary>
+        private static string EscaparCampoCsv(string campo, string separador)
+        {
+            if (string.IsNullOrEmpty(campo))
+                return campo;
+
+            bool necesitaComillas = (!string.IsNullOrEmpty(separador) && campo.Contains(separador))
+                || campo.IndexOfAny(new[] { '"', '\r', '\n' }) >= 0;
+
+            return necesitaComillas ? "\"" + campo.Replace("\"", "\"\"") + "\"" : campo;
         }
 
         private void CargarAnalisisConsistencia()

@@ -266,11 +266,11 @@ namespace GalveTec.Models.Analisis
                     }
                 }
 
-                // The denominator is the lap count, not the number of comparisons (count - 1), so
-                // the two percentages together never reach 100. Example: 5 laps, 3 faster, 1
-                // slower gives 60% and 20%.
-                var porcentajeMejora = (double)mejoras / vueltasValidas.Count * 100;
-                var porcentajeEmpeora = (double)empeora / vueltasValidas.Count * 100;
+                // The denominator is the number of comparisons (count - 1). Example: 5 laps, 3
+                // faster, 1 slower gives 75% and 25%.
+                var comparaciones = vueltasValidas.Count - 1;
+                var porcentajeMejora = (double)mejoras / comparaciones * 100;
+                var porcentajeEmpeora = (double)empeora / comparaciones * 100;
 
                 // A tie, including all-equal times, is reported as degrading.
                 var tendencia = porcentajeMejora > porcentajeEmpeora ? "↑ MEJORANDO" : "↓ DEGRADANDO";
@@ -538,14 +538,19 @@ namespace GalveTec.Models.Analisis
         {
             get
             {
-                // A zero delta falls to the second branch and names Coche2 as 0.00s faster.
-                if (DeltaMejorTiempo > 0)
+                // DeltaMejorTiempo is Coche1 minus Coche2, so a negative delta means Coche1 is
+                // faster, as in QuienAdelante.
+                if (DeltaMejorTiempo < 0)
                 {
                     return $"{Coche1} está {Math.Abs(DeltaMejorTiempo):F2}s más rápido";
                 }
-                else
+                else if (DeltaMejorTiempo > 0)
                 {
                     return $"{Coche2} está {Math.Abs(DeltaMejorTiempo):F2}s más rápido";
+                }
+                else
+                {
+                    return $"{Coche1} y {Coche2} tienen el mismo mejor tiempo";
                 }
             }
         }

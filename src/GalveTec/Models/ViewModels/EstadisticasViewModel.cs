@@ -480,9 +480,8 @@ namespace GalveTec.Models.ViewModels
                 // kept.
                 var mejorVuelta = vueltasValidas.OrderBy(v => v.Tiempo).First();
                 var tiempoPromedio = vueltasValidas.Average(v => v.Tiempo);
-                // The top speed is taken over every lap, including laps whose time is not
-                // positive.
-                var velMaxima = EstadisticasActuales.Vueltas.Max(v => v.VelocidadKmh);
+                // The top speed is taken over the valid laps only, like the best and average.
+                var velMaxima = vueltasValidas.Max(v => v.VelocidadKmh);
 
                 KpiResumen =
                     $"Carreras: {EstadisticasActuales.Vueltas.Select(v => v.CocheID).Distinct().Count()} | " +
@@ -631,14 +630,14 @@ namespace GalveTec.Models.ViewModels
 
             var analyzer = new ConsistencyAnalyzer();
             var metricas = analyzer.CalcularIndices(EstadisticasActuales.Vueltas);
-            // Despite its name, this holds the average of all valid laps of every car, not a
-            // minimum. Each point's deviation is measured from this shared average, not from the
-            // car's own mean. Average throws if no lap has a positive time, and the catch in
-            // GenerarDatosWPFDataVisualization then leaves this list and both plot models
-            // unassigned.
+            // The best valid lap of any car. Each point's deviation is measured from it, not from
+            // the car's own mean. With no valid lap there are no metrics and no points, so the
+            // plot models are still rebuilt (empty) instead of keeping the previous file's.
             var mejorTiempoGlobal = EstadisticasActuales.Vueltas
                 .Where(v => v.Tiempo > 0)
-                .Average(v => v.Tiempo);
+                .Select(v => v.Tiempo)
+                .DefaultIfEmpty(0)
+                .Min();
 
             foreach (var metrica in metricas)
             {
