@@ -20,6 +20,12 @@ namespace Bluetooth
         /// </summary>
         public int SelectedCameraIndex { get; set; } = -1;
         public string PhotoSavePath { get; set; } = string.Empty;
+        /// <summary>
+        /// The other settings of GalveTecConfig.json (the general car values the handset window
+        /// saves there), kept as read so that saving the camera choice does not drop them.
+        /// </summary>
+        [System.Text.Json.Serialization.JsonExtensionData]
+        public System.Collections.Generic.Dictionary<string, JsonElement> OtrosAjustes { get; set; }
 
         // Método para cargar configuración
         public static AppSettings LoadFromFile(string ruta)

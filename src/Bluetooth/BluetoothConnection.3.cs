@@ -148,7 +148,7 @@ namespace Bluetooth
                 };
 
                 // Si la pista ya es conocida usamos su nombre guardado
-                Pista pista = Context.Owner.calibrationRunner.dpe(Address);
+                Pista pista = Context.Owner.calibrationRunner.FindTrackByMac(Address);
                 if (pista != null && !string.IsNullOrEmpty(pista.Nombre))
                 {
                     dispositivo.Nombre = pista.Nombre;
@@ -265,7 +265,7 @@ namespace Bluetooth
         }
 
         // Calibra el retardo entre comandos solo si no se hizo antes
-        private async Task LoadDelaySettings()
+        private async Task CalibrateDelayAsync()
         {
             // Calibration runs only once per installation. After the flag is saved, later
             // connections keep the stored DelayEntreComandos.
@@ -274,7 +274,7 @@ namespace Bluetooth
                 return;
             }
 
-            int timerCalculo = await ReadCountAsync(1);
+            int timerCalculo = await CalibrarLatencia(1);
 
             // The measured delay is written to the instance, to the global value other threads
             // read, and to the settings. All three stay equal after calibration.
@@ -322,7 +322,7 @@ namespace Bluetooth
 
                 // The first service that matches the main-service predicate is taken. If none
                 // matches, the connection fails with false.
-                this.deviceService = result.Services.FirstOrDefault(ContinuationHandler.PredicateHost.IsMainService);
+                this.deviceService = result.Services.FirstOrDefault(s => s.Uuid == ServiceUuid);
                 if (this.deviceService == null)
                 {
                     return false;
@@ -335,7 +335,7 @@ namespace Bluetooth
                     return false;
                 }
 
-                this.characteristic = result2.Characteristics.FirstOrDefault(ContinuationHandler.PredicateHost.IsMainCharacteristic);
+                this.characteristic = result2.Characteristics.FirstOrDefault(c => c.Uuid == CharacteristicUuid);
                 if (this.characteristic == null)
                 {
                     return false;
@@ -360,7 +360,7 @@ namespace Bluetooth
 
                 // The call is started without being awaited. Calibration runs in the background
                 // while connecting continues, and any exception it throws is not observed here.
-                _ = LoadDelaySettings();
+                _ = CalibrateDelayAsync();
 
                 // The pump starts only after IsConnected is true.
                 _ = Task.Run(RunPumpAsync);
@@ -430,7 +430,7 @@ namespace Bluetooth
 
                 // This path uses the backup service and characteristic predicates, not the main
                 // ones.
-                this.deviceService = result.Services.FirstOrDefault(ContinuationHandler.PredicateHost.IsBackupService);
+                this.deviceService = result.Services.FirstOrDefault(s => s.Uuid == ServiceUuid);
                 if (this.deviceService == null)
                 {
                     return false;
@@ -448,7 +448,7 @@ namespace Bluetooth
                     return false;
                 }
 
-                this.characteristic = result2.Characteristics.FirstOrDefault(ContinuationHandler.PredicateHost.IsBackupCharacteristic);
+                this.characteristic = result2.Characteristics.FirstOrDefault(c => c.Uuid == CharacteristicUuid);
                 if (this.characteristic == null)
                 {
                     return false;

@@ -89,7 +89,7 @@ namespace Bluetooth {
                     break;
 
                 case EstadoAT.EMPA_SI:
-                    if (!IsKnownMessage(linea)) await HandleReplyAsync(linea);
+                    if (!IsKnownMessage(linea)) await HandlePairingReplyAsync(linea);
                     break;
 
                 case EstadoAT.EMPA_Reset:
@@ -160,16 +160,16 @@ namespace Bluetooth {
             // DispatchLineAsync sees a lap marker, so the slots are processed one reply at a time.
             int slot = pendingSlotQueue.Dequeue();
 
-            var mando = commandSender.dqc(slot);
+            var mando = commandSender.FindMandoByPosMem(slot);
             if (mando != null) {
                 mando.PosMem = 0;
-                commandSender.dqd(mando);
+                commandSender.UpdateMandoPosMem(mando);
             }
 
-            var coche = commandSender.dqf(slot);
+            var coche = commandSender.FindCocheByPosMem(slot);
             if (coche != null) {
                 coche.PosMem = 0;
-                commandSender.dqd(coche);
+                commandSender.UpdateCochePosMem(coche);
             }
 
             empaResetHandlers?.Invoke();

@@ -31,7 +31,7 @@ namespace Bluetooth
 					// Only the first enqueue while the flag is false starts the processor; it is
 					// not awaited, so this call returns once the item is queued rather than when
 					// the command finishes.
-					ProcessPendingAsync();
+					_ = ProcesarColaAsync();
 				}
 			}
 			finally
@@ -81,7 +81,7 @@ namespace Bluetooth
 			return results;
 		}
 
-		private async Task<bool> SendWithTimeoutAsync(string command, int delayMs)
+		private async Task<bool> SendAfterDelayAsync(string command, int delayMs)
 		{
 			if (delayMs > 0)
 			{
@@ -142,7 +142,7 @@ namespace Bluetooth
 			{
 				EstadoGlobal.EstadoActual = EstadoAT.PitlaneSecuencia;
 				connectionStatusHandlers?.Invoke(this, StringTable.SequenceStatus());
-				await SendWithTimeoutAsync(StringTable.PitlaneCommand(), 0);
+				await SendAfterDelayAsync(StringTable.PitlaneCommand(), 0);
 			}
 			catch (Exception ex)
 			{
@@ -163,7 +163,7 @@ namespace Bluetooth
 				// The transition is not awaited, so its 5000 ms timer runs alongside the version
 				// command sent 1000 ms later.
 				TransitionAsync(EstadoAT.VersionSecuencia, 5000, StringTable.VersionTransitionText());
-				await SendWithTimeoutAsync(StringTable.VersionCommand(), 1000);
+				await SendAfterDelayAsync(StringTable.VersionCommand(), 1000);
 			}
 			catch (Exception ex)
 			{

@@ -18,6 +18,7 @@ namespace Bluetooth
 
         #region Conexion
 
+#if false // repeat of ConnectDeviceAsync in BluetoothConnection.3.cs, which is the one built
         public async Task<bool> ConnectDeviceAsync(DispositivoBluetooth dispositivo)
         {
             try
@@ -78,6 +79,7 @@ namespace Bluetooth
                 return false;
             }
         }
+#endif
 
         private async void ResetSession()
         {

@@ -255,8 +255,8 @@ namespace Bluetooth
                 {
                     verificacion = await _apiClient.LoginWithReauthAsync(
                         _usuarioActual.SessionToken,
-                        InterDataConfig.HardwareId,
-                        _usuarioActual.NombreComputadora ?? Environment.MachineName
+                        _usuarioActual.Email,
+                        InterDataConfig.HardwareId
                     );
 
                     // Si requiere reautenticación
@@ -360,14 +360,14 @@ namespace Bluetooth
             {
                 var response = await _apiClient.LoginAsync(email, password, InterDataConfig.HardwareId);
 
+                if (response != null && response.Locked)
+                {
+                    return (false, InterDataConstants.CUENTA_BLOQUEADA + response.Message);
+                }
+
                 if (response == null || !response.Success)
                 {
                     return (false, response?.Message ?? InterDataConstants.LOGIN_FALLIDO);
-                }
-
-                if (response.Locked)
-                {
-                    return (false, InterDataConstants.CUENTA_BLOQUEADA + response.Message);
                 }
 
                 // Crear usuario local
@@ -446,11 +446,11 @@ namespace Bluetooth
         }
 
         /// <summary>
-        /// Texto de estado por defecto
+        /// Dirección base del portal InterData (registro y recuperación de contraseña)
         /// </summary>
         public string GetDefaultStatusText()
         {
-            return InterDataConstants.LOGIN_REQUERIDO;
+            return InterDataConfig.ApiBaseUrl;
         }
 
         #endregion

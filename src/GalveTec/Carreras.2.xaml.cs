@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using GalveTec.Common;
+using GalveTec.Domain;
 using GalveTec.Models;
 using Localization;
 using Bluetooth;
@@ -249,7 +250,7 @@ namespace GalveTec
         private void DispatchRaceRefresh(object? sender, EventArgs e)
         {
             // Invocar en el hilo de UI.
-            Dispatcher.Invoke(OnFinTimerCarreraActualizadaEnControlCronometro);
+            Dispatcher.Invoke(RefreshStatusText);
         }
 
         private void OnElapsedIgnored(object? sender, EventArgs e)
@@ -319,8 +320,8 @@ namespace GalveTec
             {
                 // The event is looked up by name at runtime; if the lookup finds nothing, no
                 // handler is attached and no error is raised.
-                Action handler = HandleSemaforoCarreraIniciada;
-                System.Reflection.EventInfo? evento = semaforo.GetType().GetEvent(StringTable.CachedString43());
+                Action handler = OnSemaforoCarreraStarted;
+                System.Reflection.EventInfo? evento = semaforo.GetType().GetEvent(nameof(SemaphoreManager.SemaforoCarreraIniciada));
                 if (evento != null)
                 {
                     evento.AddEventHandler(semaforo, handler);
@@ -341,8 +342,7 @@ namespace GalveTec
 
             try
             {
-                // A different handler is removed here than the one added by
-                // SubscribeSemaforoEvents.
+                // Removes the handler that SubscribeSemaforoEvents added.
                 semaforo.SemaforoCarreraIniciada -= OnSemaforoCarreraStarted;
                 ToastSemaforoWindow toast = semaforo.FindToast(this);
                 if (toast != null)
@@ -360,7 +360,7 @@ namespace GalveTec
         // Botón de prácticas
         private void TogglePracticeMode(object sender, RoutedEventArgs e)
         {
-            var botonImagen = (Image)BtnRetire.Template.FindName(StringTable.CachedString44(), BtnRetire);
+            var botonImagen = (Image)BtnRetire.Content;
             // The practice toggle flips isPitLaneOpen and switches the image on BtnRetire.
             isPitLaneOpen = !isPitLaneOpen;
 
@@ -397,7 +397,7 @@ namespace GalveTec
         // Botón de clasificación
         private void ToggleQualifyMode(object sender, RoutedEventArgs e)
         {
-            var botonImagen = (Image)BtnMando.Template.FindName(StringTable.CachedString49(), BtnMando);
+            var botonImagen = (Image)BtnMando.Content;
             // The qualifying toggle uses isSafetyCarActive and BtnMando; leaving it also stops all
             // flashing.
             isSafetyCarActive = !isSafetyCarActive;
@@ -436,7 +436,7 @@ namespace GalveTec
         // Botón de carrera
         private void ToggleRacingMode(object sender, RoutedEventArgs e)
         {
-            var botonImagen = (Image)BtnFlagOff.Template.FindName(StringTable.CachedString53(), BtnFlagOff);
+            var botonImagen = (Image)BtnFlagOff.Content;
             isFinishShown = !isFinishShown;
 
             if (isFinishShown)
@@ -446,7 +446,7 @@ namespace GalveTec
                 if (!VarGlobal.IsInterDataActiva)
                 {
                     SetInputsEnabled(false);
-                    ValidateLapCountInput();
+                    ValidateLapInput(lapsTextBox, null);
                 }
 
                 GetCountOnUi();
@@ -613,7 +613,7 @@ namespace GalveTec
                         Common.FlagStatus nuevoStatus = piloto.Vueltas > 0
                             ? Common.FlagStatus.Retirado
                             : Common.FlagStatus.Descalificado;
-                        SetRacerStatus(piloto, nuevoStatus);
+                        ApplyFlagStatus(piloto, nuevoStatus);
                     }
                 }
             }
@@ -737,7 +737,7 @@ namespace GalveTec
 
                 // The status must be set before the standings are rebuilt and before the counts
                 // below, or the new finisher would be left out.
-                SetRacerStatus(piloto, statusQueSeLePone);
+                ApplyFlagStatus(piloto, statusQueSeLePone);
                 RebuildStandings();
                 RefreshRacersList();
 

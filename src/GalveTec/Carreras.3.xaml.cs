@@ -21,7 +21,7 @@ namespace GalveTec
                 // Vueltas del líder para el texto
                 int vueltasLider = positions.Any() ? positions.Max(p => p.Vueltas) : 0;
                 string textoVuelta = StringTable.CachedString34();
-                string tiempoStr = ObtenerTiempoFormateado();
+                string tiempoStr = BuildRaceTimeText();
 
                 // The four branches cover every combination of time set or not and lap limit
                 // positive or not. Each one also records the matching race mode in EstadoGlobal. A
@@ -76,8 +76,8 @@ namespace GalveTec
                 if (raceState != LinkStatus.Parado)
                     return;
 
-                int vueltas = GetLapsFromTextBox(lapsTextBox);
-                string tiempoStr = ObtenerTiempoFormateado();
+                int vueltas = ParseLapCount(lapsTextBox);
+                string tiempoStr = BuildRaceTimeText();
                 bool hayTiempo = tiempoStr != StringTable.CachedString33();
 
                 // Vueltas del coche que más vueltas lleva
@@ -146,8 +146,8 @@ namespace GalveTec
             try
             {
                 int vueltasLider = positions.Any() ? positions.Max(p => p.Vueltas) : 0;
-                int vueltas = GetLapsFromTextBox(lapsTextBox);
-                string tiempoActual = ObtenerTiempoFormateado();
+                int vueltas = ParseLapCount(lapsTextBox);
+                string tiempoActual = BuildRaceTimeText();
                 bool hayTiempo = tiempoActual != StringTable.CachedString33();
 
                 string textoOriginal = StringTable.CachedString34();
@@ -929,7 +929,7 @@ namespace GalveTec
 
         public void RunOnUi()
         {
-            Dispatcher.Invoke(new Action(RunOnUiCore));
+            Dispatcher.Invoke(new Action(RemoveRetiredCars));
         }
 
         private void SetLapsOnUi(int cocheId)

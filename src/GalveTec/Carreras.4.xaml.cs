@@ -11,6 +11,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using GalveTec.Common;
+using GalveTec.Domain;
 using GalveTec.Models;
 using GalveTec.Views;
 using Localization;
@@ -42,9 +43,9 @@ namespace GalveTec
                 // Ordenar pilotos que completaron un número de vueltas
                 var ordenadosConVueltas = conVueltas
                     .OrderByDescending(p => p.Vueltas)
-                    .ThenBy(p => p.TiempoMejorVuelta)
+                    .ThenBy(p => p.MejorTiempo)
                     .ThenBy(p => p.TiempoTotal)
-                    .ThenBy(p => p.Numero)
+                    .ThenBy(p => p.PosMem)
                     .ToList();
 
                 // The collection is refilled in place rather than replaced, so any bindings to
@@ -117,9 +118,9 @@ namespace GalveTec
             {
                 // If positions is empty, Max would throw, so it falls back to 0.
                 int maxVueltas = positions.Any() ? positions.Max(c => c.Vueltas) : 0;
-                int cantMetaProximaVuelta = ParseCantidadVueltasTextBox(lapsTextBox);
+                int cantMetaProximaVuelta = ParseLapCount(lapsTextBox);
 
-                string proxim = GetCronometroPenalty();
+                string proxim = BuildRaceTimeText();
                 bool proximoPendien = proxim != StringTable.CachedString33();
                 string tiempoProximaVuelta = StringTable.CachedString34();
 
@@ -195,7 +196,7 @@ namespace GalveTec
         private void CheckPositionCondition()
         {
             ConfigCheck verificacion = new ConfigCheck();
-            int cantVueltas = ParseCantidadVueltasTextBox(lapsTextBox);
+            int cantVueltas = ParseLapCount(lapsTextBox);
             // A lap target of 0 or less means racing by laps is not configured, and this condition
             // never fires.
             positionCondition.EstaConfigurado = cantVueltas > 0;
@@ -242,7 +243,7 @@ namespace GalveTec
 
         private void CheckTimeCondition()
         {
-            string tiempo = GetCronometroPenalty();
+            string tiempo = BuildRaceTimeText();
             // If the time text equals the fixed unset string, the time condition counts as not
             // configured.
             secondaryNameSource.EstaConfigurado = tiempo != StringTable.CachedString33();
@@ -342,7 +343,7 @@ namespace GalveTec
             try
             {
                 LapCheck verificacion = new LapCheck();
-                verificacion.MinLaps = VueltasModoCarrera();
+                verificacion.MinLaps = GetTotalLaps();
                 List<PosicionPistaModel> enPista = positions.Where(p => p.StatusRacer != FlagStatus.Off).ToList();
 
                 // A minimum of 0 laps means there is no lap-based finish to process.
@@ -362,7 +363,7 @@ namespace GalveTec
                 for (int i = 0; i < llegados.Count; i++)
                 {
                     FlagStatus flag = GetFlagForPosition(i);
-                    SetRacerStatus(llegados[i], flag);
+                    ApplyFlagStatus(llegados[i], flag);
                 }
 
                 fixedLapTarget = verificacion.MinLaps;
@@ -396,7 +397,7 @@ namespace GalveTec
                     }
                     else
                     {
-                        CompleteRace();
+                        EndRaceSession();
                     }
                 }
             }
@@ -433,7 +434,7 @@ namespace GalveTec
             try
             {
                 ProcessCrossings();
-                RefreshRaceState();
+                UpdateStartButtonEnabled();
             }
             catch (Exception) { }
         }
@@ -494,7 +495,7 @@ namespace GalveTec
                     raceState = LinkStatus.Finished;
                 }
 
-                RefreshRaceState();
+                UpdateStartButtonEnabled();
             }
             catch (Exception) { }
         }
@@ -503,7 +504,7 @@ namespace GalveTec
         {
             try
             {
-                int cantVueltas = ParseCantidadVueltasTextBox(lapsTextBox);
+                int cantVueltas = ParseLapCount(lapsTextBox);
 
                 foreach (PosicionPistaModel piloto in positions)
                 {
@@ -512,7 +513,7 @@ namespace GalveTec
                     if (!IsFlagBlocking(piloto.StatusRacer) && piloto.Vueltas >= cantVueltas
                         && piloto.StatusRacer != FlagStatus.Racing && piloto.StatusRacer != FlagStatus.PitLane)
                     {
-                        SetRacerStatus(piloto, FlagStatus.Meta);
+                        ApplyFlagStatus(piloto, FlagStatus.Meta);
                     }
                 }
 
@@ -581,7 +582,7 @@ namespace GalveTec
                 RefreshStatusText();
                 PushPositionsToBoard();
                 RefreshRacersList();
-                RefreshRaceState();
+                UpdateStartButtonEnabled();
             }
             catch (Exception) { }
         }
@@ -622,7 +623,7 @@ namespace GalveTec
                 // a tiebreak.
                 var ordenados = positions
                   .OrderByDescending(p => p.Vueltas)
-                  .ThenBy(p => p.TiempoMejorVuelta)
+                  .ThenBy(p => p.MejorTiempo)
                   .ThenBy(p => p.TiempoTotal)
                   .ToList();
 
@@ -761,7 +762,7 @@ namespace GalveTec
 
         public void InvokeLayoutUpdate()
         {
-            Dispatcher.Invoke(new Action(ApplyLayoutUpdate));
+            Dispatcher.Invoke(new Action(UpdateStartButtonCaption));
         }
 
         private void LoadFlagImage(string nombreImagen)
@@ -890,7 +891,7 @@ namespace GalveTec
             {
                 // BeginInvoke lets the message hook return at once. Returning zero without setting
                 // handled lets the message go on to normal processing.
-                Dispatcher.BeginInvoke(new Action(HandleDisplayChange));
+                Dispatcher.BeginInvoke(new Action(() => OnScreenChanged(this, EventArgs.Empty)));
             }
             return IntPtr.Zero;
         }
@@ -930,7 +931,7 @@ namespace GalveTec
                 {
                     // While the finish is shown, the lap field accepts only 1 to 3. A value of 0
                     // or above 3 is forced to 3 with a warning.
-                    if (textBox.Name == StringTable.CachedString100() && !VarGlobal.IsInterDataActiva && isFinishShown)
+                    if (textBox == lapsTextBox && !VarGlobal.IsInterDataActiva && isFinishShown)
                     {
                         if (valor == 0 || valor > 3)
                         {
@@ -942,7 +943,7 @@ namespace GalveTec
 
                     // Text is written back only when formatting changes it, which avoids extra
                     // change events.
-                    string textoFormateado = ClampToFormat(textBox.Name, valor);
+                    string textoFormateado = ClampToFormat(textBox, valor);
                     if (textoFormateado != textBox.Text)
                     {
                         textBox.Text = textoFormateado;
@@ -953,15 +954,15 @@ namespace GalveTec
 
             // Time fields update the chronometer setting before the race conditions are
             // recomputed.
-            if (IsTimeField(textBox.Name))
+            if (IsTimeField(textBox))
             {
-                GetCronometroPenalty();
-                ApplyTimeSetting();
+                BuildRaceTimeText();
+                ApplyChronometerTime();
             }
 
-            if (textBox.Name == StringTable.CachedString100() || IsTimeField(textBox.Name))
+            if (textBox == lapsTextBox || IsTimeField(textBox))
             {
-                UpdateRaceConditions();
+                UpdateLapsSummary();
             }
         }
 
@@ -987,7 +988,7 @@ namespace GalveTec
             // The text as it would be after the keystroke is checked, so digits that push the
             // value out of range are rejected too.
             string nuevoTexto = ComputeNewText(textBox, e.Text);
-            if (!IsValidValue(textBox.Name, nuevoTexto))
+            if (!IsValidValue(textBox, nuevoTexto))
             {
                 e.Handled = true;
                 SystemSounds.Beep.Play();

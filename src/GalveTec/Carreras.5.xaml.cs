@@ -45,7 +45,7 @@ namespace GalveTec
                 // The candidate text replaces the selection the same way the paste would, so the
                 // range check sees the final value.
                 string fullText = ComputeNewText(textBox, pastedText);
-                if (!IsValidValue(textBox.Name, fullText))
+                if (!IsValidValue(textBox, fullText))
                 {
                     e.CancelCommand();
                     System.Media.SystemSounds.Beep.Play();
@@ -76,7 +76,7 @@ namespace GalveTec
             }
         }
 
-        private bool IsValidValue(string textBoxName, string timeValue)
+        private bool IsValidValue(System.Windows.Controls.TextBox textBox, string timeValue)
         {
             // Empty text is allowed so the user can clear a field before typing a new value.
             if (string.IsNullOrEmpty(timeValue))
@@ -90,22 +90,22 @@ namespace GalveTec
                 return false;
             }
 
-            if (textBoxName == StringTable.CachedString103())
+            if (textBox == hoursTextBox)
             {
                 // This field accepts two digits at most, from 0 to 99.
                 return number >= 0 && number <= 99 && timeValue.Length <= 2;
             }
 
-            if (textBoxName == StringTable.CachedString104() ||
-                textBoxName == StringTable.CachedString105())
+            if (textBox == minutesTextBox ||
+                textBox == secondsTextBox)
             {
                 return IsValidTime(timeValue, number);
             }
-            else if (textBoxName == StringTable.CachedString106())
+            else if (textBox == millisTextBox)
             {
                 return IsInRangeForLength(timeValue, number);
             }
-            else if (textBoxName == StringTable.CachedString100())
+            else if (textBox == lapsTextBox)
             {
                 return number >= 0 && number <= 999 && timeValue.Length <= 3;
             }
@@ -162,25 +162,25 @@ namespace GalveTec
         /// Clamps a value to the field's range and returns it as text; unknown fields are returned
         /// unchanged.
         /// </summary>
-        private string ClampToFormat(string textBoxName, int value)
+        private string ClampToFormat(System.Windows.Controls.TextBox textBox, int value)
         {
-            if (textBoxName == StringTable.CachedString103())
+            if (textBox == hoursTextBox)
             {
                 return Math.Max(0, Math.Min(value, 99)).ToString();
             }
 
-            if (textBoxName == StringTable.CachedString104() ||
-                textBoxName == StringTable.CachedString105())
+            if (textBox == minutesTextBox ||
+                textBox == secondsTextBox)
             {
                 return Math.Max(0, Math.Min(value, 59)).ToString();
             }
 
-            if (textBoxName == StringTable.CachedString106())
+            if (textBox == millisTextBox)
             {
                 return Math.Max(0, Math.Min(value, 999)).ToString();
             }
 
-            if (textBoxName == StringTable.CachedString100())
+            if (textBox == lapsTextBox)
             {
                 return Math.Max(0, Math.Min(value, 999)).ToString();
             }
@@ -188,12 +188,12 @@ namespace GalveTec
             return value.ToString();
         }
 
-        private bool IsTimeField(string textBoxName)
+        private bool IsTimeField(System.Windows.Controls.TextBox textBox)
         {
-            return textBoxName == StringTable.CachedString103()
-                || textBoxName == StringTable.CachedString104()
-                || textBoxName == StringTable.CachedString105()
-                || textBoxName == StringTable.CachedString106();
+            return textBox == hoursTextBox
+                || textBox == minutesTextBox
+                || textBox == secondsTextBox
+                || textBox == millisTextBox;
         }
 
         private void OnTextChanged(object sender, TextChangedEventArgs e)
@@ -254,17 +254,17 @@ namespace GalveTec
 
             // A dark red background marks a value that fails the per-field rule, while the text
             // itself is kept.
-            textBox.Background = IsValidValue(textBox.Name, textBox.Text)
+            textBox.Background = IsValidValue(textBox, textBox.Text)
                 ? Brushes.Black
                 : new SolidColorBrush(Color.FromArgb(255, 50, 0, 0));
 
-            TimerCuentaAtrasSetTotalSeconds();
+            ApplyChronometerTime();
 
             // While the finish panel is shown, the lap count is pushed to the view model on every
             // edit.
             if (isFinishShown)
             {
-                int vueltas = TimeTextBoxToSeconds(lapsTextBox);
+                int vueltas = ParseLapCount(lapsTextBox);
                 raceViewModel.ActualizarVueltas(0, vueltas, null);
             }
         }
@@ -273,7 +273,7 @@ namespace GalveTec
         {
             try
             {
-                TimerCuentaAtrasSetTotalSeconds();
+                ApplyChronometerTime();
             }
             catch (Exception)
             {
@@ -306,7 +306,7 @@ namespace GalveTec
                     .ToList()
                     .OrderByDescending(p => p.Vueltas)
                     .ThenBy(p => p.TiempoTotal)
-                    .ThenBy(p => p.RecordTime)
+                    .ThenBy(p => p.MejorTiempo)
                     .ToList();
 
                 int total = clasificados.Count;
@@ -355,7 +355,7 @@ namespace GalveTec
                         flag = FlagStatus.Meta;
                     }
 
-                    SetRacerStatus(clasificados[i], flag);
+                    ApplyFlagStatus(clasificados[i], flag);
                     // Positions are 1-based and follow the sorted order.
                     clasificados[i].Posicion = i + 1;
                 }
@@ -616,12 +616,12 @@ namespace GalveTec
 
         private void DispatchFirstUpdate()
         {
-            base.Dispatcher.Invoke(new Action(RunFirstUpdate));
+            base.Dispatcher.Invoke(new Action(RefreshInteractivity));
         }
 
         private void DispatchSecondUpdate()
         {
-            base.Dispatcher.Invoke(new Action(RunSecondUpdate));
+            base.Dispatcher.Invoke(new Action(UpdateLapDisplay));
         }
 
         private void OnOpenPlaylistClick(object sender, System.Windows.RoutedEventArgs e)

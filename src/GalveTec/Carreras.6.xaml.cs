@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using Bluetooth;
 using Localization;
 using GalveTec.Common;
+using GalveTec.Domain;
 using GalveTec.Helpers;
 using GalveTec.Models;
 
@@ -69,15 +70,15 @@ namespace GalveTec
 
             // The time and race inputs are refreshed after every textbox is reset, so they see the
             // cleared values.
-            UpdateTimeInputs();
-            UpdateRaceInputs();
+            ApplyChronometerTime();
+            UpdateLapsSummary();
         }
 
         private void CheckCountdownState()
         {
             // The finish check runs only while the chronometer counts in the On direction, and
             // only once per race: raceState moves from Disconnected to Connected here and
-            // StartRace sets it back.
+            // StartRaceOnUi sets it back.
             if (chronometer.DireccionConteo == ToggleState.On)
             {
                 if (raceState == LinkStatus.Disconnected)
@@ -95,7 +96,7 @@ namespace GalveTec
         /// first countdown check sees a fresh race. Exceptions are swallowed, so a failure part-way
         /// leaves the steps already done in place.
         /// </summary>
-        private void StartRace()
+        private void StartRaceOnUi()
         {
             try
             {
@@ -103,7 +104,7 @@ namespace GalveTec
                 EstadoGlobal.EstadoSemaforo = SemaforoStatus.Verde;
                 raceState = LinkStatus.Disconnected;
 
-                string duration = GetRaceTimeText();
+                string duration = BuildRaceTimeText();
                 chronometer.SetTimeFromString(duration);
                 chronometer.IsEnabled = true;
                 chronometer.Start();
@@ -125,7 +126,7 @@ namespace GalveTec
                 }
 
                 RefreshRacersList();
-                RefreshLeaderboard();
+                UpdateBoard();
             }
             catch (Exception)
             {
@@ -134,7 +135,7 @@ namespace GalveTec
 
         private void RefreshDisplay()
         {
-            UpdateDisplay();
+            UpdateStartButtonEnabled();
         }
 
         private void UpdateBoard()
@@ -184,7 +185,7 @@ namespace GalveTec
             PushPositionsToBoard();
         }
 
-        private void UpdateStartButtonEnabled()
+        private void RefreshWindowLayout()
         {
             resetButton.IsEnabled = IsMultiMonitorLayout();
 
@@ -234,8 +235,8 @@ namespace GalveTec
         {
             // The images are looked up in each button's template by name; a null result skips that
             // image and the enabled states still change.
-            var img1 = firstActionButton.Template.FindName(StringTable.CachedString163(), firstActionButton) as Image;
-            var img2 = secondActionButton.Template.FindName(StringTable.CachedString164(), secondActionButton) as Image;
+            var img1 = firstActionButton.Content as Image;
+            var img2 = secondActionButton.Content as Image;
 
             // Playing and paused differ only in the second button's image; in both the other three
             // buttons are enabled.

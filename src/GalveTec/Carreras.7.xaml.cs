@@ -1,6 +1,7 @@
 using Bluetooth;
 using Localization;
 using GalveTec.Common;
+using GalveTec.Domain;
 using GalveTec.Helpers;
 using GalveTec.Models;
 using System;
@@ -61,7 +62,7 @@ namespace GalveTec
                 }
 
                 // Actualiza la variable de cuenta atrás visual.
-                if (raceState == SemaforoStatus.Rojo)
+                if (EstadoGlobal.EstadoSemaforo == SemaforoStatus.Rojo)
                 {
                     // Counting up, finish conditions are checked on every red-light tick; counting
                     // down, only once ten or fewer seconds remain.
@@ -136,14 +137,14 @@ namespace GalveTec
 
         public async void FilasRankingsPilotos(DatosCocheSensor datosCocheSensor)
         {
-            await UpdateCarSensorAsync(datosCocheSensor);
+            await ProcessSensorByModeAsync(datosCocheSensor);
         }
 
         private async void RefreshCarSensorByPosition(int posMem)
         {
             // Only PosMem is set on the sensor data, so the refresh is keyed by position alone.
             var datosCocheSensor = new DatosCocheSensor { PosMem = posMem };
-            await UpdateCarSensorAsync(datosCocheSensor);
+            await ProcessSensorByModeAsync(datosCocheSensor);
         }
 
         private static void ToggleBackground(PosicionPistaModel coche)
@@ -206,8 +207,8 @@ namespace GalveTec
                     pitLaneActive = false;
                 }
 
-                UpdateRaceModeControls();
-                UpdateTimeControls();
+                UpdateLapsSummary();
+                ApplyChronometerTime();
             }
             catch (Exception) { }
         }

@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using Path = System.Windows.Shapes.Path;
 using GalveTec.Common;
+using GalveTec.Domain;
 using GalveTec.Models;
 using GalveTec.ViewModels;
 using GalveTec.Helpers;
@@ -52,7 +53,7 @@ namespace GalveTec
                         break;
                 }
                 // This call runs after every mode, including modes not listed in the switch.
-                await Dispatcher.InvokeAsync(abi);
+                await Dispatcher.InvokeAsync(RefreshDisplay);
             }
             catch (Exception) { }
         }
@@ -204,14 +205,14 @@ namespace GalveTec
                 alertedCars.Clear();
                 raceViewModel.PitlaneHabilitado = pitLaneActive;
 
-                string eo = yt();
+                string eo = BuildRaceTimeText();
                 bool hx = eo != StringTable.CachedString33();
                 raceState = default;
 
                 // When the chronometer is set to this counting direction, it needs a configured
                 // time; without one the race would never end, so the start is refused before any
                 // state is changed.
-                if (chronometer.DireccionConteo == ToggleState.On && yt() == StringTable.CachedString33())
+                if (chronometer.DireccionConteo == ToggleState.On && BuildRaceTimeText() == StringTable.CachedString33())
                 {
                     MessageBox.Show("No se puede iniciar en una pista infinita sin tiempo configurado", "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
@@ -240,8 +241,8 @@ namespace GalveTec
                         hf.Vueltas = 0;
                     }
                 }
-                string ei = yt();
-                int ry = xu(lapsTextBox);
+                string ei = BuildRaceTimeText();
+                int ry = ParseLapCount(lapsTextBox);
                 lapAverages.Clear();
                 RefreshLapStatusByText(ei, ry);
                 SemaphoreManager.Instance.ShowSemaphore();
@@ -369,9 +370,9 @@ namespace GalveTec
                         case EstadoAT.ModoCarreraListado:
                             break;
                     }
-                    chronometer.eme();
+                    chronometer.Refresh();
                     DispatchFirstUpdate();
-                    int ee = xu(lapsTextBox);
+                    int ee = ParseLapCount(lapsTextBox);
                     raceViewModel.ActualizarVueltas(0, ee, null);
                     StopAllFlashing();
                     // Speech is optional; a failure here must not undo the grid preparation.

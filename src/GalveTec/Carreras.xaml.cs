@@ -86,7 +86,7 @@ namespace GalveTec
             // briefly while voices load.
             this.InitializeConfigs();
             this.InitializeFlags();
-            this.InitializePitlane();
+            this.UpdatePitLaneButtons();
             this.InitializeStatistics();
             // 4. Inicializar Controles Visuales
             this.lapsTextBox.Text = StringTable.CachedString15();
@@ -97,13 +97,12 @@ namespace GalveTec
 
             this.chronometer.EsEspejo = false;
             this.chronometer.PermiteClick = true;
-            this.ConfigureChronometer();
+            this.ApplyChronometerTime();
 
             // 6. Eventos
             this.SubscribeEvents();
 
-            // The connection can be null here, yet SubscribeEvents above already dereferences it,
-            // so this guard only protects this single subscription.
+            // The connection can be null here; SubscribeEvents checks it too before using it.
             if (this.telemetryHub != null)
                 this.telemetryHub.ProgresoCola += this.OnProgressChanged;
 
@@ -168,7 +167,6 @@ namespace GalveTec
                 {
                     property.GetValue(this.chronometer);
                 }
-                this.SetTrackLength(4.8);
                 this.LoadPitlaneConfig();
                 this.LoadCompetenciaConfig();
                 this.MuteVoices();
@@ -178,7 +176,7 @@ namespace GalveTec
                 this.LoadFxPlayer();
                 this.raceViewModel.EstablecerPista(VarGlobal.PistaNombre);
                 SemaphoreManager semaphoreManager = SemaphoreManager.Instance;
-                this.RegisterSemaphoreManager(semaphoreManager);
+                this.SubscribeSemaforoEvents(semaphoreManager);
                 // Hands the toast to this window first. The podium window gets its own only if
                 // EnsureStandingsWindow produced one.
                 semaphoreManager.ShowToast(this, true);
@@ -279,13 +277,16 @@ namespace GalveTec
         private void SubscribeEvents()
         {
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(this.OnScreenChanged);
-            this.telemetryHub.NotificacionPistaApagado += this.RunStartSequence;
-            this.telemetryHub.NotificacionPistaPresento += this.RunPositionSequence;
-            this.telemetryHub.NotificacionPistaVUEL += this.OnCarSensorReceived;
-            this.telemetryHub.NotificacionGASO_OK += this.OnLapSignal;
-            this.telemetryHub.NotificacionREDU_OK += this.OnSectorSignal;
-            this.telemetryHub.NotificacionFRENO_OK += this.OnRaceSignal;
-            this.telemetryHub.NotificacionSTOP_OK += this.InvokeOnUiThread;
+            if (this.telemetryHub != null)
+            {
+                this.telemetryHub.NotificacionPistaApagado += this.RunStartSequence;
+                this.telemetryHub.NotificacionPistaPresento += this.RefreshCarSensorByPosition;
+                this.telemetryHub.NotificacionPistaVUEL += this.OnCarSensorReceived;
+                this.telemetryHub.NotificacionGASO_OK += this.OnLapSignal;
+                this.telemetryHub.NotificacionREDU_OK += this.OnSectorSignal;
+                this.telemetryHub.NotificacionFRENO_OK += this.OnRaceSignal;
+                this.telemetryHub.NotificacionSTOP_OK += this.InvokeOnUiThread;
+            }
             this.musicPlayer.PlaybackStarted += this.OnPlaybackStarted;
             this.musicPlayer.PlaybackStopped += this.OnPlaybackStopped;
             this.musicPlayer.PlaybackPaused += this.OnPlaybackPaused;
@@ -296,19 +297,20 @@ namespace GalveTec
             this.chronometer.StopCronometro += this.OnChronometerStopped;
             this.chronometer.EndCronometro += this.OnChronometerEnded;
             this.chronometer.ResetCronometro += this.OnChronometerReset;
+            this.RegisterTextBoxHandlers();
+            this.RegisterTextChangedHandlers();
+            // The starting grid and the start have no click handler of their own.
+            this.BtnReset.Click += (s, e) => this.PrepareStartingGrid();
+            this.BtnStart.Click += (s, e) => this.StartRace();
         }
 
         private void OnProgressChanged(int current, int total)
         {
-            ProgressDispatch dispatch = new ProgressDispatch();
-            dispatch.MaxValue = total;
-            dispatch.Owner = this;
-            dispatch.CurrentValue = current;
             try
             {
                 // Progress events can arrive off the UI thread, so the update is marshalled to the
                 // dispatcher. Failures, for example after the window has closed, are ignored.
-                base.Dispatcher.Invoke(new Action(dispatch.UpdateRange));
+                base.Dispatcher.Invoke(new Action(() => this.UpdateRange(current, total)));
             }
             catch (Exception)
             {
@@ -327,10 +329,12 @@ namespace GalveTec
                 List<Escuderia> escuderias = this.carService.GetEscuderias() ?? new List<Escuderia>();
                 // ToDictionary throws on a duplicate key. The catch below then leaves all four
                 // lookups empty rather than partly filled.
-                this.remotesById = mandos.Where(DelegateCache.KeySelectors.IsMandoIncluded).ToDictionary(DelegateCache.KeySelectors.MandoKey, DelegateCache.KeySelectors.MandoValue);
-                this.carsById = coches.Where(DelegateCache.KeySelectors.IsCocheIncluded).ToDictionary(DelegateCache.KeySelectors.CocheKey, DelegateCache.KeySelectors.CocheValue);
-                this.driversById = pilotos.Where(DelegateCache.KeySelectors.IsPilotoIncluded).ToDictionary(DelegateCache.KeySelectors.PilotoKey, DelegateCache.KeySelectors.PilotoValue);
-                this.teamsById = escuderias.Where(DelegateCache.KeySelectors.IsEscuderiaIncluded).ToDictionary(DelegateCache.KeySelectors.EscuderiaKey, DelegateCache.KeySelectors.EscuderiaValue);
+                // Remotes and cars are looked up by their slot (PosMem), drivers and teams by Id;
+                // slot 0 means unassigned.
+                this.remotesById = mandos.Where(m => m != null && m.PosMem > 0).ToDictionary(m => m.PosMem, m => m);
+                this.carsById = coches.Where(c => c != null && c.PosMem > 0).ToDictionary(c => c.PosMem, c => c);
+                this.driversById = pilotos.Where(p => p != null).ToDictionary(p => p.Id, p => p);
+                this.teamsById = escuderias.Where(e => e != null).ToDictionary(e => e.Id, e => e);
             }
             catch (Exception)
             {
@@ -542,13 +546,11 @@ namespace GalveTec
 
         private bool TrySelectVoice(VoiceSynth synth, string voiceName)
         {
-            CaseInsensitiveMatcher matcher = new CaseInsensitiveMatcher();
-            matcher.Text = voiceName;
             try
             {
-                if (synth.GetVoiceNames(true).Any(matcher.MatchesText))
+                if (synth.GetVoiceNames(true).Any(v => string.Equals(v, voiceName, StringComparison.OrdinalIgnoreCase)))
                 {
-                    synth.SelectVoice(matcher.Text);
+                    synth.SelectVoice(voiceName);
                     return true;
                 }
                 return false;
@@ -573,7 +575,7 @@ namespace GalveTec
                 // gives an empty string, which the caller treats as no match.
                 if (voiceName.Contains(StringTable.CachedString22()) || voiceName.Contains(StringTable.CachedString23()))
                 {
-                    string candidate = voices.FirstOrDefault(DelegateCache.KeySelectors.IsPreferredVoiceCandidate);
+                    string candidate = voices.FirstOrDefault(this.IsMarkedVoice);
                     if (!string.IsNullOrEmpty(candidate))
                     {
                         return candidate;
@@ -596,7 +598,7 @@ namespace GalveTec
                 string[] voices = synth.GetVoiceNames(false);
                 if (voices.Length != 0)
                 {
-                    string preferred = voices.FirstOrDefault(DelegateCache.KeySelectors.IsDefaultVoiceCandidate);
+                    string preferred = voices.FirstOrDefault(this.IsMarkedVoice);
                     if (!string.IsNullOrEmpty(preferred))
                     {
                         synth.SelectVoice(preferred);
@@ -732,19 +734,16 @@ namespace GalveTec
 
         private void ApplyCompetenciaConfig(CompetenciaConfig config)
         {
-            ConfigDispatch dispatch = new ConfigDispatch();
-            dispatch.Owner = this;
-            dispatch.Config = config;
             // Dispatcher.Invoke runs synchronously, so the settings are applied before this method
             // returns, whether or not it is called from the UI thread.
-            base.Dispatcher.Invoke(new Action(dispatch.ApplyConfig));
+            base.Dispatcher.Invoke(new Action(() => this.ApplyConfig(config)));
         }
 
         private void UpdateToggleImage()
         {
             try
             {
-                Image image = this.PitLaneButton.Template.FindName(StringTable.CachedString24(), this.PitLaneButton) as Image;
+                Image image = this.PitLaneButton.Content as Image;
                 if (image != null)
                 {
                     // Chooses one of two image names depending on whether the pit lane is active,
@@ -760,7 +759,7 @@ namespace GalveTec
 
         private void DispatchInitialState()
         {
-            base.Dispatcher.Invoke(new Action(this.ApplyDefaultConfigOnUi));
+            base.Dispatcher.Invoke(new Action(this.ResetInputs));
         }
 
         private void SaveCompetenciaConfig()
@@ -769,11 +768,11 @@ namespace GalveTec
             {
                 // Every field is parsed independently, so the saved laps and the time parts always
                 // reflect the text boxes at the moment of saving.
-                int laps = this.ParseTextBoxValue(this.lapsTextBox);
-                int hours = this.ParseTextBoxValue(this.hoursTextBox);
-                int minutes = this.ParseTextBoxValue(this.minutesTextBox);
-                int seconds = this.ParseTextBoxValue(this.secondsTextBox);
-                int millis = this.ParseTextBoxValue(this.millisTextBox);
+                int laps = this.ParseLapCount(this.lapsTextBox);
+                int hours = this.ParseLapCount(this.hoursTextBox);
+                int minutes = this.ParseLapCount(this.minutesTextBox);
+                int seconds = this.ParseLapCount(this.secondsTextBox);
+                int millis = this.ParseLapCount(this.millisTextBox);
                 CompetenciaConfig config = new CompetenciaConfig();
                 config.PitlaneOnOff = this.pitLaneActive;
                 config.NumeroDeVueltas = laps;

@@ -14,26 +14,26 @@ namespace GalveTec
     {
         private void EditMandoName(TextBlock tb, Mando mando)
         {
-            var dialogo = new EditDialog(tb.Text) { Owner = Window.GetWindow(tb) };
+            var dialogo = new EditWindow(tb.Text) { Owner = Window.GetWindow(tb) };
             MonitorHelper.PositionDialogSmart(tb, dialogo);
 
             if (dialogo.ShowDialog() == true)
             {
-                tb.Text = dialogo.NewText;
-                mando.Nombre = dialogo.NewText;
+                tb.Text = dialogo.NuevoNombre;
+                mando.Nombre = dialogo.NuevoNombre;
                 SaveDataModel();
             }
         }
 
         private void EditCocheName(TextBlock tb, Coche coche)
         {
-            var dialogo = new EditDialog(tb.Text) { Owner = Window.GetWindow(tb) };
+            var dialogo = new EditWindow(tb.Text) { Owner = Window.GetWindow(tb) };
             MonitorHelper.PositionDialogSmart(tb, dialogo);
 
             if (dialogo.ShowDialog() == true)
             {
-                tb.Text = dialogo.NewText;
-                coche.Nombre = dialogo.NewText;
+                tb.Text = dialogo.NuevoNombre;
+                coche.Nombre = dialogo.NuevoNombre;
                 SaveDataModel();
             }
         }
@@ -42,7 +42,7 @@ namespace GalveTec
         {
             // The dorsal dialog is given the type, the id and the model, so it can check the new
             // number against the others already in use.
-            var dialogo = new EditDorsalDialog(tb.Text, "Coche", coche.Id, dataModel) { Owner = Window.GetWindow(tb) };
+            var dialogo = new EditDorsalDialog(tb.Text, Localization.StringTable.CachedString88(), coche.Id, dataModel) { Owner = Window.GetWindow(tb) };
             MonitorHelper.PositionDialogSmart(tb, dialogo);
 
             if (dialogo.ShowDialog() == true)
@@ -58,7 +58,7 @@ namespace GalveTec
             // A null piloto means the dialog is never opened, so the cell cannot be edited.
             if (piloto != null)
             {
-                var dialogo = new EditDorsalDialog(tb.Text, "Piloto", piloto.Id, dataModel) { Owner = Window.GetWindow(tb) };
+                var dialogo = new EditDorsalDialog(tb.Text, Localization.StringTable.CachedString83(), piloto.Id, dataModel) { Owner = Window.GetWindow(tb) };
                 MonitorHelper.PositionDialogSmart(tb, dialogo);
 
                 if (dialogo.ShowDialog() == true)
@@ -162,6 +162,8 @@ namespace GalveTec
 
                 // Eliminar fila antigua
                 ClearRowElements(rw);
+                // The row background was removed with the cells, so it is laid again first.
+                AddRowBackground(rw);
                 // Crear nueva fila
                 AddCellsToRow(rw, mando, coche, pilotoActual, escuderiaActual, position);
             }
@@ -232,6 +234,7 @@ namespace GalveTec
                 if (bluetoothLink != null)
                 {
                     bluetoothLink.NotificacionPistaPresento -= HandleTrackOn;
+                    bluetoothLink.NotificacionPistaApagado -= HandleTrackOff;
                     bluetoothLink.NotificacionPARE_Update -= RunBackgroundWork;
                     bluetoothLink.ConnectionStateChanged -= OnConnectionStateChanged;
                 }
@@ -474,12 +477,13 @@ namespace GalveTec
                         {
                             // Extraer el chip después de la coma
                             var partes = linea.Split(',');
-                            // A line needs exactly one comma, as in "<kind> <slot>,<id>". The text
-                            // before the space is the kind and the number after it is the slot.
-                            // Any other shape is skipped silently.
+                            // A line needs exactly one comma, as in "SET STATE <kind> <slot>,<id>".
+                            // After the SET STATE prefix, the text before the space is the kind
+                            // and the number after it is the slot. Any other shape is skipped
+                            // silently.
                             if (partes.Length == 2)
                             {
-                                var chipPart = partes[0].Trim();
+                                var chipPart = partes[0].Substring(partes[0].IndexOf("STATE") + 5).Trim();
                                 var indexStr = partes[1].Trim();
 
                                 // Extraer la posición del chip
@@ -534,13 +538,15 @@ namespace GalveTec
                                                     Color = colorPuck
                                                 };
 
-                                                // The new Mando goes through dataRepository rather
-                                                // than straight into dataModel.Mandos, so whether
-                                                // this same pass can find it for a later line with
-                                                // the same id depends on the repository.
+                                                // The store gives the new Mando its Id and saves
+                                                // it; it is also added to dataModel, with the
+                                                // store's counter, so the save at the end keeps it
+                                                // and later lines of this pass find it.
                                                 var qR = dataRepository.AddMando(nuevoMando);
                                                 if (qR.Success)
                                                 {
+                                                    dataModel.Mandos.Add(nuevoMando);
+                                                    dataModel.UltimoIdMando = nuevoMando.Id;
                                                     LogEntry($"Mando '{nombrePuck}' creado en posición {respPos}");
                                                     cargadosTimings++;
                                                 }
@@ -577,6 +583,8 @@ namespace GalveTec
                                                     FotoPath = ""
                                                 };
                                                 dataRepository.AddPiloto(pilotoSimulado);
+                                                dataModel.Pilotos.Add(pilotoSimulado);
+                                                dataModel.UltimoIdPiloto = pilotoSimulado.Id;
                                                 var pilotoIdVinculado = pilotoSimulado.Id;
 
                                                 var nombreEscuderia = dataRepository.NextEscuderiaIdentifier();
@@ -587,6 +595,8 @@ namespace GalveTec
                                                     LogoPath = ""
                                                 };
                                                 dataRepository.AddEscuderia(escuderiaSimulada);
+                                                dataModel.Escuderias.Add(escuderiaSimulada);
+                                                dataModel.UltimoIdEscuderia = escuderiaSimulada.Id;
                                                 var escuderiaIdVinculada = escuderiaSimulada.Id;
 
                                                 var nombreCoche = dataRepository.NextCocheIdentifier();
@@ -606,6 +616,8 @@ namespace GalveTec
                                                 var qR = dataRepository.AddCoche(nuevoCoche);
                                                 if (qR.Success)
                                                 {
+                                                    dataModel.Coches.Add(nuevoCoche);
+                                                    dataModel.UltimoIdCoche = nuevoCoche.Id;
                                                     LogEntry($"Coche '{nombreCoche}' creado en posición {respPos}");
                                                     LogEntry($"Piloto '{nombrePiloto}' y Escuderia '{nombreEscuderia}' creados automáticamente.");
                                                     cargadosTimings++;

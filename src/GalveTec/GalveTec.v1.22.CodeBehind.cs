@@ -67,7 +67,7 @@ namespace GalveTec
 							Race.positions.Add(newRacer);
 							Race.ApplyCarData(newRacer, car);
 							Race.RefreshRacersList();
-							Race.UpdateRaceView();
+							Race.RefreshDisplay();
 						}
 					}
 					return;
@@ -89,7 +89,7 @@ namespace GalveTec
 				{
 					if (racer.StatusRacer != FlagStatus.JumpStart)
 					{
-						Race.SetRacerStatus(racer, FlagStatus.JumpStart);
+						Race.ApplyFlagStatus(racer, FlagStatus.JumpStart);
 						racer.TiempoVuelta = 0.0;
 						racer.MejorTiempo = 0.0;
 						// Clearing the previous sensor time means the next lap cannot be timed
@@ -177,7 +177,7 @@ namespace GalveTec
 					}
 					// The car is set back to Racing only when the lap did not finish its race, so
 					// a finish flag set by EvaluateFinish is not overwritten.
-					if (!Race.EvaluateFinish(racer))
+					if (!Race.ProcessLapCrossing(racer))
 					{
 						racer.StatusRacer = FlagStatus.Racing;
 						Race.ApplyFlagStatus(racer, FlagStatus.Racing);
@@ -196,7 +196,7 @@ namespace GalveTec
 						racer.StatusRacer = FlagStatus.Racing;
 						Race.ApplyFlagStatus(racer, FlagStatus.Racing);
 					}
-					if (Race.raceState == ModoSensor.Salida)
+					if (Race.raceState == LinkStatus.Salida)
 					{
 						// A lap needs an earlier reading and a time later than it; the first
 						// sample after a reset only sets the reference.
@@ -221,7 +221,7 @@ namespace GalveTec
 								// The finish is evaluated before the best time and wear are
 								// updated, so a finishing lap is still recorded in full
 								// afterwards.
-								Race.EvaluateFinish(racer);
+								Race.ProcessLapCrossing(racer);
 								// A best time of zero or less means none is set yet, so the first
 								// valid lap always becomes the best.
 								if (racer.MejorTiempo <= 0.0 || lapTime < racer.MejorTiempo)
@@ -250,7 +250,7 @@ namespace GalveTec
 					Race.RebuildStandings();
 					Race.CheckFinishConditions();
 					Race.RefreshRacersList();
-					Race.UpdateRaceView();
+					Race.RefreshDisplay();
 				}
 			}
 
@@ -270,7 +270,7 @@ namespace GalveTec
 
 			internal void ApplyTargetStatusToAll()
 			{
-				List<PosicionPistaModel> list = Race.positions;
+				IList<PosicionPistaModel> list = Race.positions;
 				foreach (PosicionPistaModel racer in list)
 				{
 					FlagStatus statusRacer = racer.StatusRacer;
@@ -304,7 +304,7 @@ namespace GalveTec
 
 			internal void ApplyStatusChange()
 			{
-				List<PosicionPistaModel> list = Race.positions;
+				IList<PosicionPistaModel> list = Race.positions;
 				foreach (PosicionPistaModel racer in list)
 				{
 					FlagStatus statusRacer = racer.StatusRacer;
@@ -334,7 +334,7 @@ namespace GalveTec
 			internal void ResetRace()
 			{
 				Race.StopAllFlashing();
-				List<PosicionPistaModel> list = Race.positions;
+				IList<PosicionPistaModel> list = Race.positions;
 				foreach (PosicionPistaModel racer in list)
 				{
 					racer.TiempoSensorAnterior = 0.0;
@@ -426,7 +426,7 @@ namespace GalveTec
 				try
 				{
 					// The removal pass runs only when the filter matches at least one slot.
-					if (Race.positions.Where(DelegateCache.KeySelectors.FilterSlot).Select(DelegateCache.KeySelectors.SelectSlotId).ToList()
+					if (Race.positions.Where(p => FlagStatusHelper.EsEstadoOff(p.StatusRacer)).Select(p => p.PosMem).ToList()
 						.Count == 0)
 					{
 						return;
@@ -666,7 +666,7 @@ namespace GalveTec
 					}
 					break;
 				}
-				Race.UpdateRaceView();
+				Race.RefreshDisplay();
 			}
 		}
 
@@ -683,7 +683,7 @@ namespace GalveTec
 				PosicionPistaModel racer = Race.positions.FirstOrDefault(CarIdPredicate ?? (CarIdPredicate = IsCarWithId));
 				if (racer != null)
 				{
-					Race.SetRacerStatus(racer, FlagStatus.Retirado);
+					Race.ApplyFlagStatus(racer, FlagStatus.Retirado);
 				}
 			}
 
@@ -768,7 +768,7 @@ namespace GalveTec
 				// slot stops flashing.
 				if (snapshot.Car != null && snapshot.Car.EstaEnClasificacion)
 				{
-					((DispatcherObject)Race).Dispatcher.Invoke(new Action(snapshot.ToggleBackground));
+					((DispatcherObject)Race).Dispatcher.Invoke(new Action(() => Carreras.ToggleBackground(snapshot.Car)));
 				}
 				else
 				{

@@ -359,17 +359,20 @@ namespace GalveTec
                 // Clearing the search first makes sure the new entry is not hidden by the filter,
                 // so it can be found and selected below.
                 SearchBox.Text = string.Empty;
-                // New ids are the current maximum plus one, so ids freed by deletion are not
-                // reused unless the highest one was removed; e.g. ids 1, 2, 5 give 6, and an empty
-                // list gives 1.
-                int nuevoId = _items.Count > 0 ? _items.Max(item => ObtenerId(item)) + 1 : 1;
-
                 string nombreBase = _tipoSeleccion == VarGlobal.SeleccionPilotos ? Textos.PilotoNuevo : Textos.EscuderiaNuevo;
                 string nombreMostrado = ObtenerNombreUnico(nombreBase);
 
+                // New ids come from the data file's counters: DataFileStore adds the entry and
+                // raises its counter, as every other writer of the file does, so an id is never
+                // handed out twice.
+                var almacen = new DataFileStore(VarGlobal.FullPatchGalveTecVinculos);
+                int nuevoId;
                 object nuevoItem;
                 if (_tipoSeleccion == VarGlobal.SeleccionPilotos)
                 {
+                    var piloto = new Piloto { Nombre = nombreMostrado, Dorsal = Textos.CadenaVacia, Nacionalidad = Textos.NacionalidadPorDefecto, FotoPath = Textos.CadenaVacia };
+                    almacen.AddPiloto(piloto);
+                    nuevoId = piloto.Id;
                     nuevoItem = new Driver
                     {
                         Id = nuevoId,
@@ -381,6 +384,9 @@ namespace GalveTec
                 }
                 else
                 {
+                    var escuderia = new Escuderia { Nombre = nombreMostrado, Pais = Textos.PaisPorDefecto, LogoPath = Textos.CadenaVacia };
+                    almacen.AddEscuderia(escuderia);
+                    nuevoId = escuderia.Id;
                     nuevoItem = new Team
                     {
                         Id = nuevoId,

@@ -99,16 +99,16 @@ namespace GalveTec
             else if (e.PropertyName == nameof(TramosViewModel.TotalCentimetros))
             {
                 int totalCm = _viewModel.TotalCentimetros;
-                // Derived totals: with 2500 cm the texts read 2500, 250.00 and 2.500.
-                // LongitudPistaMetros receives the km figure, 2.5.
-                double totalMetros = totalCm / 10.0;
-                double totalKm = totalCm / 1000.0;
+                // Derived totals: with 2500 cm the texts read 2500, 25.00 and 0.025.
+                // LongitudPistaMetros receives the metre figure, 25.
+                double totalMetros = totalCm / 100.0;
+                double totalKm = totalCm / 100000.0;
 
                 totalCmText.Text = totalCm.ToString("0");
                 totalMText.Text = totalMetros.ToString("0.00");
                 totalKmText.Text = totalKm.ToString("0.000");
 
-                VarGlobal.LongitudPistaMetros = totalKm;
+                VarGlobal.LongitudPistaMetros = totalMetros;
             }
         }
 
@@ -220,8 +220,8 @@ namespace GalveTec
 
         private async Task InicializarAsync()
         {
-            // If session initialisation fails, an error is shown and application shutdown is
-            // requested.
+            // If session initialisation fails, an error is shown and the application shuts down
+            // without going on.
             if (!await _dataStore.InitializeAsync())
             {
                 MessageBox.Show(
@@ -230,6 +230,7 @@ namespace GalveTec
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
                 Application.Current.Shutdown();
+                return;
             }
 
             try
@@ -247,9 +248,9 @@ namespace GalveTec
                     int totalCm = _viewModel.TotalCentimetros;
                     totalTramosText.Text = _viewModel.TotalTramos.ToString();
                     totalCmText.Text = totalCm.ToString("0");
-                    totalMText.Text = (totalCm / 10.0).ToString("0.00");
-                    totalKmText.Text = (totalCm / 1000.0).ToString("0.000");
-                    VarGlobal.LongitudPistaMetros = totalCm / 1000.0;
+                    totalMText.Text = (totalCm / 100.0).ToString("0.00");
+                    totalKmText.Text = (totalCm / 100000.0).ToString("0.000");
+                    VarGlobal.LongitudPistaMetros = totalCm / 100.0;
                 }
 
                 ActualizarEstadoBotones();
@@ -1253,8 +1254,8 @@ namespace GalveTec
             {
                 _viewModel.PistaMAC = _dispositivoSeleccionado.MAC;
                 // LongitudPistaMetros is recomputed from the view model after PistaMAC changes, in
-                // km, for example 2500 gives 2.5.
-                VarGlobal.LongitudPistaMetros = _viewModel.TotalCentimetros / 1000.0;
+                // metres, for example 2500 gives 25.
+                VarGlobal.LongitudPistaMetros = _viewModel.TotalCentimetros / 100.0;
                 CargarUsoPista(_dispositivoSeleccionado.MAC);
                 vBitacora.Instance.AgregarEntrada(StringTable.CachedString286() + _dispositivoSeleccionado.Nombre + StringTable.CachedString189());
                 VarGlobal.PistaNombre = _dispositivoSeleccionado.Nombre;

@@ -197,6 +197,7 @@ namespace GalveTec
                     PopupManager.Hide(owner);
                 }
                 owner.ShowError(StringTable.glo(), StringTable.CachedString19());
+                owner.pendingElimSlot = 0;
                 EstadoGlobal.EstadoActual = EstadoAT.MCP_Listado;
                 owner.LogEntry(StringTable.glp());
             }
@@ -403,6 +404,180 @@ namespace GalveTec
             }
         }
 
+        /// <summary>
+        /// Colour tile of a handset. A click gives the handset the next colour the store finds
+        /// free among the handsets, shows it and saves it.
+        /// </summary>
+        private sealed class ColorPickHandler
+        {
+            public Mando mando;
+            public MandosCochesPilotos owner;
+            public Color color;
+            public Border border;
+
+            internal void OnPickColor(object sender, MouseButtonEventArgs e)
+            {
+                string nuevoColor = owner.dataRepository.GenerateRandomColor();
+                try
+                {
+                    color = (Color)ColorConverter.ConvertFromString(nuevoColor);
+                }
+                catch
+                {
+                    return;
+                }
+                mando.Color = nuevoColor;
+                border.Background = new SolidColorBrush(color);
+                owner.SaveDataModel();
+            }
+        }
+
+        /// <summary>
+        /// Text cell of a row: a click hands the cell's column and records to ApplyMandoLabel.
+        /// </summary>
+        private sealed class ClickInfoHandler
+        {
+            public MandosCochesPilotos owner;
+            public int index;
+            public Mando mando;
+            public Coche coche;
+            public Piloto piloto;
+            public Escuderia escuderia;
+            public int slot;
+            public TextBlock textBlock;
+
+            internal void OnClick(object sender, MouseButtonEventArgs e)
+            {
+                owner.ApplyMandoLabel(index, textBlock, mando, coche, piloto, escuderia, slot);
+            }
+        }
+
+        /// <summary>
+        /// Image cell of a row. The chosen path is written through onChosen, kept as the cell's
+        /// current path and saved.
+        /// </summary>
+        private sealed class ImageClickHandler
+        {
+            public MandosCochesPilotos owner;
+            public string primaryText;
+            public string secondaryText;
+            public Action<string> onChosen;
+            public Coche coche;
+            public int slot;
+            public Image image;
+
+            internal void OnClick(object sender, MouseButtonEventArgs e)
+            {
+                owner.ApplyImageWithCoche(image, primaryText, secondaryText, ruta =>
+                {
+                    onChosen(ruta);
+                    primaryText = ruta;
+                    owner.SaveDataModel();
+                }, coche, slot);
+            }
+        }
+
+        /// <summary>
+        /// Handlers of one MEMO run. They are removed again when the run's popup closes (the
+        /// popup also closes on timeout), so repeated runs do not stack handlers.
+        /// </summary>
+        private sealed class MemoPopupHandlers
+        {
+            public MandosCochesPilotos owner;
+            /// <summary>
+            /// Set when the track reports that the MEMO has begun.
+            /// </summary>
+            public bool isClosed;
+
+            internal void SetClosedFlag()
+            {
+                isClosed = true;
+            }
+
+            internal void OnPopupTimeout(object sender, PopupEventArgs e)
+            {
+                if (e.Ventana == owner && !isClosed)
+                {
+                    owner.LogEntry("MEMO: la pista no ha respondido");
+                }
+            }
+
+            internal void OnPopupClosed(object sender, PopupEventArgs e)
+            {
+                if (e.Ventana != owner)
+                {
+                    return;
+                }
+                Detach();
+                owner.isRefreshing = false;
+                EstadoGlobal.EstadoActual = EstadoAT.MCP_Listado;
+            }
+
+            internal void Detach()
+            {
+                owner.bluetoothLink.NotificacionMEMOBegin -= SetClosedFlag;
+                owner.bluetoothLink.NotificacionMEMOResetOk -= owner.SynchronizeOnDispatcher;
+                PopupManager.PopupTimeout -= OnPopupTimeout;
+                PopupManager.PopupCerrado -= OnPopupClosed;
+            }
+        }
+
+        /// <summary>
+        /// Takes the highlight off the row of a slot when the track reports it off.
+        /// </summary>
+        private sealed class PendingPosMemReset
+        {
+            public MandosCochesPilotos owner;
+            public int posMem;
+
+            internal void ResetPending()
+            {
+                owner.ResetRowHighlight(posMem);
+            }
+        }
+
+        /// <summary>
+        /// Slot reported by the track, matched against the handsets and cars of the model.
+        /// </summary>
+        private sealed class CarContext
+        {
+            public int posMem;
+            public MandosCochesPilotos owner;
+
+            internal bool MatchesPosMem(Mando mando)
+            {
+                return mando.PosMem == posMem;
+            }
+
+            internal bool MatchesPosMem(Coche coche)
+            {
+                return coche.PosMem == posMem;
+            }
+
+            internal void LogPosMem()
+            {
+                owner.LogEntry($"Posición {posMem} sin mando y coche vinculados");
+            }
+        }
+
+        /// <summary>
+        /// Handset and car found in the same slot: their row is redrawn, highlighted and scrolled
+        /// into view.
+        /// </summary>
+        private sealed class DriverCarMatch
+        {
+            public CarContext parent;
+            public Mando mando;
+            public Coche coche;
+
+            internal void Assign()
+            {
+                parent.owner.PlaceCarInSlot(parent.posMem);
+                parent.owner.HighlightRow(parent.posMem);
+                parent.owner.ScrollToRow(parent.posMem);
+            }
+        }
+
         private async Task DeleteRowAsync(int mandoPosition)
         {
             await UpdateFieldAsync(mandoPosition, StringTable.gls(), StringTable.glt());
@@ -438,6 +613,7 @@ namespace GalveTec
                 }
 
                 SaveDataModel();
+                SaveConfig();
                 // Not awaited, so the summary below can appear before the grid has finished
                 // reloading, and reload errors do not reach the catch block.
                 ReloadGridAsync();

@@ -1,6 +1,8 @@
 using Bluetooth;
 using Localization;
+using GalveTec.Common;
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -107,7 +109,7 @@ namespace GalveTec
             await UpdateFieldAsync(carId, StringTable.gml(), value.ToString());
         }
 
-        private async void ReloadGrid()
+        private async void ReloadGridAsync()
         {
             try
             {
@@ -130,8 +132,8 @@ namespace GalveTec
                 handlers.owner = this;
                 isRefreshing = true;
                 handlers.isClosed = false;
-                // These subscriptions are added on every call and are never removed here, so
-                // repeated runs stack extra handlers.
+                // handlers.Detach removes these subscriptions when the popup closes, so repeated
+                // runs do not stack handlers.
                 bluetoothLink.NotificacionMEMOBegin += handlers.SetClosedFlag;
                 bluetoothLink.NotificacionMEMOResetOk += SynchronizeOnDispatcher;
                 PopupManager.PopupTimeout += handlers.OnPopupTimeout;
@@ -174,10 +176,10 @@ namespace GalveTec
                 cleanup.cleanupDoneHandler = ReloadOnDispatcher;
                 cleanup.conflictHandler = DispatchListAction;
                 cleanup.timeoutHandler = cleanup.OnPopupCancelled;
+                cleanup.cancelledHandler = cleanup.OnPopupCancelled;
                 cleanup.pareOkHandler = cleanup.StartCleanup;
                 PopupManager.PopupTimeout += cleanup.timeoutHandler;
-                // The cancelled handler is still null at this point, so no real handler is added
-                // to PopupCancelado.
+                // Cancelling the popup ends the run the same way a timeout does.
                 PopupManager.PopupCancelado += cleanup.cancelledHandler;
                 bluetoothLink.NotificacionPARE_OK += cleanup.pareOkHandler;
                 bluetoothLink.NotificacionPARE_DuplicadosEncontrados += cleanup.duplicatesHandler;
@@ -200,5 +202,127 @@ namespace GalveTec
                 LogEntry(StringTable.gmx());
             }
         }
+
+        #region Carga, sincronización y avisos de la pista
+
+        /// <summary>
+        /// Slot whose delete was confirmed and sent to the track; StartupAsync unplaces its
+        /// handset and car once the track has answered.
+        /// </summary>
+        private int pendingElimSlot;
+
+        /// <summary>
+        /// Puts the window back in its listing state. After a delete answered by the track, the
+        /// handset and car of that slot are unplaced in the store (PosMem 0), so the reload that
+        /// follows no longer shows their row.
+        /// </summary>
+        private async Task StartupAsync()
+        {
+            if (pendingElimSlot > 0)
+            {
+                var mando = dataRepository.FindMandoByPosMem(pendingElimSlot);
+                if (mando != null)
+                {
+                    mando.PosMem = 0;
+                    dataRepository.UpdateMandoPosMem(mando);
+                }
+                var coche = dataRepository.FindCocheByPosMem(pendingElimSlot);
+                if (coche != null)
+                {
+                    coche.PosMem = 0;
+                    dataRepository.UpdateCochePosMem(coche);
+                }
+                pendingElimSlot = 0;
+            }
+            isRefreshing = false;
+            isSaving = false;
+            EstadoGlobal.EstadoActual = EstadoAT.MCP_Listado;
+            await Task.CompletedTask;
+        }
+
+        private async Task ReloadAsync()
+        {
+            ClearGrid();
+            await StartupAsync();
+            LoadDataModel();
+            BuildGrid();
+            ScheduleLayoutUpdate();
+        }
+
+        private Task RefreshAsync2()
+        {
+            return ReloadAsync();
+        }
+
+        private async Task InitializeDataAsync()
+        {
+            LoadDataModel();
+            EnsureCollectionsInitialized();
+            await ReloadAsync();
+        }
+
+        /// <summary>
+        /// Saves the grid's model and reads the slot positions from the track again.
+        /// </summary>
+        private async Task SyncDataAsync()
+        {
+            SaveDataModel();
+            await StartPareVerificationAsync();
+        }
+
+        /// <summary>
+        /// Imports the slot list the track sent for PARE, then drops repeated and unpaired entries.
+        /// ImportFromText saves its import; the clean-up is saved here when it removed anything.
+        /// </summary>
+        private async Task ReadCountAsync()
+        {
+            int cargados = await ComputeBackgroundAsync();
+            int eliminados = await ComputeAsync();
+            if (eliminados > 0)
+            {
+                SaveDataModel();
+            }
+            LogEntry($"PARE: {cargados} registros cargados, {eliminados} eliminados");
+        }
+
+        /// <summary>
+        /// Action button of a row: deletes that slot on the track.
+        /// </summary>
+        private async Task StartDelayedLoad(int slot)
+        {
+            await ConfirmEliminationAsync(slot);
+        }
+
+        /// <summary>
+        /// Runs after a pairing (off the UI thread): the slot list is read again from the track,
+        /// so the new pair shows in the grid.
+        /// </summary>
+        private async Task SaveAsync()
+        {
+            await Application.Current.Dispatcher.Invoke(new Func<Task>(StartPareVerificationAsync));
+        }
+
+        private void HandleTrackOn(int slot)
+        {
+            SyncDriverCarAsync(slot);
+        }
+
+        private void HandleTrackOff(int slot)
+        {
+            SafeDispatchAsync(slot);
+        }
+
+        private void DispatchListAction(List<int> duplicateIds)
+        {
+            var report = new DuplicateReportHandler { duplicateIds = duplicateIds, owner = this };
+            Application.Current.Dispatcher.Invoke(new Func<Task>(report.ReportDuplicatesAsync));
+        }
+
+        private void ShowError(Exception ex)
+        {
+            ShowError(ex.Message);
+        }
+
+        #endregion
     }
 }

@@ -24,6 +24,13 @@ namespace GalveTec
             Paused = 3,
             Stopping = 4,
             Stopped = 5,
+            // Tipos de celda que usa columnSpecs
+            Number,
+            Combo,
+            Image,
+            Slider,
+            Checkbox,
+            Actions,
         }
 
         #endregion
@@ -78,6 +85,7 @@ namespace GalveTec
 
                 // Handlers are attached only after the user confirms, so declining leaves no
                 // subscription on the link or on the popup manager.
+                pendingElimSlot = carNumber;
                 subscription.cancelHandler = subscription.StartResetAsync;
                 subscription.popupTimeoutHandler = subscription.OnPopupTimeout;
                 bluetoothLink.NotificacionELIM_OK += subscription.cancelHandler;

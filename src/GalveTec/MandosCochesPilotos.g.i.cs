@@ -445,6 +445,26 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         this.brakeLabel.Text = "50";
     }
 
+    private void SaveConfig() {
+        try {
+            GalveTec.MandosCochesPilotos.CameraSettings config = null;
+            if (System.IO.File.Exists(GalveTec.Common.VarGlobal.FullPatchGalveTecConfig)) {
+                config = Newtonsoft.Json.JsonConvert.DeserializeObject<GalveTec.MandosCochesPilotos.CameraSettings>(System.IO.File.ReadAllText(GalveTec.Common.VarGlobal.FullPatchGalveTecConfig));
+            }
+            // The file is read again so the camera fields the camera window saved meanwhile are kept.
+            this.pageState = config ?? this.pageState;
+            this.pageState.AjustesGenerales = new GalveTec.MandosCochesPilotos.GeneralSettings {
+                VelocidadGeneral = this.selectedRow,
+                FrenoGeneral = this.brakeValue,
+                LucesGenerales = this.hasSelection
+            };
+            System.IO.File.WriteAllText(GalveTec.Common.VarGlobal.FullPatchGalveTecConfig, Newtonsoft.Json.JsonConvert.SerializeObject(this.pageState, Newtonsoft.Json.Formatting.Indented));
+        }
+        catch (System.Exception ex) {
+            this.LogEntry(ex.Message);
+        }
+    }
+
     private void OnSpeedChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {
         try {
             this.selectedRow = (int)this.ScaleSlider.Value;

@@ -303,6 +303,26 @@ namespace GalveTec
         {
             Close();
         }
+
+        private async void OnPareClicked(object sender, RoutedEventArgs e)
+        {
+            await StartPareVerificationAsync();
+        }
+
+        private async void OnMemoClicked(object sender, RoutedEventArgs e)
+        {
+            await StartMemoAsync();
+        }
+
+        private async void OnSyncClicked(object sender, RoutedEventArgs e)
+        {
+            await ConfirmSyncAsync();
+        }
+
+        private async void OnApplyToAllClicked(object sender, RoutedEventArgs e)
+        {
+            await ApplyToAllCarsAsync();
+        }
         #endregion
 
         #region Métodos de inicializacion
@@ -586,13 +606,13 @@ namespace GalveTec
                     element = BuildDorsalButton(coche.Dorsal, StringTable.CachedString88(), value => coche.Dorsal = value, coche.Id, coche, null);
                     break;
                 case 5:
-                    element = BuildSlider(coche.Velocidad, value => coche.Velocidad = value, coche.Id);
+                    element = BuildSlider(coche.Velocidad, value => { coche.Velocidad = value; SaveDataModel(); }, coche.Id);
                     break;
                 case 6:
-                    element = BuildSlider(coche.Freno, value => coche.Freno = value, coche.Id);
+                    element = BuildSlider(coche.Freno, value => { coche.Freno = value; SaveDataModel(); }, coche.Id);
                     break;
                 case 7:
-                    element = BuildToggle(coche.Luces, value => coche.Luces = value, coche.Id);
+                    element = BuildToggle(coche.Luces, value => { coche.Luces = value; SaveDataModel(); }, coche.Id);
                     break;
                 case 8:
                     // The setters check for null because a car may have no pilot. In that case the

@@ -15,6 +15,12 @@ namespace GalveTec.Common
             "https://www.licencias.example/app/registro/";
 
         /// <summary>
+        /// Dirección del servicio InterData: la variable de entorno INTERDATA_BASE_URL o BASE_URL
+        /// </summary>
+        public static string ApiBaseUrl { get; set; } =
+            Environment.GetEnvironmentVariable("INTERDATA_BASE_URL") ?? BASE_URL;
+
+        /// <summary>
         /// Value is used exactly as written.
         /// </summary>
         public const string ENCRYPTION_SALT =

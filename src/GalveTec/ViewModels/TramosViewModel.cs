@@ -102,10 +102,10 @@ namespace GalveTec.ViewModels
                 {
                     _pistaMAC = value;
                     OnPropertyChanged(nameof(PistaMAC));
-                    // Every MAC change reloads the segments from storage and discards unsaved
-                    // edits in the current list.
-                    CargarTramos();
                 }
+                // Every assignment, also of the same MAC, reloads the segments from storage, so
+                // sections added or deleted in the admin window show.
+                CargarTramos();
             }
         }
 
