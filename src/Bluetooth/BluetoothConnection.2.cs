@@ -160,13 +160,16 @@ namespace Bluetooth
                 {
                     calibrationRunning = true;
                     pendingPositions = new List<int>(repetidos);
+                    pareDuplicatesHandler?.Invoke();
                     awaitingAck = true;
                     attemptCount++;
                     // This test always holds because the outer check already proved Count > 0.
                     if (repetidos.Count > 0)
                     {
                         int first = repetidos[0];
-                        pendingPositions.RemoveAt(0);
+                        // The rest are reset one by one from pendingSlots, which the PARE_Paso1
+                        // step consumes; pendingPositions keeps the whole list.
+                        pendingSlots = repetidos.Skip(1).ToList();
                         EstadoGlobal.EstadoActual = EstadoAT.PARE_Paso1;
                         // The command is fired without awaiting and with a 1000 ms limit, so a
                         // slow reply does not block the caller; any failure of the send is not
@@ -192,8 +195,8 @@ namespace Bluetooth
                 // queue so that the next clash starts a fresh round.
                 if (calibrationRunning)
                 {
-                    // conflictos is never filled in this method, so the handler always gets an
-                    // empty list.
+                    // The handler gets the slots that clashed in this round.
+                    conflictos.AddRange(pendingPositions);
                     linkConflictHandlers?.Invoke(conflictos);
 
                     // Resetear estado

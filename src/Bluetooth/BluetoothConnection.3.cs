@@ -268,9 +268,10 @@ namespace Bluetooth
         private async Task CalibrateDelayAsync()
         {
             // Calibration runs only once per installation. After the flag is saved, later
-            // connections keep the stored DelayEntreComandos.
+            // connections load the stored DelayEntreComandos.
             if (GalveTec.Properties.Settings.Default.CalibracionRealizada)
             {
+                LoadDelaySettings();
                 return;
             }
 
@@ -320,8 +321,8 @@ namespace Bluetooth
                     return false;
                 }
 
-                // The first service that matches the main-service predicate is taken. If none
-                // matches, the connection fails with false.
+                // The first service with the track's service UUID is taken. If none matches, the
+                // connection fails with false.
                 this.deviceService = result.Services.FirstOrDefault(s => s.Uuid == ServiceUuid);
                 if (this.deviceService == null)
                 {
@@ -369,7 +370,7 @@ namespace Bluetooth
                 String mensaje = string.Concat(StringTable.goq(), dispositivo.Nombre);
                 RaiseConnectionStatusChanged(new StatusMessageEventArgs(mensaje, Brushes.Blue, StringTable.gor()));
 
-                await ReconnectAsync();
+                await StartConnectionAsync();
                 return true;
             }
             catch (Exception)
@@ -379,11 +380,9 @@ namespace Bluetooth
         }
 
         /// <summary>
-        /// Same sequence as ConnectDeviceAsync but cancellable and bound to the backup service and
-        /// characteristic. The token is checked after every await, and the Bluetooth handles are
-        /// released on cancellation. Unlike ConnectDeviceAsync, it does not run LoadDelaySettings
-        /// or start RunPumpAsync, and it sets the connected name and MAC only once the link is
-        /// fully ready.
+        /// Same sequence as ConnectDeviceAsync but cancellable. The token is checked after every await, and the Bluetooth handles are
+        /// released on cancellation. Like ConnectDeviceAsync, it starts the calibration and
+        /// RunPumpAsync, and it sets the connected name and MAC only once the link is fully ready.
         /// </summary>
         public async Task<bool> ConnectDeviceWithTokenAsync(DispositivoBluetooth dispositivo, CancellationToken token)
         {
@@ -428,8 +427,6 @@ namespace Bluetooth
                     return false;
                 }
 
-                // This path uses the backup service and characteristic predicates, not the main
-                // ones.
                 this.deviceService = result.Services.FirstOrDefault(s => s.Uuid == ServiceUuid);
                 if (this.deviceService == null)
                 {
@@ -474,6 +471,9 @@ namespace Bluetooth
                 // Nos mantenemos conectados
                 this.IsConnected = true;
 
+                _ = CalibrateDelayAsync();
+                _ = Task.Run(RunPumpAsync);
+
                 this.NombrePistaConectada = dispositivo.Nombre;
                 this.MacPistaConectada = dispositivo.MAC;
 
@@ -481,7 +481,7 @@ namespace Bluetooth
                 String mensaje = string.Concat(StringTable.goq(), dispositivo.Nombre);
                 RaiseConnectionStatusChanged(new StatusMessageEventArgs(mensaje, Brushes.Blue, StringTable.gor()));
 
-                await ReconnectAsync();
+                await StartConnectionAsync();
                 return true;
             }
             catch (OperationCanceledException)

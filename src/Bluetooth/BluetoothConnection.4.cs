@@ -55,7 +55,7 @@ namespace Bluetooth {
 
                 case EstadoAT.PARE:
                     if (!IsKnownMessage(linea) && linea.Contains(StringTable.gap())) {
-                        await SendAckAsync(linea.Trim());
+                        await ProcessResponseAsync(linea.Trim());
                     }
                     break;
 
@@ -74,7 +74,7 @@ namespace Bluetooth {
                             await SendWithTimeoutAsync(StringTable.gmt(), 0);
                         }
                     } else if (linea.Contains(StringTable.gap())) {
-                        await SendLineAsync2(linea.Trim());
+                        await ProcessResponseAsync(linea.Trim());
                     }
                     break;
 
@@ -246,7 +246,7 @@ namespace Bluetooth {
             }
         }
 
-        private async Task<bool> SendWithTimeoutAsync(string comando, int timeoutMs) {
+        public async Task<bool> SendWithTimeoutAsync(string comando, int timeoutMs) {
             // The command is completed by whoever drains pendingCommands; this method only waits
             // for that result.
             var respuesta = new TaskCompletionSource<bool>();
@@ -256,17 +256,17 @@ namespace Bluetooth {
                 EnqueueTime = DateTime.Now
             };
 
-            await commandQueueLock.WaitAsync();
+            await queueLock.WaitAsync();
             try {
                 pendingCommands.Enqueue(item);
-                // The first enqueue starts the status poller once. The flag is checked under the
+                // The first enqueue starts the queue consumer once. The flag is checked under the
                 // lock so two senders cannot both start it.
                 if (!validated) {
                     validated = true;
-                    _ = PollStatusAsync();
+                    _ = ProcesarColaAsync();
                 }
             } finally {
-                commandQueueLock.Release();
+                queueLock.Release();
             }
 
             Task espera = Task.Delay(timeoutMs);

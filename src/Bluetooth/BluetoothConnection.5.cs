@@ -45,7 +45,7 @@ namespace Bluetooth
 			});
 		}
 
-		public async Task<List<string>> GetCharacteristicsInfoAsync()
+		public async Task<List<string>> ReadAllMessagesAsync()
 		{
 			List<string> results = new List<string>();
 			if (deviceService == null)
@@ -87,12 +87,12 @@ namespace Bluetooth
 			{
 				await Task.Delay(delayMs);
 			}
-			return await WaitForResponseAsync(command, 10000);
+			return await SendWithTimeoutAsync(command, 10000);
 		}
 
-		private async Task<bool> SendWithRetryAsync(string command, int retryDelayMs)
+		public async Task<bool> SendWithRetryAsync(string command, int retryDelayMs)
 		{
-			if (!await WaitForResponseAsync(command, 10000))
+			if (!await SendWithTimeoutAsync(command, 10000))
 			{
 				// Handlers receive the global state current at the time of failure, not the
 				// command text.
@@ -171,7 +171,7 @@ namespace Bluetooth
 			}
 		}
 
-		private async Task<bool> SendAndRetryAsync(int index, List<string> items, int timeout, int delayMs)
+		public async Task<bool> SendAndRetryAsync(int index, List<string> items, int timeout, int delayMs)
 		{
 			if (characteristic == null || !IsConnected)
 			{
@@ -223,7 +223,7 @@ namespace Bluetooth
 			{
 				string command = prefix + current;
 				// The reply result is ignored, so one failed item does not stop the rest.
-				await WaitForResponseAsync(command, 10000);
+				await SendWithTimeoutAsync(command, 10000);
 				if (timeout > 0)
 				{
 					await Task.Delay(timeout);

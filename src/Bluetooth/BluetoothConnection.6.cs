@@ -12,7 +12,7 @@ namespace Bluetooth;
 
 public partial class BluetoothConnection : IDisposable
 {
-    async Task ScanForDevicesAsync()
+    public async Task ScanForDevicesAsync()
     {
         // Works on a copy of pendingPositions; only the first slot is sent per call, and it is
         // removed from the copy, not from pendingPositions.
@@ -31,7 +31,7 @@ public partial class BluetoothConnection : IDisposable
         catch { }
     }
 
-    public async Task WatchAdvertisementsAsync(CancellationToken ct)
+    public async Task StartScanAsync(CancellationToken ct)
     {
         try
         {
@@ -39,25 +39,18 @@ public partial class BluetoothConnection : IDisposable
             searchStateChanged?.Invoke(true);
             foundDevices.Clear(); observedDevices.Clear();
 
-            var segundoCheck = new HashSet<string>();
+            // Each advertisement goes through AdvertisementScanHandler, which keeps track units
+            // once per address and lists them with their saved name.
+            var escaneo = new AdvertisementScanHandler { Owner = this, SeenAddresses = new HashSet<string>() };
             advertisementWatcher = new BluetoothLEAdvertisementWatcher { ScanningMode = BluetoothLEScanningMode.Active };
-            advertisementWatcher.Received += (s, args) =>
-            {
-                string? name = args.Advertisement.LocalName;
-                if (string.IsNullOrEmpty(name) || !name.StartsWith(StringTable.fef()) ||
-                    foundDevices.ContainsKey(args.BluetoothAddress)) return;
-                // A name must be seen in two advertisements before its address is recorded; the
-                // first sighting only marks it in segundoCheck, so one-off advertisements never
-                // reach foundDevices.
-                if (!segundoCheck.Contains(name)) { segundoCheck.Add(name); return; }
-                foundDevices.TryAdd(args.BluetoothAddress, name);
-                observedDevices.TryAdd(name, args.BluetoothAddress);
-            };
+            advertisementWatcher.Received += escaneo.OnAdvertisementReceived;
             advertisementWatcher.Start();
 
-            // The watcher runs until the token is cancelled; the registration completes the wait
-            // instead of throwing, so the watcher is stopped on the normal path.
-            try { var tcs = new TaskCompletionSource<bool>(); ct.Register(() => tcs.TrySetResult(true)); await tcs.Task; advertisementWatcher.Stop(); }
+            // The watcher runs until the token is cancelled or StopScan is called; the
+            // registration completes the wait instead of throwing, so the watcher is stopped on
+            // the normal path.
+            scanCancellation = CancellationTokenSource.CreateLinkedTokenSource(ct);
+            try { var tcs = new TaskCompletionSource<bool>(); scanCancellation.Token.Register(() => tcs.TrySetResult(true)); await tcs.Task; advertisementWatcher.Stop(); }
             catch (OperationCanceledException) { advertisementWatcher.Stop(); }
         }
         catch (Exception ex) when (ex is not OperationCanceledException) { /* Ignora excepciones críticas de Bluetooth */ }
@@ -96,7 +89,7 @@ public partial class BluetoothConnection : IDisposable
             DatosDispositivoRecibidos += handler;
             // The handler is subscribed before the request is sent so a reply arriving immediately
             // is not lost. Only lines starting with the expected prefix complete the wait.
-            await WaitForResponseAsync(StringTable.gpc(), 10000);
+            await SendWithTimeoutAsync(StringTable.gpc(), 10000);
             var timeoutTask = Task.Delay(5000);
             // The 5 s wait starts only after the send returns, so the total wait can reach about
             // 15 s. On success the handler stays subscribed.
@@ -128,7 +121,7 @@ public partial class BluetoothConnection : IDisposable
             // as the version.
             handler = s => { tcs.TrySetResult(s); };
             DatosDispositivoRecibidos += handler;
-            await WaitForResponseAsync(StringTable.gpf(), 10000);
+            await SendWithTimeoutAsync(StringTable.gpf(), 10000);
             var timeoutTask = Task.Delay(5000);
             if (await Task.WhenAny(tcs.Task, timeoutTask) == timeoutTask) { DatosDispositivoRecibidos -= handler; throw new TimeoutException(StringTable.gps()); }
             return await tcs.Task;

@@ -124,7 +124,7 @@ namespace Bluetooth
                 // number.
                 if (this.retryCount < 5)
                 {
-                    var miliSec = this.ComputeRetryDelay(this.retryCount + 1);
+                    var miliSec = this.ComputeRetryDelay(++this.retryCount);
                     this.pollTimer.Interval = TimeSpan.FromMilliseconds(miliSec);
                     this.pollTimer.Start();
                     return;
@@ -148,7 +148,7 @@ namespace Bluetooth
             {
                 // Sends commands strictly one after another in arrival order; the loop ends when
                 // the token is cancelled or the channel is completed.
-                await foreach (var stringReceived in this.outgoingChannel.Reader.ReadAllAsync(token))
+                await foreach (var stringReceived in this.sendChannel.Reader.ReadAllAsync(token))
                     await this.SendCommandAsync(stringReceived);
 
             }
@@ -211,7 +211,7 @@ namespace Bluetooth
 
                     try
                     {
-                        var result = await this.ProcessStatusAsync(comandoGalveTec.Comando);
+                        var result = await this.SendCommandAsync(comandoGalveTec.Comando);
 
                        
                         comandoGalveTec.Completion.TrySetResult(result);
@@ -277,7 +277,7 @@ namespace Bluetooth
 
                 try
                 {
-                    var result = await this.ProcessStatusAsync(comandoGalveTec.Comando);
+                    var result = await this.SendCommandAsync(comandoGalveTec.Comando);
 
                     comandoGalveTec.Completion.TrySetResult(result);
                     this.lastActivity = DateTime.Now;

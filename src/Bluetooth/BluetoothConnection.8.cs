@@ -31,7 +31,7 @@ namespace Bluetooth
         /// Resets cars concurrently. The dictionary key is the device id and the value is (index,
         /// count, flag). A null or empty map counts as success.
         /// </summary>
-        private async Task<bool> ResetCarsAsync(Dictionary<int, (int, int, bool)> pairs)
+        public async Task<bool> ResetCarsAsync(Dictionary<int, (int, int, bool)> pairs)
         {
             if (pairs == null || pairs.Count == 0)
             {
@@ -77,7 +77,7 @@ namespace Bluetooth
                 {
                     // Items go out one at a time. Each one waits up to 10000 ms for a response and
                     // then pauses delayMs before the next.
-                    await WaitForResponseAsync(prefix + item, 10000);
+                    await SendWithTimeoutAsync(prefix + item, 10000);
                     await Task.Delay(delayMs);
                 }
 

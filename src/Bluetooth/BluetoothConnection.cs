@@ -122,7 +122,7 @@ namespace Bluetooth
         private int pendingCount = 2;
         private CancellationTokenSource? delayCancellation = null;
         private bool delaying = false;
-        private int delayMs = 3;
+        private int delayMs = 0;
 
         /// <summary>
         /// The private setter means only this class can change the calibration flag. Subscribers

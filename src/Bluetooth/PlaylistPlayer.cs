@@ -101,7 +101,8 @@ namespace Bluetooth
         public PlaylistPlayer()
         {
             _player = new MediaPlayer();
-            _configPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GalveTec", "playlist_config.json");
+            // The playlist saved by PlayListWindow.
+            _configPath = GalveTec.Common.VarGlobal.PlaylistPath;
             _timer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(1.0)

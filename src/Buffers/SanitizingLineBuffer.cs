@@ -40,9 +40,9 @@ namespace Buffers
             // end + 2 keeps the two-character terminator in the message.
             message = content.Substring(0, end + 2);
             EscapeControlChars(message);
-            // The whole buffer is cleared, so anything received after this message's terminator is
-            // lost.
-            buffer.Clear();
+            // Only the message is removed, so anything received after its terminator stays for the
+            // next call.
+            buffer.Remove(0, end + 2);
             return true;
         }
 

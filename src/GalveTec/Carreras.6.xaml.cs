@@ -233,8 +233,8 @@ namespace GalveTec
 
         private void UpdateTransportButtons()
         {
-            // The images are looked up in each button's template by name; a null result skips that
-            // image and the enabled states still change.
+            // The images are the buttons' content; a missing one is skipped and the enabled states
+            // still change.
             var img1 = firstActionButton.Content as Image;
             var img2 = secondActionButton.Content as Image;
 

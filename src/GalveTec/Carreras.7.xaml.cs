@@ -58,7 +58,7 @@ namespace GalveTec
                     }
                     // The garage ranking is refreshed once per tick, after every car has been
                     // processed.
-                    ActualizarRankingGarage();
+                    RefreshRacersList();
                 }
 
                 // Actualiza la variable de cuenta atrás visual.

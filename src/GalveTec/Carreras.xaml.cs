@@ -174,6 +174,7 @@ namespace GalveTec
                 this.LoadVolumeKnob();
                 this.HookWindowMessages();
                 this.LoadFxPlayer();
+                this.UpdateTransportButtons();
                 this.raceViewModel.EstablecerPista(VarGlobal.PistaNombre);
                 SemaphoreManager semaphoreManager = SemaphoreManager.Instance;
                 this.SubscribeSemaforoEvents(semaphoreManager);
@@ -589,6 +590,14 @@ namespace GalveTec
             }
         }
 
+        /// <summary>
+        /// A voice whose name holds either marker text; FindVoiceMatch and PickDefaultVoice prefer it.
+        /// </summary>
+        private bool IsMarkedVoice(string voice)
+        {
+            return voice.Contains(StringTable.CachedString22()) || voice.Contains(StringTable.CachedString23());
+        }
+
         private void PickDefaultVoice(VoiceSynth synth)
         {
             try
@@ -863,5 +872,238 @@ namespace GalveTec
             {
             }
         }
+
+        private void InitializeFlags()
+        {
+            currentFlag = FlagStatus.Nada;
+            lastFlag = FlagStatus.Nada;
+        }
+
+        private void InitializeStatistics()
+        {
+            // A race's statistics start at lights out (StartRaceStatistics).
+            raceStatistics = null;
+            lastTrackName = null;
+        }
+
+        private void OnWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            // The mixer knobs are kept for the next session.
+            SavePlaylistConfig();
+            SaveVoiceVolume();
+        }
+
+        private void OnWindowClosed(object sender, EventArgs e)
+        {
+            // The link, the start lights and the display events outlive this window, so every
+            // handler added at start is removed here.
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= new EventHandler(this.OnScreenChanged);
+            UnsubscribeSemaforoEvents(SemaphoreManager.Instance);
+            if (telemetryHub != null)
+            {
+                telemetryHub.NotificacionPistaApagado -= RunStartSequence;
+                telemetryHub.NotificacionPistaPresento -= RefreshCarSensorByPosition;
+                telemetryHub.NotificacionPistaVUEL -= OnCarSensorReceived;
+                telemetryHub.NotificacionGASO_OK -= OnLapSignal;
+                telemetryHub.NotificacionREDU_OK -= OnSectorSignal;
+                telemetryHub.NotificacionFRENO_OK -= OnRaceSignal;
+                telemetryHub.NotificacionSTOP_OK -= InvokeOnUiThread;
+                telemetryHub.ProgresoCola -= OnProgressChanged;
+            }
+            hwndSource?.RemoveHook(HandleWindowMessage);
+            StopAllFlashing();
+            musicPlayer?.Dispose();
+        }
+
+        /// <summary>
+        /// Gives every row of the standings an equal share of the list's height.
+        /// </summary>
+        private void ResizeRowsToWindow()
+        {
+            if (positions.Count == 0 || positionsList.ActualHeight <= 0)
+            {
+                return;
+            }
+            double alto = positionsList.ActualHeight / positions.Count;
+            for (int i = 0; i < positions.Count; i++)
+            {
+                if (positionsList.ItemContainerGenerator.ContainerFromIndex(i) is FrameworkElement fila)
+                {
+                    fila.Height = alto;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A car switched off on the track: its row follows the current mode (ModeStatusContext).
+        /// </summary>
+        private void RunStartSequence(int carId)
+        {
+            ModeStatusContext contexto = new ModeStatusContext { Race = this, CarId = carId };
+            Dispatcher.Invoke(new Action(contexto.ApplyModeStatus));
+        }
+
+        private void SetInputsEnabled(bool habilitar)
+        {
+            lapsTextBox.IsEnabled = habilitar;
+            hoursTextBox.IsEnabled = habilitar;
+            minutesTextBox.IsEnabled = habilitar;
+            secondsTextBox.IsEnabled = habilitar;
+            millisTextBox.IsEnabled = habilitar;
+        }
+
+        #region Música y cronómetro
+
+        private void OnPlaybackStarted(object sender, EventArgs e)
+        {
+            UpdateTransportButtons();
+        }
+
+        private void OnPlaybackStopped(object sender, EventArgs e)
+        {
+            UpdateTransportButtons();
+        }
+
+        private void OnPlaybackPaused(object sender, EventArgs e)
+        {
+            UpdateTransportButtons();
+        }
+
+        private void OnPlaybackResumed(object sender, EventArgs e)
+        {
+            UpdateTransportButtons();
+        }
+
+        private void OnTrackChanged(object sender, string pista)
+        {
+            UpdateTransportButtons();
+        }
+
+        // The board's chronometer is a mirror: it follows the direction and state of this one.
+        private void OnCountDirectionChanged(object sender, GalveTec.Domain.ToggleState direccion)
+        {
+            if (podiumWindow != null)
+            {
+                podiumWindow.TableroPosicionesControl.DireccionConteo = direccion;
+            }
+        }
+
+        private void OnChronometerTimeChanged(object sender, TimeSpan tiempo)
+        {
+            SegundoContTimer(tiempo);
+            if (podiumWindow != null && podiumWindow.IsVisible)
+            {
+                podiumWindow.ActualizarTiempoMostrado(tiempo);
+            }
+        }
+
+        private void OnChronometerStopped(object sender, EventArgs e)
+        {
+            podiumWindow?.TableroPosicionesControl.Stop();
+        }
+
+        private void OnChronometerEnded(object sender, EventArgs e)
+        {
+            podiumWindow?.TableroPosicionesControl.Stop();
+            CheckCountdownState();
+        }
+
+        private void OnChronometerReset(object sender, EventArgs e)
+        {
+            podiumWindow?.TableroPosicionesControl.Reset();
+        }
+
+        #endregion
+
+        #region Parpadeo de clasificación
+
+        private void StopSlotFlashing(int posMem)
+        {
+            if (flashTimers.TryGetValue(posMem, out DispatcherTimer timer))
+            {
+                timer.Stop();
+                flashTimers.Remove(posMem);
+            }
+            positions.FirstOrDefault(p => p.PosMem == posMem)?.DetenerFlasheoClasificacion();
+        }
+
+        private void StopAllFlashing()
+        {
+            foreach (int posMem in flashTimers.Keys.Union(positions.Select(p => p.PosMem)).ToList())
+            {
+                StopSlotFlashing(posMem);
+            }
+        }
+
+        #endregion
+
+        #region Estadísticas de la carrera
+
+        /// <summary>
+        /// Starts the statistics of a race at lights out. The lap type follows the configured
+        /// limits: laps only, time only, both, or neither (GetTotalLaps reads it back).
+        /// </summary>
+        private void StartRaceStatistics()
+        {
+            int vueltas = ParseLapCount(lapsTextBox);
+            bool hayTiempo = BuildRaceTimeText() != StringTable.CachedString33();
+            string tipoVueltas = hayTiempo
+                ? (vueltas > 0 ? StringTable.CachedString61() : StringTable.CachedString60())
+                : (vueltas > 0 ? StringTable.CachedString59() : StringTable.CachedString39());
+            raceStatistics = new EstadisticasCarrera
+            {
+                Carrera = new TbCarrera
+                {
+                    ID = Guid.NewGuid().ToString(),
+                    Fecha = DateTime.Now,
+                    NombrePista = VarGlobal.PistaNombre,
+                    TiempoLimite = chronometer.HasTimeLimit() ? chronometer.TiempoLimite : (TimeSpan?)null,
+                    VueltasTotales = vueltas > 0 ? vueltas : (int?)null,
+                    TipoVueltas = tipoVueltas,
+                    HoraInicio = DateTime.Now
+                }
+            };
+            lastTrackName = raceStatistics.Carrera.ID;
+        }
+
+        /// <summary>
+        /// Adds a lap of the car to the race statistics; the car's total time is the sum of its
+        /// recorded laps.
+        /// </summary>
+        private void RecordLap(PosicionPistaModel racer, double tiempoVuelta, double velocidadKmh, int numeroVuelta)
+        {
+            if (raceStatistics == null)
+            {
+                return;
+            }
+            Coche coche = GetCar(racer.PosMem);
+            raceStatistics.Vueltas.Add(new TbVuelta
+            {
+                ID = Guid.NewGuid().ToString(),
+                CarreraID = lastTrackName,
+                PosicionEnLista = racer.Posicion,
+                PilotoID = coche?.PilotoID ?? 0,
+                CocheID = racer.PosMem,
+                EscuderiaID = coche?.EscuderiaID ?? 0,
+                NumeroVuelta = numeroVuelta,
+                Tiempo = tiempoVuelta,
+                VelocidadKmh = velocidadKmh,
+                FlagStatus = racer.StatusRacer.ToString(),
+                Timestamp = DateTime.Now,
+                EsVueltaValida = tiempoVuelta > 0
+            });
+            racer.TiempoTotal = raceStatistics.Vueltas.Where(v => v.CocheID == racer.PosMem).Sum(v => v.Tiempo);
+        }
+
+        private void UpdateLastLapFlag(int cocheId, FlagStatus estado)
+        {
+            TbVuelta ultima = raceStatistics?.Vueltas.LastOrDefault(v => v.CocheID == cocheId);
+            if (ultima != null)
+            {
+                ultima.FlagStatus = estado.ToString();
+            }
+        }
+
+        #endregion
     }
 }

@@ -72,7 +72,7 @@ namespace GalveTec
             {
                 // The slot list is read once before capture starts, so the counts logged after the
                 // capture still describe this snapshot, not anything cuj adds or removes.
-                var datosRecopilados = bluetoothLink.cuh();
+                var datosRecopilados = bluetoothLink.GetPendingPositions();
 
                 LogEntry(StringTable.gkl());
                 LogEntry($"{StringTable.gkm()}{datosRecopilados.Count}{StringTable.gkn()}");
@@ -89,7 +89,7 @@ namespace GalveTec
                 LogEntry(StringTable.gkv());
 
                 // Ejecutar la captura
-                await bluetoothLink.cuj();
+                await bluetoothLink.ScanForDevicesAsync();
 
                 LogEntry($"{StringTable.gkw()}{datosRecopilados.Count}{StringTable.gkx()}");
             }
@@ -109,7 +109,7 @@ namespace GalveTec
                 LogEntry(StringTable.gla());
                 LogEntry(StringTable.glb());
                 PopupManager.UpdatePopup(this, StringTable.glc(), null, 90, null, null, null, null, null, true, true, null, StringTable.ggk(), true);
-                bluetoothLink.cuk();
+                bluetoothLink.ClearPendingPositions();
             }
             catch (Exception ex)
             {

@@ -68,7 +68,7 @@ namespace GalveTec
                 if (bluetoothLink?.IsConnected ?? false)
                 {
                     // The entry is logged only after the send completes without throwing.
-                    await bluetoothLink.ctk(text, number);
+                    await bluetoothLink.SendWithTimeoutAsync(text, number);
                     LogEntry(string.Concat(StringTable.gmh(), text));
                 }
                 else

@@ -27,6 +27,8 @@ namespace GalveTec.Common
         RetiradoOff,
         MandoOff,
         Retirado,
-        Descalificado
+        Descalificado,
+        Off,
+        Finished
     }
 }

@@ -265,6 +265,24 @@ namespace GalveTec.Models
             VueltasBackground = Brushes.Black; // Resetear fondo al detener
         }
 
+        private int _contadorFlasheo;
+
+        /// <summary>
+        /// One step of the lap-counter flashing: the background alternates green and black. After
+        /// six steps, or once the flashing was stopped elsewhere, it ends and true is returned.
+        /// </summary>
+        public bool IncrementarFlasheoClasificacion()
+        {
+            if (EstaEnClasificacion && _contadorFlasheo < 6)
+            {
+                VueltasBackground = _contadorFlasheo++ % 2 == 0 ? Brushes.Green : Brushes.Black;
+                return false;
+            }
+            _contadorFlasheo = 0;
+            DetenerFlasheoClasificacion();
+            return true;
+        }
+
         /// <summary>
         /// Fuerza la actualización visual de Background y VueltasConFlasheo sin alterar el estado EstaEnClasificacion.
         /// Usado por el Timer del RaceController para mostrar el efecto de parpadeo.
@@ -538,5 +556,15 @@ namespace GalveTec.Models
         public int ValorPotencia { get; set; } = 100;
         public int ValorFrenado { get; set; } = 100;
         public bool ValorLuces { get; set; } = true;
+
+        // Tiempo total de carrera: suma de las vueltas registradas
+        public double TiempoTotal { get; set; } = 0;
+
+        // Llegó a meta con una bandera de meta
+        public bool completoMeta => StatusRacer == FlagStatus.Meta1 || StatusRacer == FlagStatus.Meta2 || StatusRacer == FlagStatus.Meta3 || StatusRacer == FlagStatus.Meta;
+
+        // Encendido (sin estado Off) y no retirado ni descalificado: entra en la clasificación final
+        public bool Activo => !FlagStatusHelper.EsEstadoOff(StatusRacer);
+        public bool Habilitado => StatusRacer != FlagStatus.Retirado && StatusRacer != FlagStatus.JumpStart && StatusRacer != FlagStatus.Descalificado;
     }
 }

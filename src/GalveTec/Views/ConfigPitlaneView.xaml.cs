@@ -42,9 +42,6 @@ namespace GalveTec.Views
 
             // Inicializar valores
             CargarConfiguracion();
-            // SpeedSlider already has SliderVelocidad_ValueChanged attached in XAML, so this adds
-            // a second handler and each speed change runs it twice.
-            ConfigurarEventos();
         }
 
         /// <summary>

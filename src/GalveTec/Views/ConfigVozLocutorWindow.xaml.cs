@@ -36,11 +36,8 @@ namespace GalveTec.Views
         public ConfigVozLocutorWindow()
         {
             currentConfig = new VoiceConfig();
-            // Resolves to LocalApplicationData\GalveTec\SurRaceTimer\voice_v3.json for the current
-            // user.
-            configPath = System.IO.Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "GalveTec", "SurRaceTimer", "voice_v3.json");
+            // The same file the race window reads and re-applies after OK.
+            configPath = GalveTec.Common.VarGlobal.VoiceConfigPath;
             
             InitializeComponent();
             

@@ -25,10 +25,8 @@ namespace GalveTec.Views
         /// </summary>
         public List<PlaylistItem> Playlist => _playlist.ToList();
 
-        private readonly string _appDataPath = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-            "LyricsOverlay",
-            "playlist.json");
+        // The same file the player plays and the race window keeps its volumes in.
+        private readonly string _appDataPath = GalveTec.Common.VarGlobal.PlaylistPath;
 
         private ObservableCollection<PlaylistItem> _playlist = new ObservableCollection<PlaylistItem>();
 
