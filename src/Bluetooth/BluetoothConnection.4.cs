@@ -63,18 +63,19 @@ namespace Bluetooth {
                     if (IsKnownMessage(linea)) break;
                     if (MatchLapMarker(linea.Trim())) {
                         // Each lap marker in step 1 consumes one pending slot in order. When the
-                        // list is empty, finishHandler runs and the final command is sent with a
-                        // zero timeout, so the call does not wait for a reply.
+                        // list is empty, finishHandler runs and the listing is asked again with a
+                        // zero timeout, so the call does not wait for a reply; step 2 reads it.
                         if (pendingSlots.Count > 0) {
                             int slot = pendingSlots[0];
                             pendingSlots.RemoveAt(0);
                             await SendWithTimeoutAsync(StringTable.CachedString169() + slot.ToString(StringTable.fva()) + StringTable.gao() + slot.ToString(), 1000);
                         } else {
                             finishHandler?.Invoke();
+                            EstadoGlobal.EstadoActual = EstadoAT.PARE_Paso2;
                             await SendWithTimeoutAsync(StringTable.gmt(), 0);
                         }
                     } else if (linea.Contains(StringTable.gap())) {
-                        await ProcessResponseAsync(linea.Trim());
+                        await SendDataAsync(linea.Trim());
                     }
                     break;
 
@@ -89,7 +90,7 @@ namespace Bluetooth {
                     break;
 
                 case EstadoAT.EMPA_SI:
-                    if (!IsKnownMessage(linea)) await HandlePairingReplyAsync(linea);
+                    if (!IsKnownMessage(linea)) await HandleReplyAsync(linea);
                     break;
 
                 case EstadoAT.EMPA_Reset:

@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
-using System.Windows.Media;
 using System.Windows.Threading;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
@@ -103,7 +102,6 @@ namespace Bluetooth
             switch (estado)
             {
                 case EstadoAT.PARE:
-                case EstadoAT.PARE_Paso1:
                 case EstadoAT.PARE_Paso2:
                     // El listado PARE llega en varias líneas y termina con la línea de OK
                     currentState = new SanitizingLineBuffer();
@@ -169,7 +167,8 @@ namespace Bluetooth
             catch (Exception) { }
         }
 
-        // InicialConexion: la pista responde mientras arranca la conexión
+        // Línea suelta de la pista (al arrancar la conexión o un OK durante el paso 1 del PARE):
+        // se muestra como estado de la conexión
         private Task SendDataAsync(string linea)
         {
             initialConnectionPending = false;

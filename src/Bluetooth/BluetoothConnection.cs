@@ -21,10 +21,10 @@ namespace Bluetooth
         private StatusMessageEventArgs lastConnectionState;
 
         /// <summary>
-        /// Assigned after construction. The null-forgiving initialiser only silences the nullable
-        /// warning, so using it before assignment throws.
+        /// Assigned by the constructor that takes the window. It has no initialiser, so the part
+        /// of the constructor that does not need the window never loads a window type.
         /// </summary>
-        private MainWindow mainWindow = null!;
+        private MainWindow mainWindow;
 
         private TrackDataStore calibrationRunner = null!;
         private DataFileStore commandSender = null!;
