@@ -627,9 +627,10 @@ namespace GalveTec
         {
             try
             {
-                // Max throws on an empty sequence if this car has no laps yet; the catch then
-                // drops the record without adding it.
-                int ultimaVuelta = raceStatistics.Vueltas.Where(v => v.CocheID == cocheId).Max(v => v.NumeroVuelta);
+                // A car with no laps yet starts from lap 0, and its driver and team come from the
+                // car itself.
+                int ultimaVuelta = raceStatistics.Vueltas.Where(v => v.CocheID == cocheId).Select(v => v.NumeroVuelta).DefaultIfEmpty(0).Max();
+                Coche coche = GetCar(cocheId);
                 
                 // The added lap has zero time and speed and is marked invalid, so it only raises
                 // the lap count.
@@ -637,9 +638,10 @@ namespace GalveTec
                 {
                     ID = Guid.NewGuid().ToString(),
                     CarreraID = lastTrackName,
-                    PilotoID = raceStatistics.Vueltas.First(v => v.CocheID == cocheId).PilotoID,
+                    PosicionEnLista = posicion,
+                    PilotoID = coche?.PilotoID ?? 0,
                     CocheID = cocheId,
-                    EscuderiaID = raceStatistics.Vueltas.First(v => v.CocheID == cocheId).EscuderiaID,
+                    EscuderiaID = coche?.EscuderiaID ?? 0,
                     NumeroVuelta = ultimaVuelta + 1,
                     Tiempo = 0,
                     VelocidadKmh = 0,
@@ -746,15 +748,16 @@ namespace GalveTec
                     p.StatusRacer == Common.FlagStatus.Meta2 || 
                     p.StatusRacer == Common.FlagStatus.Meta3 ||
                     p.StatusRacer == Common.FlagStatus.Meta);
-                // Counts every car with a final outcome, including retired and disqualified ones,
-                // not the whole grid.
+                // Counts every car that can still finish or has finished: the ones home and the
+                // ones still racing or in the pit lane; retired, disqualified and switched-off cars
+                // are out.
                 int totalPilotos = positions.Count(p => 
                     p.StatusRacer == Common.FlagStatus.Meta1 || 
                     p.StatusRacer == Common.FlagStatus.Meta2 || 
                     p.StatusRacer == Common.FlagStatus.Meta3 ||
                     p.StatusRacer == Common.FlagStatus.Meta ||
-                    p.StatusRacer == Common.FlagStatus.Retirado ||
-                    p.StatusRacer == Common.FlagStatus.Descalificado);
+                    p.StatusRacer == Common.FlagStatus.Racing ||
+                    p.StatusRacer == Common.FlagStatus.PitLane);
 
                 // The awards window opens once the first three (or fewer, if fewer are counted)
                 // have finished and more counted cars remain.
@@ -861,8 +864,8 @@ namespace GalveTec
 
                 EstadoGlobal.EstadoSemaforo = Common.SemaforoStatus.Off;
                 isRaceActive = false;
-                // raceState is set to finished just above, so the cancelled check before saving
-                // never skips the save here.
+                // A race that reaches its end is finished; only a stop before the lights go out
+                // cancels one (StopRace), and a cancelled race never gets here (isRaceActive).
                 raceState = LinkStatus.CarreraFinalizada;
 
                 // If results exist or the awards window has already opened, standings are only
@@ -906,9 +909,11 @@ namespace GalveTec
                 SemaphoreManager semaforo = SemaphoreManager.Instance;
                 semaforo.ResetTimer();
                 semaforo.HideSemaphore();
+                // A stop before the lights go out cancels the start: the race has no result, so
+                // there is no podium and nothing is saved.
+                raceState = EstadoGlobal.EstadoSemaforo == Common.SemaforoStatus.Verde ? LinkStatus.CarreraFinalizada : LinkStatus.CarreraCancelada;
                 EstadoGlobal.EstadoSemaforo = Common.SemaforoStatus.Off;
                 isRaceActive = false;
-                raceState = LinkStatus.CarreraFinalizada;
 
                 if (chronometer != null)
                 {
@@ -920,7 +925,7 @@ namespace GalveTec
                 ApplyRaceFinishStatuses();
                 hasResults = false;
 
-                if (EstadoGlobal.EstadoActual == Common.EstadoAT.ModoCarreraCompetencia)
+                if (EstadoGlobal.EstadoActual == Common.EstadoAT.ModoCarreraCompetencia && raceState != LinkStatus.CarreraCancelada)
                 {
                     RebuildStandings();
                     // After the awards window, only the flag is reset; without it, the remaining

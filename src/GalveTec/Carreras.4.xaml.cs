@@ -96,11 +96,11 @@ namespace GalveTec
                         || p.StatusRacer == FlagStatus.Meta)
                     .OrderBy(p => p.Posicion)
                     .ToList();
-                // ReportStep is the number of announced racers, and RemainingSeconds is the number
-                // of racers without a finish flag. With 6 racers and 4 finished, these are 4 and
-                // 2.
+                // ReportStep is the number of announced racers, and RemainingSeconds the time left
+                // on the race clock: what a countdown shows, or the limit less the time run.
                 anuncio.ReportStep = anuncio.Cars.Count;
-                anuncio.RemainingSeconds = positions.Count - anuncio.ReportStep;
+                TimeSpan restante = chronometer.DireccionConteo == ToggleState.Descendente ? chronometer.TiempoActual : chronometer.TiempoLimite - chronometer.TiempoActual;
+                anuncio.RemainingSeconds = chronometer.HasTimeLimit() && restante > TimeSpan.Zero ? (int)restante.TotalSeconds : 0;
 
                 // Invoke returns the Task from AnnounceResultsAsync without awaiting it, so the
                 // announcement goes on after this method returns.
@@ -156,14 +156,15 @@ namespace GalveTec
         {
             try
             {
-                // Finish conditions are only evaluated under a green light and an Active race.
-                // ResetRace sets the light to Off, which stops further evaluation.
+                // Finish conditions are only evaluated under a green light while the race is on
+                // (Salida, from lights out). ResetRace sets the light to Off, which stops further
+                // evaluation.
                 if (EstadoGlobal.EstadoSemaforo != SemaforoStatus.Verde)
                 {
                     return;
                 }
 
-                if (raceState != LinkStatus.Active)
+                if (raceState != LinkStatus.Salida)
                 {
                     return;
                 }
@@ -390,9 +391,14 @@ namespace GalveTec
                 {
                     // If some racers are still running, the awards window opens. If every racer on
                     // track has arrived, the race completes.
+                    // The awards window opens once per race (finishWarningShown), although the
+                    // latched time condition brings every later pass back here.
                     if (llegados.Count < enPista.Count)
                     {
-                        OpenAwardsWindow();
+                        if (!finishWarningShown)
+                        {
+                            OpenAwardsWindow();
+                        }
                         finishWarningShown = true;
                     }
                     else
@@ -449,10 +455,9 @@ namespace GalveTec
                 {
                     try
                     {
-                        // The board flag is read once, so both award windows receive the same
-                        // value.
-                        bool tableroVisible = isBoardVisible;
-                        new PremiacionWindow(positions, tableroVisible) { Owner = this }.Show();
+                        // The board monitor gets its own copy below, so neither window fans out to
+                        // the other monitors (modoDemo).
+                        new PremiacionWindow(positions) { Owner = this }.Show();
 
                         if (podiumWindow != null && podiumWindow.IsVisible)
                         {
@@ -460,7 +465,7 @@ namespace GalveTec
                             {
                                 // The window on the board monitor gets its own collection copy of
                                 // the same racer objects.
-                                new PremiacionWindow(new ObservableCollection<PosicionPistaModel>(positions), tableroVisible) { Owner = podiumWindow }.Show();
+                                new PremiacionWindow(new ObservableCollection<PosicionPistaModel>(positions)) { Owner = podiumWindow }.Show();
                             }
                             catch (Exception) { }
                         }
@@ -508,10 +513,10 @@ namespace GalveTec
 
                 foreach (PosicionPistaModel piloto in positions)
                 {
-                    // A racer gets the finish flag only when not blocked, when at or past the lap
-                    // target, and when neither racing nor in the pit lane.
+                    // A racer still racing or in the pit lane at the end gets the finish flag when
+                    // not blocked and at or past the lap target; finishers keep their own flag.
                     if (!IsFlagBlocking(piloto.StatusRacer) && piloto.Vueltas >= cantVueltas
-                        && piloto.StatusRacer != FlagStatus.Racing && piloto.StatusRacer != FlagStatus.PitLane)
+                        && (piloto.StatusRacer == FlagStatus.Racing || piloto.StatusRacer == FlagStatus.PitLane))
                     {
                         ApplyFlagStatus(piloto, FlagStatus.Meta);
                     }
@@ -527,14 +532,13 @@ namespace GalveTec
                 {
                     try
                     {
-                        bool tableroVisible = isBoardVisible;
-                        new PremiacionWindow(positions, tableroVisible) { Owner = this }.Show();
+                        new PremiacionWindow(positions) { Owner = this }.Show();
 
                         if (podiumWindow != null && podiumWindow.IsVisible)
                         {
                             try
                             {
-                                new PremiacionWindow(new ObservableCollection<PosicionPistaModel>(positions), tableroVisible) { Owner = podiumWindow }.Show();
+                                new PremiacionWindow(new ObservableCollection<PosicionPistaModel>(positions)) { Owner = podiumWindow }.Show();
                             }
                             catch (Exception) { }
                         }
@@ -565,8 +569,8 @@ namespace GalveTec
                     chronometer.Stop();
                 }
 
-                // Every racer receives a finish flag and a position in the time-based order,
-                // including racers who had not finished.
+                // The racers who had finished receive their finish flag and position in the
+                // time-based order; the others keep their own flag.
                 AssignFinishFlagsByTime();
                 SetMainButtonsEnabled(false, false, true);
                 raceViewModel.ActualizarVueltas(null, null, StringTable.CachedString96());
@@ -620,8 +624,9 @@ namespace GalveTec
             try
             {
                 // This order matches RebuildStandings, except that the racer number is not used as
-                // a tiebreak.
+                // a tiebreak. Only the racers home are ranked.
                 var ordenados = positions
+                  .Where(p => p.completoMeta)
                   .OrderByDescending(p => p.Vueltas)
                   .ThenBy(p => p.MejorTiempo)
                   .ThenBy(p => p.TiempoTotal)
@@ -675,19 +680,8 @@ namespace GalveTec
                     pos++;
                 }
 
-                // Disqualified racers receive the plain finish flag last, so they never take a
-                // podium place.
-                foreach (var p in positions)
-                {
-                    if (p.StatusRacer != FlagStatus.Meta1 && p.StatusRacer != FlagStatus.Meta2 && p.StatusRacer != FlagStatus.Meta3 && p.StatusRacer != FlagStatus.Meta)
-                    {
-                        if (p.StatusRacer == FlagStatus.RetiradoOff || p.StatusRacer == FlagStatus.Retirado || p.StatusRacer == FlagStatus.JumpStart || p.StatusRacer == FlagStatus.MandoOff)
-                        {
-                            p.StatusRacer = FlagStatus.Meta;
-                            ApplyFlagStatus(p, FlagStatus.Meta);
-                        }
-                    }
-                }
+                // Disqualified racers (retired, jump start, switched off) keep their own flag, so
+                // they never take a finish flag or a podium place.
             }
             catch (Exception)
             {

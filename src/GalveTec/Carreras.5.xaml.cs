@@ -943,7 +943,7 @@ namespace GalveTec
                             {
                                 // The task is discarded so the UI thread is not blocked while the
                                 // notice runs.
-                                _ = NotifyFuelEmptyAsync(pos);
+                                _ = NotifyFuelDepletedAsync(pos);
                             }
                         }
                     }
@@ -1009,16 +1009,23 @@ namespace GalveTec
                 if (gasolinaActiva && pos.Gasolina < 100)
                 {
                     // Each call adds one second's share of a full refill; e.g. a 20 s refill time
-                    // adds 5 % per call. The int cast drops fractions, so a refill longer than 100
-                    // s adds nothing.
+                    // adds 5 % per call. The share builds up in the refill accumulator and only
+                    // whole percents go onto the gauge, so a refill longer than 100 s still fills
+                    // (200 s adds 1 % every other second).
                     double incrementoPorSegundoGasolina = 100.0 / pitlaneConfig.TiempoCargaGasolinaSegundos;
-                    pos.Gasolina = (int)Math.Min(100, pos.Gasolina + incrementoPorSegundoGasolina);
+                    pos.AcumuladorRecargaGasolina += incrementoPorSegundoGasolina;
+                    int enteroGasolina = (int)Math.Floor(pos.AcumuladorRecargaGasolina);
+                    pos.AcumuladorRecargaGasolina -= enteroGasolina;
+                    pos.Gasolina = Math.Min(100, pos.Gasolina + enteroGasolina);
                 }
 
                 if (neumaticosActivo && pos.Neumaticos < 100)
                 {
                     double incrementoPorSegundoNeumaticos = 100.0 / pitlaneConfig.TiempoCargaNeumaticosSegundos;
-                    pos.Neumaticos = (int)Math.Min(100, pos.Neumaticos + incrementoPorSegundoNeumaticos);
+                    pos.AcumuladorRecargaNeumaticos += incrementoPorSegundoNeumaticos;
+                    int enteroNeumaticos = (int)Math.Floor(pos.AcumuladorRecargaNeumaticos);
+                    pos.AcumuladorRecargaNeumaticos -= enteroNeumaticos;
+                    pos.Neumaticos = Math.Min(100, pos.Neumaticos + enteroNeumaticos);
                 }
             }
             catch (Exception)

@@ -76,25 +76,20 @@ namespace GalveTec
 
         private void CheckCountdownState()
         {
-            // The finish check runs only while the chronometer counts in the On direction, and
-            // only once per race: raceState moves from Disconnected to Connected here and
-            // StartRaceOnUi sets it back.
+            // A countdown (the On direction) that reaches zero checks the finish at once; the
+            // check itself runs only while the race is on (Salida, set by StartRaceOnUi).
             if (chronometer.DireccionConteo == ToggleState.On)
             {
-                if (raceState == LinkStatus.Disconnected)
-                {
-                    raceState = LinkStatus.Connected;
-                    CheckFinishConditions();
-                }
+                CheckFinishConditions();
             }
             // The board is pushed on every call, whether or not the countdown branch ran.
             PushPositionsToBoard();
         }
 
         /// <summary>
-        /// Sets the lights to green and raceState to Disconnected before the clock starts, so the
-        /// first countdown check sees a fresh race. Exceptions are swallowed, so a failure part-way
-        /// leaves the steps already done in place.
+        /// Lights out: sets the lights to green and raceState to Salida (the race is on: sensor
+        /// passes count laps and the finish conditions are checked) before the clock starts.
+        /// Exceptions are swallowed, so a failure part-way leaves the steps already done in place.
         /// </summary>
         private void StartRaceOnUi()
         {
@@ -102,7 +97,7 @@ namespace GalveTec
             {
                 StartRaceStatistics();
                 EstadoGlobal.EstadoSemaforo = SemaforoStatus.Verde;
-                raceState = LinkStatus.Disconnected;
+                raceState = LinkStatus.Salida;
 
                 string duration = BuildRaceTimeText();
                 chronometer.SetTimeFromString(duration);

@@ -56,15 +56,17 @@ namespace GalveTec
                             ConsumeResources(coche, 1000d, timeSpan);
                         }
                     }
+                    // A car down to 10 % of fuel or tyres gets one pit call (the FX sound).
+                    UpdatePitWarnings();
                     // The garage ranking is refreshed once per tick, after every car has been
                     // processed.
                     RefreshRacersList();
                 }
 
                 // Actualiza la variable de cuenta atrás visual.
-                if (EstadoGlobal.EstadoSemaforo == SemaforoStatus.Rojo)
+                if (EstadoGlobal.EstadoSemaforo == SemaforoStatus.Verde)
                 {
-                    // Counting up, finish conditions are checked on every red-light tick; counting
+                    // Counting up, finish conditions are checked on every tick of the race; counting
                     // down, only once ten or fewer seconds remain.
                     if (chronometer.DireccionConteo == ToggleState.Ascendente) CheckFinishConditions(); //Ej: Cuando el semáforo cambia a Verde: timer 3:00. //Ej: Cuando el semáforo cambia a Rojo: timer 0:00.
                     else if (chronometer.DireccionConteo == ToggleState.Descendente && timeSpan.TotalSeconds <= 10) CheckFinishConditions(); //Cuando el semáforo cambia a Rojo: los últimos 10s reemplaza timer 0:00 x CuentaAtrás.
@@ -97,8 +99,8 @@ namespace GalveTec
                         isTyreWarningShown = await telemetryHub.SendAndRetryAsync(coche.PosMem, new List<string> { StringTable.RetireNotice() }, 2000, 100);
                         break;
                     case 1:
-                        // SecuenciaGasRedu limits the reduce notice to one per car.
-                        if (coche.SecuenciaGasRedu) break;
+                        // The notified flag above limits the reduce notice to one per resource;
+                        // SecuenciaGasRedu marks the car as slowed.
                         coche.SecuenciaGasRedu = true;
                         isTyreWarningShown = await telemetryHub.SendAndRetryAsync(coche.PosMem, new List<string> { StringTable.ReduceNotice() }, 2000, 100);
                         break;
@@ -124,9 +126,8 @@ namespace GalveTec
                         isTyreWarningShown = await telemetryHub.SendAndRetryAsync(coche.PosMem, new List<string> { StringTable.RetireNotice() }, 2000, 100);
                         break;
                     case 1:
-                        // Tyre wear checks and sets the same SecuenciaGasRedu flag as fuel, so
-                        // only one reduce notice is sent for either cause.
-                        if (coche.SecuenciaGasRedu) break;
+                        // Tyres send their own reduce notice, guarded by their own notified flag,
+                        // even when fuel already slowed the car.
                         coche.SecuenciaGasRedu = true;
                         isTyreWarningShown = await telemetryHub.SendAndRetryAsync(coche.PosMem, new List<string> { StringTable.ReduceNotice() }, 2000, 100);
                         break;

@@ -58,6 +58,63 @@ namespace GalveTec
             catch (Exception) { }
         }
 
+        /// <summary>
+        /// A sensor line from the track (the link's NotificacionPistaVUEL, raised off the UI thread).
+        /// </summary>
+        private void OnCarSensorReceived(object sender, DatosCocheSensor datos)
+        {
+            FilasRankingsPilotos(datos);
+        }
+
+        /// <summary>
+        /// Practice: the sample runs through FlagCheckContext on the UI thread; with no race on it
+        /// only lists a car that is not in the standings yet.
+        /// </summary>
+        private async Task ReceiveSensorDataAsync(DatosCocheSensor datos)
+        {
+            await Dispatcher.InvokeAsync(CreateFlagCheck(datos).ProcessSensorSample);
+        }
+
+        /// <summary>
+        /// Qualifying: the same sample processing as practice.
+        /// </summary>
+        private async Task ReceiveSensorStatusAsync(DatosCocheSensor datos)
+        {
+            await Dispatcher.InvokeAsync(CreateFlagCheck(datos).ProcessSensorSample);
+        }
+
+        /// <summary>
+        /// Race: jump starts, laps, pit lane and finish (ProcessSensorSample), then the configured
+        /// action for a car that passed with an empty tank or worn tyres.
+        /// </summary>
+        private async Task ReceiveSensorEventAsync(DatosCocheSensor datos)
+        {
+            FlagCheckContext contexto = CreateFlagCheck(datos);
+            await Dispatcher.InvokeAsync(() =>
+            {
+                contexto.ProcessSensorSample();
+                PosicionPistaModel coche = positions.FirstOrDefault(contexto.MatchesCarId);
+                if (coche != null && isRaceActive)
+                {
+                    CheckFuelAndTyres(coche);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A finished car's passes neither count laps nor take it into the pit lane.
+        /// </summary>
+        private FlagCheckContext CreateFlagCheck(DatosCocheSensor datos)
+        {
+            return new FlagCheckContext
+            {
+                Race = this,
+                CarId = datos.PosMem,
+                SensorData = datos,
+                ExcludedStatuses = new[] { FlagStatus.Meta1, FlagStatus.Meta2, FlagStatus.Meta3, FlagStatus.Meta }
+            };
+        }
+
         #endregion
         #region AUTO-SELECCIÓN GASOLINA Y NEUMÁTICOS
 
@@ -72,7 +129,7 @@ namespace GalveTec
                 return;
 
             // Each of these settings picks what happens when fuel runs out: 0 retires the car, 1
-            // puts it into the reduced-speed sequence once, and 2 takes no action.
+            // puts it into the reduced-speed sequence once per resource, and 2 takes no action.
             if (hf.Gasolina <= 0)
             {
                 switch (pitlaneConfig.IndiceGasolina)
@@ -84,14 +141,14 @@ namespace GalveTec
                         break;
 
                     case 1:
-                        // The shared flag makes sure the reduced-speed command is sent only once,
-                        // even when fuel and tyres both run out.
-                        if (hf.SeAcaboGasNeumaticos)
+                        // The fuel notified flag (shared with the per-second notice) sends the
+                        // reduced-speed command once for fuel; tyres have their own.
+                        if (hf.SeAcaboGasolinaNotificado)
                         {
                         }
                         else
                         {
-                            hf.SeAcaboGasNeumaticos = true;
+                            hf.SeAcaboGasolinaNotificado = true;
                             hf.SecuenciaGasRedu = true;
                             isTyreWarningShown = await telemetryHub.SendWithRetryAsync($"{StringTable.CachedString169()}{hf.PosMem.ToString(StringTable.fva())}{StringTable.gif()}", VarGlobal.intTiempoRespuestaBT);
                         }
@@ -115,12 +172,12 @@ namespace GalveTec
                         break;
 
                     case 1:
-                        if (hf.SeAcaboGasNeumaticos)
+                        if (hf.SeAcaboNeumaticosNotificado)
                         {
                         }
                         else
                         {
-                            hf.SeAcaboGasNeumaticos = true;
+                            hf.SeAcaboNeumaticosNotificado = true;
                             hf.SecuenciaGasRedu = true;
                             isTyreWarningShown = await telemetryHub.SendWithRetryAsync($"{StringTable.CachedString169()}{hf.PosMem.ToString(StringTable.fva())}{StringTable.gif()}", VarGlobal.intTiempoRespuestaBT);
                         }

@@ -1104,6 +1104,35 @@ namespace GalveTec
             }
         }
 
+        /// <summary>
+        /// Writes the race to the statistics folder (EstadisticasHelper), where the statistics
+        /// window reads it. Each car's last lap carries its final flag, which that window ranks by;
+        /// a car without laps gets a closing record. The race is saved once: its statistics are
+        /// dropped after the save, so a later end or stop of the same race writes nothing.
+        /// </summary>
+        private void SaveRaceStatistics()
+        {
+            if (raceStatistics == null)
+            {
+                return;
+            }
+            foreach (PosicionPistaModel racer in positions)
+            {
+                if (raceStatistics.Vueltas.Any(v => v.CocheID == racer.PosMem))
+                {
+                    UpdateLastLapFlag(racer.PosMem, racer.StatusRacer);
+                }
+                else
+                {
+                    AddLapRecord(racer.PosMem, racer.Posicion, racer.Vueltas);
+                }
+            }
+            raceStatistics.Carrera.HoraFin = DateTime.Now;
+            raceStatistics.Carrera.DuracionTotal = raceStatistics.Carrera.HoraFin - raceStatistics.Carrera.HoraInicio;
+            EstadisticasHelper.GuardarEstadisticas(raceStatistics);
+            raceStatistics = null;
+        }
+
         #endregion
     }
 }

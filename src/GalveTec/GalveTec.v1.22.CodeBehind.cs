@@ -132,11 +132,11 @@ namespace GalveTec
 						racer.SecuenciaGasRedu = false;
 						racer.SeAcaboGasolinaNotificado = false;
 						racer.SeAcaboNeumaticosNotificado = false;
+						// Refuel and retyre accumulators are zeroed, so the stop starts from an empty
+						// refill. The lap in is not charged here: racing cars are drained second by
+						// second up to the entry (SegundoContTimer).
 						racer.AcumuladorRecargaGasolina = 0.0;
 						racer.AcumuladorRecargaNeumaticos = 0.0;
-						// Refuel and retyre accumulators are zeroed first, so the stop starts from
-						// an empty refill.
-						Race.ConsumeForLap(racer);
 					}
 					Race.RefreshRacersList();
 				}
@@ -146,11 +146,14 @@ namespace GalveTec
 					{
 						return;
 					}
-					// Leaving the pit lane counts as a lap with zero time and speed, so a stop
-					// still adds to the lap count but never sets a best time.
+					// Leaving the pit lane closes the lap on which the car went in: it is timed from
+					// the last pass of the line, so the stop counts in the car's total time, and the
+					// next lap is timed from the exit.
+					double pitLapTime = (racer.TiempoSensorAnterior > 0.0 && SensorData.tiempoSensor > racer.TiempoSensorAnterior) ? (SensorData.tiempoSensor - racer.TiempoSensorAnterior) : 0.0;
 					racer.Vueltas++;
 					Race.lapCounts[CarId] = racer.Vueltas;
-					Race.RecordLap(racer, 0.0, 0.0, racer.Vueltas);
+					Race.RecordLap(racer, pitLapTime, (pitLapTime > 0.0) ? (VarGlobal.LongitudPistaMetros / pitLapTime * 3.6) : 0.0, racer.Vueltas);
+					racer.TiempoSensorAnterior = SensorData.tiempoSensor;
 					// The fuel and tyre reset runs only for a car that was marked on entry, so an
 					// exit sample with no matching entry only counts the lap.
 					if (Race.alertedCars.ContainsKey(CarId) && Race.alertedCars[CarId])
@@ -579,11 +582,11 @@ namespace GalveTec
 						PosicionPistaModel second = Cars[1];
 						PosicionPistaModel third = Cars[2];
 						VoiceSynth.Instance.Speak(StringTable.PodiumPrefix() + first.NombrePiloto + StringTable.AndSeparator() + second.NombrePiloto + StringTable.PodiumThirdSeparator() + third.NombrePiloto + StringTable.CachedString31());
-						// Above three, ReportStep itself is read out in the closing sentence.
+						// Above three, the finishers beyond the podium are read out as the others.
 						if (ReportStep > 3)
 						{
 							await Task.Delay(1500);
-							VoiceSynth.Instance.Speak(StringTable.OthersPrefix() + ReportStep + StringTable.OthersSuffix());
+							VoiceSynth.Instance.Speak(StringTable.OthersPrefix() + (ReportStep - 3) + StringTable.OthersSuffix());
 						}
 						await Task.Delay(1000);
 						if (RemainingSeconds > 0)

@@ -1,0 +1,147 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.Json;
+using GalveTec.Common;
+using GalveTec.Models;
+using GalveTec.Models.ViewModels;
+using Xunit;
+
+namespace GalveTec.Tests
+{
+    /// <summary>
+    /// The race itself runs in the race window (Carreras and its nested contexts), a WPF window
+    /// that stays out of the default build and cannot be loaded here; these tests take the parts
+    /// of a race that live outside it. The statistics file shares its folder with
+    /// EstadisticasTests, hence the collection.
+    /// </summary>
+    [Collection("EstadisticasArchivos")]
+    public class RaceResultsTests
+    {
+        /// <summary>
+        /// A race as the race window records it (StartRaceStatistics, RecordLap, a timed pit lap,
+        /// and SaveRaceStatistics: final flag on each car's last lap, a closing record for a car
+        /// without laps, end time and duration) is written by EstadisticasHelper into
+        /// Documents\GalveTec\Estadisticas\Stats_yyyy-MM-dd_HH-mm-ss.json and reads back into the
+        /// statistics model the way the statistics window reads it.
+        /// </summary>
+        [Fact]
+        public void TheSavedRaceReadsBackIntoTheStatisticsModel()
+        {
+            DateTime inicio = new DateTime(2026, 3, 1, 18, 0, 0);
+            var carrera = new EstadisticasCarrera
+            {
+                Carrera = new TbCarrera
+                {
+                    ID = Guid.NewGuid().ToString(),
+                    Fecha = inicio,
+                    NombrePista = "Pista de carrera",
+                    TiempoLimite = TimeSpan.FromMinutes(3),
+                    VueltasTotales = null,
+                    TipoVueltas = "Tiempo",
+                    HoraInicio = inicio,
+                    HoraFin = inicio.AddSeconds(190.25),
+                    DuracionTotal = TimeSpan.FromSeconds(190.25)
+                }
+            };
+            // Car 1: two laps and a pit lap timed from its last pass, then the winner's flag on its
+            // last lap. Car 2: one lap, retired. Car 3 never passed the line: closing record only.
+            Vuelta(carrera, 1, 1, 4.0, "Racing");
+            Vuelta(carrera, 1, 2, 9.5, "Racing");
+            Vuelta(carrera, 1, 3, 3.8, "Meta1");
+            Vuelta(carrera, 2, 1, 4.4, "Retirado");
+            Vuelta(carrera, 3, 1, 0.0, "Descalificado");
+
+            string carpeta = VarGlobal.directorioEstadisticas;
+            string padre = Path.GetDirectoryName(carpeta);
+            bool padreExistia = Directory.Exists(padre);
+            bool carpetaExistia = Directory.Exists(carpeta);
+            string archivo = null;
+            try
+            {
+                EstadisticasHelper.GuardarEstadisticas(carrera);
+                archivo = Directory.GetFiles(carpeta, "Stats_*.json")
+                    .Single(f => File.ReadAllText(f).Contains(carrera.Carrera.ID));
+                Assert.Equal(Path.Combine("GalveTec", "Estadisticas"), Path.Combine(Path.GetFileName(padre), Path.GetFileName(carpeta)));
+                string sello = Path.GetFileNameWithoutExtension(archivo).Substring("Stats_".Length);
+                Assert.True(DateTime.TryParseExact(sello, "yyyy-MM-dd_HH-mm-ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _));
+
+                var leida = JsonSerializer.Deserialize<EstadisticasCarrera>(File.ReadAllText(archivo));
+
+                Assert.Equal(TimeSpan.FromMinutes(3), leida.Carrera.TiempoLimite);
+                Assert.Null(leida.Carrera.VueltasTotales);
+                Assert.Equal("Tiempo", leida.Carrera.TipoVueltas);
+                Assert.Equal(TimeSpan.FromSeconds(190.25), leida.Carrera.DuracionTotal);
+                Assert.Equal(inicio.AddSeconds(190.25), leida.Carrera.HoraFin);
+                Assert.Equal(new[] { "Meta1", "Retirado", "Descalificado" },
+                    leida.Vueltas.GroupBy(v => v.CocheID).Select(g => g.OrderBy(v => v.NumeroVuelta).Last().FlagStatus));
+
+                var vm = new EstadisticasViewModel();
+                vm.CargarDatos(leida);
+                // The pit lap is a valid lap of car 1; the closing record of car 3 is not.
+                var coche1 = vm.ConsistenciaMetrics.Single(m => m.CocheID == 1);
+                Assert.Equal(3, coche1.VueltasValidas);
+                Assert.Equal(9.5, coche1.TiempoMaximo);
+                Assert.DoesNotContain(vm.ConsistenciaMetrics, m => m.CocheID == 3);
+            }
+            finally
+            {
+                if (archivo != null) File.Delete(archivo);
+                if (!carpetaExistia) BorrarSiVacia(carpeta);
+                if (!padreExistia) BorrarSiVacia(padre);
+            }
+        }
+
+        /// <summary>
+        /// The personal best the race keeps on each sensor lap (ActualizarMejorTiempoPersonal with
+        /// the track length): the fastest valid lap and its speed, slower and empty laps ignored.
+        /// The row model sets WPF brushes in its initialisers, so it is created without them.
+        /// </summary>
+        [Fact]
+        public void TheBestLapAndItsSpeedFollowTheTrackLength()
+        {
+            var coche = (PosicionPistaModel)RuntimeHelpers.GetUninitializedObject(typeof(PosicionPistaModel));
+
+            foreach (double vuelta in new[] { 5.0, 4.0, 4.5, 0.0 })
+            {
+                coche.ActualizarMejorTiempoPersonal(vuelta, 12.0);
+            }
+            coche.ActualizarMejorTiempoPersonal(3.0, 0.0);
+
+            Assert.Equal(4.0, coche.MejorTiempoPersonal);
+            Assert.Equal(3.0, coche.MejorVelocidadPersonalMs, 9);
+            Assert.Equal(10.8, coche.MejorVelocidadPersonalKmh, 9);
+        }
+
+        private static void Vuelta(EstadisticasCarrera carrera, int coche, int numero, double tiempo, string bandera)
+        {
+            carrera.Vueltas.Add(new TbVuelta
+            {
+                ID = Guid.NewGuid().ToString(),
+                CarreraID = carrera.Carrera.ID,
+                CocheID = coche,
+                PilotoID = coche,
+                NumeroVuelta = numero,
+                Tiempo = tiempo,
+                VelocidadKmh = tiempo > 0 ? 4.8 / tiempo * 3.6 : 0,
+                FlagStatus = bandera,
+                Timestamp = carrera.Carrera.HoraInicio.AddSeconds(numero * 5),
+                EsVueltaValida = tiempo > 0
+            });
+        }
+
+        private static void BorrarSiVacia(string carpeta)
+        {
+            try
+            {
+                if (Directory.Exists(carpeta) && !Directory.EnumerateFileSystemEntries(carpeta).Any())
+                    Directory.Delete(carpeta);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
