@@ -109,9 +109,10 @@ namespace GalveTec.Tests
 
         /// <summary>
         /// Saves through the race window's EstadisticasHelper.GuardarEstadisticas, finds the file
-        /// by the race ID, reads it back and removes what the save added.
+        /// by the race ID (Documents\GalveTec\Estadisticas\Stats_yyyy-MM-dd_HH-mm-ss.json), reads it
+        /// back and removes what the save added.
         /// </summary>
-        private static EstadisticasCarrera GuardarYLeer(EstadisticasCarrera estadisticas)
+        internal static EstadisticasCarrera GuardarYLeer(EstadisticasCarrera estadisticas)
         {
             string carpeta = VarGlobal.directorioEstadisticas;
             string padre = Path.GetDirectoryName(carpeta);
@@ -125,6 +126,9 @@ namespace GalveTec.Tests
                 archivo = Directory.GetFiles(carpeta, "Stats_*.json")
                     .FirstOrDefault(f => File.ReadAllText(f).Contains(estadisticas.Carrera.ID));
                 Assert.NotNull(archivo);
+                Assert.Equal(Path.Combine("GalveTec", "Estadisticas"), Path.Combine(Path.GetFileName(padre), Path.GetFileName(carpeta)));
+                string sello = Path.GetFileNameWithoutExtension(archivo).Substring("Stats_".Length);
+                Assert.True(DateTime.TryParseExact(sello, "yyyy-MM-dd_HH-mm-ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out _));
                 return Leer(archivo);
             }
             finally

@@ -1,9 +1,6 @@
 using System;
-using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Text.Json;
 using GalveTec.Common;
 using GalveTec.Models;
 using GalveTec.Models.ViewModels;
@@ -54,44 +51,23 @@ namespace GalveTec.Tests
             Vuelta(carrera, 2, 1, 4.4, "Retirado");
             Vuelta(carrera, 3, 1, 0.0, "Descalificado");
 
-            string carpeta = VarGlobal.directorioEstadisticas;
-            string padre = Path.GetDirectoryName(carpeta);
-            bool padreExistia = Directory.Exists(padre);
-            bool carpetaExistia = Directory.Exists(carpeta);
-            string archivo = null;
-            try
-            {
-                EstadisticasHelper.GuardarEstadisticas(carrera);
-                archivo = Directory.GetFiles(carpeta, "Stats_*.json")
-                    .Single(f => File.ReadAllText(f).Contains(carrera.Carrera.ID));
-                Assert.Equal(Path.Combine("GalveTec", "Estadisticas"), Path.Combine(Path.GetFileName(padre), Path.GetFileName(carpeta)));
-                string sello = Path.GetFileNameWithoutExtension(archivo).Substring("Stats_".Length);
-                Assert.True(DateTime.TryParseExact(sello, "yyyy-MM-dd_HH-mm-ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _));
+            var leida = EstadisticasTests.GuardarYLeer(carrera);
 
-                var leida = JsonSerializer.Deserialize<EstadisticasCarrera>(File.ReadAllText(archivo));
+            Assert.Equal(TimeSpan.FromMinutes(3), leida.Carrera.TiempoLimite);
+            Assert.Null(leida.Carrera.VueltasTotales);
+            Assert.Equal("Tiempo", leida.Carrera.TipoVueltas);
+            Assert.Equal(TimeSpan.FromSeconds(190.25), leida.Carrera.DuracionTotal);
+            Assert.Equal(inicio.AddSeconds(190.25), leida.Carrera.HoraFin);
+            Assert.Equal(new[] { "Meta1", "Retirado", "Descalificado" },
+                leida.Vueltas.GroupBy(v => v.CocheID).Select(g => g.OrderBy(v => v.NumeroVuelta).Last().FlagStatus));
 
-                Assert.Equal(TimeSpan.FromMinutes(3), leida.Carrera.TiempoLimite);
-                Assert.Null(leida.Carrera.VueltasTotales);
-                Assert.Equal("Tiempo", leida.Carrera.TipoVueltas);
-                Assert.Equal(TimeSpan.FromSeconds(190.25), leida.Carrera.DuracionTotal);
-                Assert.Equal(inicio.AddSeconds(190.25), leida.Carrera.HoraFin);
-                Assert.Equal(new[] { "Meta1", "Retirado", "Descalificado" },
-                    leida.Vueltas.GroupBy(v => v.CocheID).Select(g => g.OrderBy(v => v.NumeroVuelta).Last().FlagStatus));
-
-                var vm = new EstadisticasViewModel();
-                vm.CargarDatos(leida);
-                // The pit lap is a valid lap of car 1; the closing record of car 3 is not.
-                var coche1 = vm.ConsistenciaMetrics.Single(m => m.CocheID == 1);
-                Assert.Equal(3, coche1.VueltasValidas);
-                Assert.Equal(9.5, coche1.TiempoMaximo);
-                Assert.DoesNotContain(vm.ConsistenciaMetrics, m => m.CocheID == 3);
-            }
-            finally
-            {
-                if (archivo != null) File.Delete(archivo);
-                if (!carpetaExistia) BorrarSiVacia(carpeta);
-                if (!padreExistia) BorrarSiVacia(padre);
-            }
+            var vm = new EstadisticasViewModel();
+            vm.CargarDatos(leida);
+            // The pit lap is a valid lap of car 1; the closing record of car 3 is not.
+            var coche1 = vm.ConsistenciaMetrics.Single(m => m.CocheID == 1);
+            Assert.Equal(3, coche1.VueltasValidas);
+            Assert.Equal(9.5, coche1.TiempoMaximo);
+            Assert.DoesNotContain(vm.ConsistenciaMetrics, m => m.CocheID == 3);
         }
 
         /// <summary>
@@ -130,18 +106,6 @@ namespace GalveTec.Tests
                 Timestamp = carrera.Carrera.HoraInicio.AddSeconds(numero * 5),
                 EsVueltaValida = tiempo > 0
             });
-        }
-
-        private static void BorrarSiVacia(string carpeta)
-        {
-            try
-            {
-                if (Directory.Exists(carpeta) && !Directory.EnumerateFileSystemEntries(carpeta).Any())
-                    Directory.Delete(carpeta);
-            }
-            catch (IOException)
-            {
-            }
         }
     }
 }
