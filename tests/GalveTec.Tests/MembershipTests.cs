@@ -35,6 +35,9 @@ namespace GalveTec.Tests
         {
             InterDataConfig.ApiBaseUrl = urlAnterior;
             Directory.Delete(folder, true);
+            // InterDataConfig creates its folder under LocalApplicationData; nothing here writes in it
+            if (Directory.Exists(InterDataConfig.FULL_PATH_USUARIO) && Directory.GetFileSystemEntries(InterDataConfig.FULL_PATH_USUARIO).Length == 0)
+                Directory.Delete(InterDataConfig.FULL_PATH_USUARIO);
         }
 
         private static string FreeLoopbackUrl()
