@@ -192,6 +192,14 @@ namespace GalveTec.Tests
             Assert.False(cleaned.Task.Wait(500));
             Receive(link, "Q<\t\t", "Q-\t\t", "Q>\t\t");
             Await(cleaned);
+
+            // The listing asked again after the clean-up has no clash: the round ends and reports
+            // the slots that clashed.
+            var conflict = new TaskCompletionSource<List<int>>();
+            link.NotificacionConflictoVinculacion += l => conflict.TrySetResult(l);
+            Assert.True(SpinWait.SpinUntil(() => EstadoGlobal.EstadoActual == EstadoAT.PARE_Paso2, 5000));
+            Receive(link, "MD 3,CC\t\tOK,1\t\t");
+            Assert.Equal(new List<int> { 2, 4 }, Await(conflict));
         }
 
         [Fact]
@@ -223,6 +231,55 @@ namespace GalveTec.Tests
             Await(paired);
             Assert.NotNull(store.FindCocheByIdentifier(coche));
             Assert.NotNull(store.FindMandoByIdentifier(mando));
+        }
+
+        [Fact]
+        public void PairingAHandsetThatHoldsASlotFreesItAndEndsWithTheResetReply()
+        {
+            var link = Link(out DataFileStore store);
+            var reset = new TaskCompletionSource<bool>();
+            var paired = new TaskCompletionSource<bool>();
+            link.NotificacionEMPA_Reset += () => reset.TrySetResult(true);
+            link.NotificacionPARE_Update += () => paired.TrySetResult(true);
+            string coche = "C-" + new string('1', 48), mando = new string('2', 50);
+            store.AddMando(new Mando { Identificador = mando, Nombre = "M", PosMem = 3 });
+            ChunkProcessor.ResetCadenaTemp();
+            EstadoGlobal.EstadoActual = EstadoAT.EMPA_OK;
+
+            Receive(link, "&EMPA07, " + coche + "=>" + mando + ",\t\t");
+            Await(reset);
+            Assert.Equal(0, store.FindMandoByIdentifier(mando).PosMem);
+            Assert.True(SpinWait.SpinUntil(() => EstadoGlobal.EstadoActual == EstadoAT.EMPA_Reset, 5000));
+            Assert.False(paired.Task.IsCompleted);
+
+            // The reply that closes the slot reset ends the pairing with the car added.
+            Receive(link, "Q<\t\t", "Q-\t\t", "Q>\t\t");
+            Await(paired);
+            Assert.NotNull(store.FindCocheByIdentifier(coche));
+            Assert.Equal(EstadoAT.EMPA_SI, EstadoGlobal.EstadoActual);
+        }
+
+        [Fact]
+        public void MemoAndElimRepliesRaiseTheirEvents()
+        {
+            var link = Link(out _);
+            var begin = new TaskCompletionSource<bool>();
+            var resetOk = new TaskCompletionSource<bool>();
+            var elim = new TaskCompletionSource<bool>();
+            link.NotificacionMEMOBegin += () => begin.TrySetResult(true);
+            link.NotificacionMEMOResetOk += () => resetOk.TrySetResult(true);
+            link.NotificacionELIM_OK += () => elim.TrySetResult(true);
+            EstadoGlobal.EstadoActual = EstadoAT.MEMO;
+
+            Receive(link, "Q<\t\t");
+            Await(begin);
+            Assert.False(resetOk.Task.IsCompleted);
+            Receive(link, "Q-\t\t", "Q>\t\t");
+            Await(resetOk);
+
+            EstadoGlobal.EstadoActual = EstadoAT.ELIM;
+            Receive(link, "Q<\t\t", "Q-\t\t", "Q>\t\t");
+            Await(elim);
         }
 
         [Fact]
