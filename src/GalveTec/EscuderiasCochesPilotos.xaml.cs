@@ -471,19 +471,21 @@ namespace GalveTec
                     if (string.IsNullOrWhiteSpace(linea)) continue;
 
                     // --- INTERCEPTAR COMANDO DE ESTADO ---
-                    if (linea.StartsWith("SET STATE") || linea.StartsWith("SET  STATE"))
+                    // The link's listing (CadenaCompletaPARE) holds one record a line, starting
+                    // with its car or handset token, as NormalizeResponse joins them.
+                    if (linea.StartsWith("SET STATE") || linea.StartsWith("SET  STATE") || linea.StartsWith(Localization.StringTable.fll()) || linea.StartsWith(Localization.StringTable.CachedString90()))
                     {
                         if (!linea.StartsWith("SET STATE etapa"))
                         {
                             // Extraer el chip después de la coma
                             var partes = linea.Split(',');
-                            // A line needs exactly one comma, as in "SET STATE <kind> <slot>,<id>".
-                            // After the SET STATE prefix, the text before the space is the kind
+                            // A line needs exactly one comma, as in "<kind> <slot>,<id>" (after
+                            // the SET STATE prefix, if any). The text before the space is the kind
                             // and the number after it is the slot. Any other shape is skipped
                             // silently.
                             if (partes.Length == 2)
                             {
-                                var chipPart = partes[0].Substring(partes[0].IndexOf("STATE") + 5).Trim();
+                                var chipPart = partes[0].Substring(linea.StartsWith("SET") ? partes[0].IndexOf("STATE") + 5 : 0).Trim();
                                 var indexStr = partes[1].Trim();
 
                                 // Extraer la posición del chip
@@ -492,11 +494,11 @@ namespace GalveTec
                                 {
                                     var posStr = chipPart.Substring(0, spaceIndex);
                                     // A slot number that does not parse skips the line. Lines
-                                    // whose id part is "play" are only logged and never touch a
-                                    // Mando or Coche.
+                                    // whose id part is "play", or the link's empty-slot state, are
+                                    // only logged and never touch a Mando or Coche.
                                     if (int.TryParse(chipPart.Substring(spaceIndex + 1), out int respPos))
                                     {
-                                        if (indexStr == "play")
+                                        if (indexStr == "play" || indexStr == Localization.StringTable.fln())
                                         {
                                             LogEntry($"Chip en posición {respPos} ({posStr}) está jugando");
                                             continue;
@@ -507,9 +509,10 @@ namespace GalveTec
                                         // form or every line will create a new entry.
                                         var identificador = dataRepository.NormalizeIdentifier(indexStr);
 
-                                        // Only the kinds "chip" and "car" are handled. Any other
-                                        // kind is parsed and then dropped without a log entry.
-                                        if (posStr == "chip")
+                                        // Only the kinds "chip" and "car", and the link's handset
+                                        // and car tokens, are handled. Any other kind is parsed
+                                        // and then dropped without a log entry.
+                                        if (posStr == "chip" || posStr == Localization.StringTable.flr())
                                         {
                                             // Buscar Mando por identificador
                                             var mandoPuck = dataModel.Mandos.FirstOrDefault(m => m.Identificador == identificador);
@@ -556,7 +559,7 @@ namespace GalveTec
                                                 }
                                             }
                                         }
-                                        else if (posStr == "car")
+                                        else if (posStr == "car" || posStr == Localization.StringTable.flx())
                                         {
                                             // Buscar Coche por identificador
                                             var cocheCar = dataModel.Coches.FirstOrDefault(c => c.Identificador == identificador);
