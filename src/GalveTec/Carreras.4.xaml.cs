@@ -482,6 +482,13 @@ namespace GalveTec
             {
                 int totalPilotos = positions.Count;
 
+                // With more racers the laps condition is met when the last car still out retires:
+                // the race ends as after a last finisher (EndRaceSession: podium, results, save).
+                if (totalPilotos > 1)
+                {
+                    EndRaceSession();
+                }
+
                 isRaceActive = false;
                 if (chronometer != null && chronometer.EstaEnEjecucion)
                 {
@@ -489,7 +496,7 @@ namespace GalveTec
                 }
 
                 // With a single racer, the remaining finish flags, final positions and awards run
-                // here. With more racers, only the state changes.
+                // here. With more racers EndRaceSession did that above; only the state changes.
                 if (totalPilotos == 1)
                 {
                     raceState = LinkStatus.Finished;

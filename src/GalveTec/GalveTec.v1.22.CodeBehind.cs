@@ -179,7 +179,7 @@ namespace GalveTec
 						}
 					}
 					// The car is set back to Racing only when the lap did not finish its race, so
-					// a finish flag set by EvaluateFinish is not overwritten.
+					// a finish flag set by ProcessLapCrossing is not overwritten.
 					if (!Race.ProcessLapCrossing(racer))
 					{
 						racer.StatusRacer = FlagStatus.Racing;

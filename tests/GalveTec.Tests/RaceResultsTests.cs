@@ -10,8 +10,7 @@ namespace GalveTec.Tests
 {
     /// <summary>
     /// The race itself runs in the race window (Carreras and its nested contexts), a WPF window
-    /// that stays out of the default build and cannot be loaded here; these tests take the parts
-    /// of a race that live outside it. The statistics file shares its folder with
+    /// that a test here cannot load; these tests take the parts of a race that live outside it. The statistics file shares its folder with
     /// EstadisticasTests, hence the collection.
     /// </summary>
     [Collection("EstadisticasArchivos")]
