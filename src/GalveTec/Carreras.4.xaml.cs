@@ -389,19 +389,15 @@ namespace GalveTec
                 int minimoPodio = Math.Min(3, enPista.Count);
                 if (llegados.Count >= minimoPodio)
                 {
-                    // If some racers are still running, the awards window opens. If every racer on
-                    // track has arrived, the race completes.
                     // The awards window opens once per race (finishWarningShown), although the
-                    // latched time condition brings every later pass back here.
-                    if (llegados.Count < enPista.Count)
+                    // latched time condition brings every later pass back here. If every racer on
+                    // track has arrived, the race then completes.
+                    if (!finishWarningShown)
                     {
-                        if (!finishWarningShown)
-                        {
-                            OpenAwardsWindow();
-                        }
-                        finishWarningShown = true;
+                        OpenAwardsWindow();
                     }
-                    else
+                    finishWarningShown = true;
+                    if (llegados.Count >= enPista.Count)
                     {
                         EndRaceSession();
                     }

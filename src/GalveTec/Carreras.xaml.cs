@@ -174,7 +174,6 @@ namespace GalveTec
                 this.LoadVolumeKnob();
                 this.HookWindowMessages();
                 this.LoadFxPlayer();
-                this.UpdateTransportButtons();
                 this.raceViewModel.EstablecerPista(VarGlobal.PistaNombre);
                 SemaphoreManager semaphoreManager = SemaphoreManager.Instance;
                 this.SubscribeSemaforoEvents(semaphoreManager);

@@ -1,5 +1,7 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Shapes;
 
@@ -37,10 +39,18 @@ namespace GalveTec
             SetStep(0);
         }
 
-        // Coloca el toast sobre la ventana que lo pide
+        // Coloca el toast sobre la ventana que lo pide. WPF refuses an owner that has not been
+        // shown yet, so such a window becomes the owner once it loads.
         public void AttachTo(Window ventana)
         {
-            Owner = ventana;
+            if (new WindowInteropHelper(ventana).Handle != IntPtr.Zero)
+            {
+                Owner = ventana;
+            }
+            else
+            {
+                ventana.Loaded += (s, e) => Owner = ventana;
+            }
         }
 
         // Solo el toast principal lleva el marco resaltado (es el que suena)
