@@ -148,7 +148,7 @@ namespace Bluetooth
             {
                 // Sends commands strictly one after another in arrival order; the loop ends when
                 // the token is cancelled or the channel is completed.
-                await foreach (var stringReceived in this.sendChannel.Reader.ReadAllAsync(token))
+                await foreach (var stringReceived in this.outgoingChannel.Reader.ReadAllAsync(token))
                     await this.SendCommandAsync(stringReceived);
 
             }

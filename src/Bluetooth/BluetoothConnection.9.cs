@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
+using System.Windows.Media;
 using System.Windows.Threading;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
@@ -34,8 +35,6 @@ namespace Bluetooth
         private readonly Channel<string> commandChannel;
         // Líneas completas recibidas (las lee WriteLoopAsync)
         private readonly Channel<string> outgoingChannel;
-        // Cola de envío propia de FunBufferDataReceived
-        private readonly Channel<string> sendChannel;
         private CancellationTokenSource readerCancel;
         private CancellationTokenSource statusCancel;
 
@@ -87,7 +86,6 @@ namespace Bluetooth
             commandSender = vinculos;
             commandChannel = Channel.CreateUnbounded<string>();
             outgoingChannel = Channel.CreateUnbounded<string>();
-            sendChannel = Channel.CreateUnbounded<string>();
             readerCancel = new CancellationTokenSource();
             statusCancel = new CancellationTokenSource();
             connectionState = EstadoGlobal.EstadoActual;
@@ -367,6 +365,8 @@ namespace Bluetooth
             IsConnected = false;
             NombrePistaConectada = string.Empty;
             MacPistaConectada = string.Empty;
+            // The status light goes back to how the main window starts: grey, no text
+            RaiseConnectionStatusChanged(new StatusMessageEventArgs(string.Empty, Brushes.Gray));
             if (porUsuario)
             {
                 selectedDevice = null;

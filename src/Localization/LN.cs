@@ -20,6 +20,11 @@ namespace Localization
                 ["info_tiempo_carga_gas"] = "Tiempo de carga de gasolina: ",
                 ["info_tiempo_carga_neu"] = "Tiempo de cambio de neumáticos: ",
                 ["info_segundos_por_litro"] = " s",
+                ["info_pits_gasolina_cada"] = "Pits de gasolina cada ",
+                ["info_pits_neu_cada"] = "Pits de neumáticos cada ",
+                ["info_empiezan_al_88"] = " (empiezan al 88%)",
+                ["info_velocidad_promedio"] = "Velocidad promedio: ",
+                ["err_info_config_pitlane_save"] = "Error al guardar la configuración: ",
                 ["info_velocidad_default"] = "25",
                 ["culture_id_invariant_fh6e546___fg0t003zcalc_s"] = "0.00",
             };

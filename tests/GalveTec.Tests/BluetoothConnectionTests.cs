@@ -226,7 +226,7 @@ namespace GalveTec.Tests
             Await(begin);
             Assert.Equal(EstadoAT.EMPA_OK, EstadoGlobal.EstadoActual);
             string coche = "C-" + new string('1', 48), mando = new string('2', 50);
-            Receive(link, "&EMPA07, " + coche.Substring(0, 30), coche.Substring(30) + "=>" + mando + ",\t\t");
+            Receive(link, "&EMPA,07," + coche.Substring(0, 30), coche.Substring(30) + "=>" + mando + ",\t\t");
 
             Await(paired);
             Assert.NotNull(store.FindCocheByIdentifier(coche));
@@ -246,7 +246,7 @@ namespace GalveTec.Tests
             ChunkProcessor.ResetCadenaTemp();
             EstadoGlobal.EstadoActual = EstadoAT.EMPA_OK;
 
-            Receive(link, "&EMPA07, " + coche + "=>" + mando + ",\t\t");
+            Receive(link, "&EMPA,07," + coche + "=>" + mando + ",\t\t");
             Await(reset);
             Assert.Equal(0, store.FindMandoByIdentifier(mando).PosMem);
             Assert.True(SpinWait.SpinUntil(() => EstadoGlobal.EstadoActual == EstadoAT.EMPA_Reset, 5000));

@@ -80,9 +80,9 @@ namespace GalveTec.Tests
         {
             ChunkProcessor.ResetCadenaTemp();
             string car = new string('C', 50), handset = new string('M', 50);
-            Assert.Equal("", ChunkProcessor.CadenaOKEMPA("noise &EMPA07, " + car.Substring(0, 40)));
+            Assert.Equal("", ChunkProcessor.CadenaOKEMPA("noise &EMPA,07," + car.Substring(0, 40)));
             string joined = ChunkProcessor.CadenaOKEMPA(car.Substring(40) + " -, " + handset + ",\r\n");
-            Assert.Equal("&EMPA07, " + car + " -, " + handset + ",", joined);
+            Assert.Equal("&EMPA,07," + car + " -, " + handset + ",", joined);
             Assert.True(ChunkProcessor.EsCadenaEMPACompleta(joined));
         }
 
@@ -90,8 +90,8 @@ namespace GalveTec.Tests
         public void ChunkProcessorClosesThePairingMessageWhenItsLineEndArrives()
         {
             ChunkProcessor.ResetCadenaTemp();
-            Assert.Equal("", ChunkProcessor.CadenaOKEMPA("&EMPA07,C-M,"));
-            Assert.Equal("&EMPA07,C-M,", ChunkProcessor.CadenaOKEMPA("\r\n"));
+            Assert.Equal("", ChunkProcessor.CadenaOKEMPA("&EMPA,07,C-M,"));
+            Assert.Equal("&EMPA,07,C-M,", ChunkProcessor.CadenaOKEMPA("\r\n"));
         }
 
         [Theory]
@@ -100,7 +100,7 @@ namespace GalveTec.Tests
         public void ChunkProcessorRefusesAShortOrUnnumberedPairingMessage(int length)
         {
             // Long enough only in the second case, whose two characters after &EMPA are no digits.
-            string cadena = "&EMPA" + (length > 109 ? "x1" : "07") + new string('C', length) + "-,";
+            string cadena = "&EMPA," + (length > 109 ? "x1" : "07") + "," + new string('C', length) + "-,";
             Assert.False(ChunkProcessor.EsCadenaEMPACompleta(cadena));
         }
     }

@@ -20,7 +20,7 @@ namespace GalveTec.Common
         #endregion
 
         /// <summary>
-        /// Checks at least 109 characters, a '-' and two digits at index 5; a shorter string throws
+        /// Checks at least 109 characters, a '-' and two digits at index 6; a shorter string throws
         /// in Substring and yields false.
         /// </summary>
         public static bool EsCadenaEMPACompleta(string cadena)
@@ -30,7 +30,7 @@ namespace GalveTec.Common
                 return cadena.StartsWith("&EMPA")
                     && cadena.Length >= 109 // M+EMPA: 10 + 99 = mínimo 109 caracteres
                     && cadena.Contains("-")
-                    && cadena.Substring(5, 2).All(char.IsDigit); // Los 2 dígitos después de &EMPA
+                    && cadena.Substring(6, 2).All(char.IsDigit); // Los 2 dígitos después de &EMPA
             }
             catch
             {

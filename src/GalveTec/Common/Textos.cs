@@ -18,7 +18,8 @@ namespace GalveTec.Common
         public const string PaisPorDefecto = "ES";
         public const string NumeroPorDefecto = "0";
         public const string DorsalMaximo999 = "999";
-        public const string RutaPorDefecto = "(imagen por defecto)";
+        // The gallery names its default entry with this text, as the handsets window reads it
+        public static string RutaPorDefecto => Localization.StringTable.CachedString242();
         public const string ConfigurarImagenTextoInicio = "Configurar imagen: ";
         public const string RestaurarTitulo = "Eliminar ";
         public const string FormatoContador = "Total: {0}   Mostrados: {1}";
