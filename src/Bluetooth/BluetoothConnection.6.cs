@@ -192,26 +192,30 @@ public partial class BluetoothConnection : IDisposable
         {
             await foreach (string chunk in commandChannel.Reader.ReadAllAsync(ct))
             {
-                // State changes made elsewhere are picked up once per incoming chunk, before that
-                // chunk is processed.
-                if (EstadoActual != connectionState)
+                try
                 {
-                    connectionState = EstadoActual;
-                    SetStateHandler(connectionState);
+                    // State changes made elsewhere are picked up once per incoming chunk, before that
+                    // chunk is processed.
+                    if (EstadoActual != connectionState)
+                    {
+                        connectionState = EstadoActual;
+                        SetStateHandler(connectionState);
+                    }
+                    currentState.Send(chunk);
+                    // One chunk can complete several lines, or none; each complete line goes to
+                    // listeners and to the outgoing channel.
+                    while (currentState.TryReceive(out string completa))
+                    {
+                        NormalizeText(completa);
+                        deviceDataHandler?.Invoke(completa);
+                        outgoingChannel.Writer.TryWrite(completa);
+                    }
                 }
-                currentState.Send(chunk);
-                // One chunk can complete several lines, or none; each complete line goes to
-                // listeners and to the outgoing channel.
-                while (currentState.TryReceive(out string completa))
-                {
-                    NormalizeText(completa);
-                    deviceDataHandler?.Invoke(completa);
-                    outgoingChannel.Writer.TryWrite(completa);
-                }
+                catch (Exception ex) when (ex is not OperationCanceledException) { connectionErrorHandlers?.Invoke(this, ex.Message); }
             }
         }
         catch (OperationCanceledException) { }
-        catch (Exception) { }
+        catch (Exception ex) { connectionErrorHandlers?.Invoke(this, ex.Message); }
     }
 
     async Task ProcessSlotAsync(int delayMs)
