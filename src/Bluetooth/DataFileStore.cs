@@ -23,7 +23,7 @@ namespace Bluetooth
         }
 
         /// <summary>
-        /// Carga todos los datos del archivo JSON. Si el archivo no existe o está corrupto, devuelve un modelo vacío.
+        /// Carga todos los datos del archivo JSON. Si el archivo no existe, devuelve un modelo vacío; si no se puede leer, lanza la excepción.
         /// </summary>
         public DataModelMandosChoches LoadData()
         {
@@ -57,8 +57,8 @@ namespace Bluetooth
                 }
                 catch (Exception)
                 {
-                    // Si hay un fallo de lectura o el JSON está mal formado, devolvemos una estructura válida vacía
-                    return new DataModelMandosChoches();
+                    // Si hay un fallo de lectura o el JSON está mal formado, se propaga el error para no sobrescribir el archivo
+                    throw;
                 }
             }
         }
@@ -89,15 +89,16 @@ namespace Bluetooth
                     // 4. Intercambio: reemplazamos el original por el temporal
                     if (File.Exists(_filePath))
                     {
-                        // File.Move does not overwrite an existing target by default, so the old
-                        // file is deleted first to let the temporary file take its name.
-                        File.Delete(_filePath);
+                        // File.Replace swaps the temporary file into place without first removing
+                        // the original, so a failure leaves the previous data file intact.
+                        File.Replace(tempFilePath, _filePath, null);
                     }
-                    // The move happens only after the full JSON is on disk in the temporary file,
-                    // so a failure while serializing or writing leaves the previous data file in
-                    // place. Between the delete above and this move, only the temporary file holds
-                    // the data.
-                    File.Move(tempFilePath, _filePath);
+                    else
+                    {
+                        // The move happens only after the full JSON is on disk in the temporary file,
+                        // so a failure while serializing or writing leaves no partial data file.
+                        File.Move(tempFilePath, _filePath);
+                    }
 
                     return new OperationResult { Success = true, Message = StringTable.CachedString821() };
                 }
@@ -437,7 +438,8 @@ namespace Bluetooth
                 return new OperationResult { Success = false, Message = StringTable.CachedString841() + coche.Id };
 
             // Validar si el Identificador nuevo está duplicado por otro coche distinto
-            if (datos.Coches.Any(c => c.Id != coche.Id && c.Identificador == coche.Identificador))
+            string identificador = NormalizeIdentifier(coche.Identificador);
+            if (datos.Coches.Any(c => c.Id != coche.Id && NormalizeIdentifier(c.Identificador) == identificador))
                 return new OperationResult { Success = false, Message = StringTable.CachedString842() + coche.Identificador };
 
             // Validar integridad de claves foráneas (Piloto y Escudería existen)
@@ -448,7 +450,7 @@ namespace Bluetooth
                 return new OperationResult { Success = false, Message = StringTable.CachedString844() + coche.EscuderiaID };
 
             // Atualizar campos básicos directos
-            cocheExistente.Identificador = coche.Identificador;
+            cocheExistente.Identificador = identificador;
             cocheExistente.Nombre = coche.Nombre;
             cocheExistente.FullPatchFoto = coche.FullPatchFoto;
             cocheExistente.PilotoID = coche.PilotoID;

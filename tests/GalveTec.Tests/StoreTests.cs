@@ -66,7 +66,7 @@ namespace GalveTec.Tests
         }
 
         [Fact]
-        public void DataFileStoreReadsAMissingOrCorruptFileAsAnEmptyModel()
+        public void DataFileStoreReadsAMissingFileAsEmptyAndLeavesACorruptOneUntouched()
         {
             var missing = new DataFileStore(Path.Combine(folder, "none.json"));
             Assert.Empty(missing.GetCoches());
@@ -74,10 +74,9 @@ namespace GalveTec.Tests
             string corrupt = Path.Combine(folder, "corrupt.json");
             File.WriteAllText(corrupt, "{ \"Coches\": [ {");
             var store = new DataFileStore(corrupt);
-            var data = store.LoadData();
-            Assert.Empty(data.Coches);
-            Assert.Empty(data.Mandos);
-            Assert.Null(store.FindCocheByPosMem(1));
+            Assert.ThrowsAny<Exception>(() => store.LoadData());
+            Assert.ThrowsAny<Exception>(() => store.AddCoche(new Coche { Identificador = "abc" }));
+            Assert.Equal("{ \"Coches\": [ {", File.ReadAllText(corrupt));
         }
 
         [Fact]
