@@ -156,6 +156,7 @@ namespace Bluetooth
 
         private void OnMediaOpened(object? sender, EventArgs e)
         {
+            _skippedTracks = 0;
         }
 
         private void OnMediaEnded(object? sender, EventArgs e)
@@ -226,7 +227,6 @@ namespace Bluetooth
                     _player.Volume = _volume;
                     _isPlaying = true;
                     _isPaused = false;
-                    _skippedTracks = 0;
                     TrackChanged?.Invoke(this, playlistItem.DisplayName);
                     PlaybackStarted?.Invoke(this, EventArgs.Empty);
                 }
@@ -347,11 +347,11 @@ namespace Bluetooth
         }
 
         /// <summary>
-        /// A track that fails to open moves straight on to the next one.
+        /// A track that fails to open counts as a skip and moves on to the next one.
         /// </summary>
         private void HandleMediaFailed()
         {
-            Next();
+            SkipTrack();
         }
     }
 }
