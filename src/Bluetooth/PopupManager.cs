@@ -19,6 +19,10 @@ namespace Bluetooth
         private static readonly Dictionary<Window, Action> callbacks = 
             new Dictionary<Window, Action>();
 
+        // Acciones que retiran los manejadores suscritos al popup de cada ventana
+        private static readonly Dictionary<Window, Action> desuscripciones = 
+            new Dictionary<Window, Action>();
+
         #region Eventos Globales
         /// <summary>
         /// Evento global cuando se cancela un popup
@@ -66,9 +70,8 @@ namespace Bluetooth
                 // thread; the other methods only touch it on the UI thread or read it before
                 // dispatching.
                 popups[ventana] = popup;
-                // Subscribing happens once per registration. Close removes the entry but not these
-                // handlers, so registering the same popup again adds a second set and every global
-                // event fires twice.
+                // Subscribing happens once per registration. Close removes the entry and these
+                // handlers, so registering the same popup again adds a single set.
                 SubscribeEvents(ventana, popup);
             }
         }
@@ -78,8 +81,8 @@ namespace Bluetooth
         /// </summary>
         public static void Close(Window ventana)
         {
-            // Hide, the dictionary removal and the callback removal are tried in this order, and
-            // any exception from any of them is swallowed, so Close never throws.
+            // Hide, the dictionary removal, the callback removal and the handler removal are tried
+            // in this order, and any exception from any of them is swallowed, so Close never throws.
             try
             {
                 // Hide runs before the entry is removed, because Hide looks the popup up in the
@@ -87,6 +90,11 @@ namespace Bluetooth
                 Hide(ventana);
                 popups.Remove(ventana);
                 RemoveCallback(ventana);
+                if (desuscripciones.TryGetValue(ventana, out Action desuscribir))
+                {
+                    desuscripciones.Remove(ventana);
+                    desuscribir();
+                }
             }
             catch (Exception)
             {
@@ -177,7 +185,7 @@ namespace Bluetooth
                     }
                     if (!string.IsNullOrEmpty(subtitulo))
                     {
-                        // subtitulo goes to SetTitle and titulo goes to SetCancelButtonText;
+                        // subtitulo and titulo both go to SetTitle;
                         // cerrable and persistente are accepted but never applied.
                         popup.SetTitle(subtitulo);
                     }
@@ -187,7 +195,7 @@ namespace Bluetooth
                     }
                     if (!string.IsNullOrEmpty(titulo))
                     {
-                        popup.SetCancelButtonText(titulo);
+                        popup.SetTitle(titulo);
                     }
 
                     // Unlike ShowWithOptions, a value in mostrarBotonCancelar alone also
@@ -430,12 +438,29 @@ namespace Bluetooth
         {
             // Cancellation, timeout and success each end the popup's life, so they drop the stored
             // callback after raising the global event. Plain close, show and restart keep it.
-            popup.PopupCancelado       += (s, e) => { PopupCancelado?.Invoke(s, new PopupEventArgs(ventana)); RemoveCallback(ventana); };
-            popup.PopupTimeout         += (s, e) => { PopupTimeout?.Invoke(s, new PopupEventArgs(ventana)); RemoveCallback(ventana); };
-            popup.PopupCerrado         += (s, e) => PopupCerrado?.Invoke(s, new PopupEventArgs(ventana));
-            popup.PopupCerradoConExito += (s, e) => { PopupCerradoConExito?.Invoke(s, new PopupEventArgs(ventana)); RemoveCallback(ventana); };
-            popup.PopupMostrado        += (s, e) => PopupMostrado?.Invoke(s, new PopupEventArgs(ventana));
-            popup.PopupReiniciado      += (s, e) => PopupReiniciado?.Invoke(s, new PopupEventArgs(ventana));
+            void OnCancelado(object s, EventArgs e) { PopupCancelado?.Invoke(s, new PopupEventArgs(ventana)); RemoveCallback(ventana); }
+            void OnTimeout(object s, EventArgs e) { PopupTimeout?.Invoke(s, new PopupEventArgs(ventana)); RemoveCallback(ventana); }
+            void OnCerrado(object s, EventArgs e) { PopupCerrado?.Invoke(s, new PopupEventArgs(ventana)); }
+            void OnCerradoConExito(object s, EventArgs e) { PopupCerradoConExito?.Invoke(s, new PopupEventArgs(ventana)); RemoveCallback(ventana); }
+            void OnMostrado(object s, EventArgs e) { PopupMostrado?.Invoke(s, new PopupEventArgs(ventana)); }
+            void OnReiniciado(object s, EventArgs e) { PopupReiniciado?.Invoke(s, new PopupEventArgs(ventana)); }
+
+            popup.PopupCancelado       += OnCancelado;
+            popup.PopupTimeout         += OnTimeout;
+            popup.PopupCerrado         += OnCerrado;
+            popup.PopupCerradoConExito += OnCerradoConExito;
+            popup.PopupMostrado        += OnMostrado;
+            popup.PopupReiniciado      += OnReiniciado;
+
+            desuscripciones[ventana] = () =>
+            {
+                popup.PopupCancelado       -= OnCancelado;
+                popup.PopupTimeout         -= OnTimeout;
+                popup.PopupCerrado         -= OnCerrado;
+                popup.PopupCerradoConExito -= OnCerradoConExito;
+                popup.PopupMostrado        -= OnMostrado;
+                popup.PopupReiniciado      -= OnReiniciado;
+            };
         }
 
         /// <summary>
