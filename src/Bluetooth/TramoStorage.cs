@@ -140,8 +140,8 @@ namespace Bluetooth
             }
         }
         /// <summary>
-        /// A missing, unreadable or malformed file, or JSON null, all give an empty list. A save
-        /// after a failed read therefore overwrites the file with only the new entries.
+        /// A missing file, or JSON null, gives an empty list. An unreadable or malformed file
+        /// throws, so callers that save do not overwrite it.
         /// </summary>
         private System.Collections.Generic.List<GalveTec.Models.TramoItem> LoadTramos()
         {
@@ -154,6 +154,7 @@ namespace Bluetooth
             }
             catch (System.Exception)
             {
+                throw;
             }
             return new System.Collections.Generic.List<GalveTec.Models.TramoItem>();
         }

@@ -131,6 +131,11 @@ namespace GalveTec.Tests
                     var reloaded = new TramoStorage();
                     Assert.Equal(4, Assert.Single(reloaded.GetTramosByMac("AA:BB")).Cantidad);
                     Assert.Equal(0, Assert.Single(reloaded.GetTramosByMac("CC:DD")).Cantidad);
+
+                    string dataFile = Path.Combine(dataFolder, "tramos.json");
+                    File.WriteAllText(dataFile, "not json");
+                    Assert.ThrowsAny<Exception>(() => storage.SaveTramosForMac("AA:BB", tramos));
+                    Assert.Equal("not json", File.ReadAllText(dataFile));
                 }
             }
             finally
