@@ -466,9 +466,9 @@ namespace GalveTec
                 }
                 else if (SystemParameters.VirtualScreenHeight > SystemParameters.PrimaryScreenHeight)
                 {
-                    // Secundaria ABAJO (coordenadas Y mayores que primaria)
+                    // Secundaria ARRIBA (coordenadas Y negativas) o ABAJO (coordenadas Y mayores que primaria)
                     ventana.Left = 0;
-                    ventana.Top = SystemParameters.PrimaryScreenHeight;
+                    ventana.Top = SystemParameters.VirtualScreenTop < 0 ? SystemParameters.VirtualScreenTop : SystemParameters.PrimaryScreenHeight;
                     ventana.Width = SystemParameters.PrimaryScreenWidth;
                     // For a monitor below: a virtual height of 2160 with a primary height of 1080
                     // gives Top 1080 and Height 1080.
