@@ -179,8 +179,8 @@ namespace GalveTec.Common
                 return false;
 
 
-            // After the earlier Trim, a chunk can never equal "AT\r\n", so the branch that returns
-            // true on it cannot be reached through this method.
+            // After the earlier Trim, the second AT arrives as plain "AT", which is what the
+            // branch that returns true compares against.
             if (chunk.StartsWith("AT+RESET"))
                 return false;
             
@@ -191,7 +191,7 @@ namespace GalveTec.Common
                 bEsperarSegundoAT = true;
                 return false; // No hacer nada, solo activar flag (ya tenemos el nombre del módulo)
             }
-            else if (chunk == "AT\r\n" && bEsperarSegundoAT == true)
+            else if (chunk == "AT" && bEsperarSegundoAT == true)
             {
                 // Limpiar cadena temporal y resetear flag
                 cadenaTemp = "";
@@ -261,6 +261,11 @@ namespace GalveTec.Common
             // variable temporal global
             if (chunk.StartsWith(ComandoInicio) && bEsperarCRLF == false)
             {
+                if (chunk.Contains("\r\n"))
+                {
+                    cadenaTemp = "";
+                    return chunk;
+                }
                 cadenaTemp = chunk;
                 bEsperarCRLF = true;
                 return "";
@@ -293,6 +298,11 @@ namespace GalveTec.Common
             // variable temporal global
             if (chunk.StartsWith("&VUEL[") && bEsperarCRLF == false)
             {
+                if (chunk.Contains("\r\n"))
+                {
+                    cadenaTemp = "";
+                    return chunk;
+                }
                 cadenaTemp = chunk;
                 bEsperarCRLF = true;
                 return "";
