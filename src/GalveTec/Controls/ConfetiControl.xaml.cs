@@ -73,6 +73,7 @@ namespace GalveTec.Controls
             stopTimer.Tick += (s, e) => 
             {
                 _animationTimer.Stop();
+                _estaAnimando = false;
                 stopTimer.Stop();
             };
             stopTimer.Start();
