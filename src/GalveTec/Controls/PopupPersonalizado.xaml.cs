@@ -503,12 +503,16 @@ namespace GalveTec.Controls
         {
             try
             {
-                // Extending only works on a running countdown. The one-shot timer keeps its old
-                // interval, so the timeout still fires at the original time; only the text and bar
-                // use the new total.
+                // Extending only works on a running countdown. The one-shot timer is restarted
+                // with the remaining time, so the timeout moves along with the new total.
                 if (_tiempoTotal > 0 && segundosAdicionales > 0)
                 {
                     _tiempoTotal += segundosAdicionales;
+
+                    if (_timerProgreso != null)
+                    {
+                        IniciarTemporizador(TiempoRestante);
+                    }
 
                     // La barra trabaja en porcentaje
                     if (!BarraIndeterminada && MostrarBarra)
