@@ -453,29 +453,30 @@ namespace GalveTec.Controls
         }
 
         /// <summary>
-        /// Starts blinking when Value enters 0–20 and stops it when Value leaves. While already
-        /// active, later changes within the range keep the first snapshot, so ticks restore the
-        /// colours captured on entry.
+        /// Starts blinking when Value enters 0–20 and stops it when Value leaves. Every change
+        /// snapshots the freshly assigned colours, so ticks and the final restore use the current
+        /// level.
         /// </summary>
         private void ControlarAnimacionBaja()
         {
             bool debeAnimar = this.Value == 0 || (this.Value >= 1 && this.Value <= 20);
 
-            if (debeAnimar && !_animacionBajaActiva)
+            // Snapshot is taken right after ActualizarSegmentos has assigned fresh colours, so
+            // no segment is in its blink colour at this point.
+            _segment1ColorOriginal = Segment1Color;
+            _segment2ColorOriginal = Segment2Color;
+            _segment3ColorOriginal = Segment3Color;
+            _segment4ColorOriginal = Segment4Color;
+            _segment5ColorOriginal = Segment5Color;
+            _segment6ColorOriginal = Segment6Color;
+            _segment7ColorOriginal = Segment7Color;
+            _segment8ColorOriginal = Segment8Color;
+            _segment9ColorOriginal = Segment9Color;
+            _segment10ColorOriginal = Segment10Color;
+
+            if (debeAnimar)
             {
                 _animacionBajaActiva = true;
-                // Snapshot is taken right after ActualizarSegmentos has assigned fresh colours, so
-                // no segment is in its blink colour at this point.
-                _segment1ColorOriginal = Segment1Color;
-                _segment2ColorOriginal = Segment2Color;
-                _segment3ColorOriginal = Segment3Color;
-                _segment4ColorOriginal = Segment4Color;
-                _segment5ColorOriginal = Segment5Color;
-                _segment6ColorOriginal = Segment6Color;
-                _segment7ColorOriginal = Segment7Color;
-                _segment8ColorOriginal = Segment8Color;
-                _segment9ColorOriginal = Segment9Color;
-                _segment10ColorOriginal = Segment10Color;
                 _timerParpadeo?.Start();
             }
             else if (!debeAnimar && _animacionBajaActiva)
@@ -485,8 +486,8 @@ namespace GalveTec.Controls
                 _animacionBajaActiva = false;
                 _timerParpadeo?.Stop();
 
-                // The snapshots are non-null here because this branch only runs after the start
-                // branch has filled them.
+                // The snapshots are non-null here because they were just taken from the fresh
+                // colours above.
                 Segment1Color = _segment1ColorOriginal!;
                 Segment2Color = _segment2ColorOriginal!;
                 Segment3Color = _segment3ColorOriginal!;
