@@ -110,9 +110,9 @@ namespace GalveTec.Helpers
                 {
                     bool isLE = adaptador.IsLowEnergySupported;
                     string version = DeterminarVersionWinRT(adaptador);
-                    // Passing is decided by Low Energy support alone, so an adapter reported as
-                    // "4.x (sin BT 5.0)" is still marked Cumple.
-                    if (isLE)
+                    // Passing requires extended advertising (BT 5.0+), so an adapter reported as
+                    // "4.x (sin BT 5.0)" is not marked Cumple.
+                    if (isLE && adaptador.IsExtendedAdvertisingSupported)
                     {
                         resultado.Estado = BluetoothEstado.Cumple;
                         resultado.VersionDetectada = version;
@@ -133,18 +133,18 @@ namespace GalveTec.Helpers
                 bool isLE = adaptador.IsLowEnergySupported;
                 string version = DeterminarVersionWinRT(adaptador);
 
-                if (isLE)
+                if (isLE && adaptador.IsExtendedAdvertisingSupported)
                 {
                     resultado.Estado = BluetoothEstado.Cumple;
                     resultado.VersionDetectada = version;
                     resultado.NombreAdaptador = device.Name;
                     return true;
                 }
-                else if (!isLE && resultado.NombreAdaptador == "Desconocido")
+                else if (resultado.NombreAdaptador == "Desconocido")
                 {
                     // Guardar el primero encontrado como fallback de nombre (sin marcar cumple)
                     resultado.VersionDetectada = version;
-                    // Only the first non-LE adapter's name and version are kept, because later
+                    // Only the first failing adapter's name and version are kept, because later
                     // ones find the name already changed from "Desconocido".
                     resultado.NombreAdaptador = device.Name;
                 }
@@ -180,8 +180,8 @@ namespace GalveTec.Helpers
                     if (_virtuales.Any(v => nombre.StartsWith(v, StringComparison.OrdinalIgnoreCase))) continue; // ignorar virtuales
 
                     var version = ExtraerVersionDelNombre(nombre);
-                    // Any version found, including 4.x, marks Cumple here.
-                    if (version != null)
+                    // Only a 5.x version found marks Cumple here.
+                    if (version != null && version.StartsWith("5", StringComparison.Ordinal))
                     {
                         resultado.Estado             = BluetoothEstado.Cumple;
                         resultado.NombreAdaptador    = nombre;
