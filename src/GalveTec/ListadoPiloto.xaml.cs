@@ -497,7 +497,7 @@ namespace GalveTec
 
             var item = (ItemsList.ItemsSource as IEnumerable<ListItem2>)?.FirstOrDefault(i => i.Id == idAEliminar);
             // Entries used by a car are refused here with their tooltip text; the Delete key path
-            // below calls the confirmation directly without this check.
+            // below applies the same check.
             if (item != null && !item.BotonEliminarHabilitado)
             {
                 MessageBox.Show(item.ToolTipEliminar, Textos.OperacionNoPermitida, MessageBoxButton.OK, MessageBoxImage.Information);
@@ -645,7 +645,10 @@ namespace GalveTec
             {
                 if (ItemsList.SelectedItem is ListItem2 elementoSeleccionado)
                 {
-                    MostrarAdvertenciaEditarEnCoche(elementoSeleccionado.Id, elementoSeleccionado.Nombre);
+                    if (!elementoSeleccionado.BotonEliminarHabilitado)
+                        MessageBox.Show(elementoSeleccionado.ToolTipEliminar, Textos.OperacionNoPermitida, MessageBoxButton.OK, MessageBoxImage.Information);
+                    else
+                        MostrarAdvertenciaEditarEnCoche(elementoSeleccionado.Id, elementoSeleccionado.Nombre);
                     e.Handled = true;
                 }
                 return;
