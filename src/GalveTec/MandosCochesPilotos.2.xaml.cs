@@ -48,10 +48,10 @@ namespace GalveTec
             {
                 await Task.Delay(1000);
 
-                // Dispatcher.Invoke only starts ReloadAsync on the UI thread and returns its Task
-                // without awaiting it, so a failure inside ReloadAsync is not caught by this catch
+                // Dispatcher.Invoke starts ReloadAsync on the UI thread and returns its Task, which
+                // is awaited here, so a failure inside ReloadAsync is caught by this catch
                 // block.
-                Dispatcher.Invoke<Task>(ReloadAsync);
+                await Dispatcher.Invoke<Task>(ReloadAsync);
             }
             catch (Exception ex)
             {
