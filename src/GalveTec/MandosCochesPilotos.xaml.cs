@@ -332,6 +332,7 @@ namespace GalveTec
             try
             {
                 dataModel = dataRepository.LoadData();
+                EnsureCollectionsInitialized();
             }
             catch (Exception ex)
             {
