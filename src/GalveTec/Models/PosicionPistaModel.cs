@@ -223,14 +223,14 @@ namespace GalveTec.Models
         public double VelocidadMediaKmh
         {
             get => _velocidadMediaKmh;
-            set { _velocidadMediaKmh = value; OnPropertyChanged(nameof(VelocidadMediaKmh)); }
+            set { _velocidadMediaKmh = value; OnPropertyChanged(nameof(VelocidadMediaKmh)); OnPropertyChanged(nameof(VelocidadDisplay)); }
         }
 
         // Display de velocidad con formato de 1 decimal
         public string VelocidadDisplay
         {
-            // Not notified on its own: VelocidadMediaKmh's setter raises only its own name, so
-            // bindings to this property update only when something else refreshes them.
+            // Not notified on its own: VelocidadMediaKmh's setter also raises this name, so
+            // bindings to this property update whenever the speed changes.
             get => $"{VelocidadMediaKmh:F1}";
         }
 
