@@ -71,8 +71,8 @@ namespace GalveTec.ViewModels
         /// </summary>
         private void Tramos_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            // Adding or removing items alone does not recalculate totals; only edits to Cantidad
-            // or Centimetros, a reload, or a reassignment do.
+            // Adding or removing items recalculates totals, as do edits to Cantidad
+            // or Centimetros, a reload, or a reassignment.
             if (e.NewItems is not null)
             {
                 foreach (TramoItem tramo in e.NewItems)
@@ -88,6 +88,8 @@ namespace GalveTec.ViewModels
                     tramo.PropertyChanged -= Tramo_PropertyChanged;
                 }
             }
+
+            RecalcularTotales();
         }
 
         /// <summary>
