@@ -336,10 +336,11 @@ namespace GalveTec.Views
                 
                 if (selectedMonitor != null)
                 {
-                    screenWidth = selectedMonitor.Width;
-                    screenHeight = selectedMonitor.Height;
-                    screenLeft = selectedMonitor.X;
-                    screenTop = selectedMonitor.Y;
+                    var fromDevice = PresentationSource.FromVisual(this)?.CompositionTarget?.TransformFromDevice ?? System.Windows.Media.Matrix.Identity;
+                    screenWidth = selectedMonitor.Width * fromDevice.M11;
+                    screenHeight = selectedMonitor.Height * fromDevice.M22;
+                    screenLeft = selectedMonitor.X * fromDevice.M11;
+                    screenTop = selectedMonitor.Y * fromDevice.M22;
                 }
                 else
                 {
@@ -350,8 +351,7 @@ namespace GalveTec.Views
                     screenTop = SystemParameters.VirtualScreenTop;
                 }
                 
-                // Sizes come from monitor work areas in raw pixels but are applied as WPF units,
-                // so the two match only at 96 DPI.
+                // Sizes come from monitor work areas in raw pixels, converted above to WPF units.
                 double windowWidthCalc = screenWidth * 0.8;
                 double windowHeightCalc = screenHeight * 0.85;
                 
@@ -406,11 +406,13 @@ namespace GalveTec.Views
 					var premiacionSecundario = new PremiacionWindow(
 						new System.Collections.ObjectModel.ObservableCollection<PosicionPistaModel>(_clasificacion),
 						false);
+					premiacionSecundario.SourceInitialized -= premiacionSecundario.PremiacionWindow_SourceInitialized;
 					premiacionSecundario.Owner = this;
-					premiacionSecundario.Left = monitor.X;
-					premiacionSecundario.Top = monitor.Y;
-					premiacionSecundario.Width = monitor.Width;
-					premiacionSecundario.Height = monitor.Height;
+					var fromDevice = PresentationSource.FromVisual(this)?.CompositionTarget?.TransformFromDevice ?? System.Windows.Media.Matrix.Identity;
+					premiacionSecundario.Left = monitor.X * fromDevice.M11;
+					premiacionSecundario.Top = monitor.Y * fromDevice.M22;
+					premiacionSecundario.Width = monitor.Width * fromDevice.M11;
+					premiacionSecundario.Height = monitor.Height * fromDevice.M22;
 					premiacionSecundario.Show();
 					_premiacionWindows.Add(premiacionSecundario);
 				}
