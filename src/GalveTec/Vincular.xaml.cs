@@ -16,6 +16,7 @@ namespace GalveTec
         private BluetoothConnection? empaBrain;
         private DataFileStore? dynamicMsgBrain;
         private MandosCochesPilotos mandos;
+        private Action? desuscribirSesion;
         public Vincular(MandosCochesPilotos m, DataFileStore d, BluetoothConnection e)
         {
             InitializeComponent();
@@ -360,6 +361,8 @@ namespace GalveTec
                 // This runs before attaching, so a handler variable is never added twice within
                 // one click.
                 UnsubscribePopups();
+                desuscribirSesion?.Invoke();
+                desuscribirSesion = UnsubscribePopups;
                 PopupManager.PopupTimeout += popupTimeoutHandler;
                 PopupManager.PopupCerrado += popupClosedHandler;
                 empaBrain.NotificacionEMPA_Begin += empaBeginHandler;
@@ -483,6 +486,8 @@ namespace GalveTec
             // Backup removal in case it was closed programmatically
             PopupManager.PopupTimeout -= TimeoutPopupActions;
             PopupManager.PopupCerrado -= PopupCerradoActions;
+            desuscribirSesion?.Invoke();
+            desuscribirSesion = null;
             // This releases the popup registered for this window in the constructor or in
             // ButtonVincular.
             PopupManager.Close(this);
