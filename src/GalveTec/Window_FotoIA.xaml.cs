@@ -19,6 +19,7 @@ namespace GalveTec
         private int _CameraHeight;
         public string RutaImagen { get; private set; } = null;
         private VideoCapture videoCapture = null;
+        private readonly object _captureLock = new object();
         private Mat _ImagenActual;
         private Mat _FotoAguardar = null;
         private DispatcherTimer timer;
@@ -88,9 +89,12 @@ namespace GalveTec
                 }
 
 
-                // A fresh capture replaces any earlier one without disposing it, so callers must
-                // stop the preview first.
-                videoCapture = new OpenCvSharp.VideoCapture(_cActualCam.Index, OpenCvSharp.VideoCaptureAPIs.ANY);
+                // A fresh capture replaces any earlier one, which is disposed first.
+                lock (_captureLock)
+                {
+                    videoCapture?.Dispose();
+                    videoCapture = new OpenCvSharp.VideoCapture(_cActualCam.Index, OpenCvSharp.VideoCaptureAPIs.ANY);
+                }
                 
                 if (!videoCapture.IsOpened())
                 {
