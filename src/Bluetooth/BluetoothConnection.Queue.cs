@@ -18,7 +18,7 @@ namespace Bluetooth
 
         #region Conexion
 
-#if false // repeat of ConnectDeviceAsync in BluetoothConnection.3.cs, which is the one built
+#if false // repeat of ConnectDeviceAsync in BluetoothConnection.Connect.cs, which is the one built
         public async Task<bool> ConnectDeviceAsync(DispositivoBluetooth dispositivo)
         {
             try
