@@ -118,39 +118,39 @@ namespace GalveTec
         #endregion
         #region AUTO-SELECCIÓN GASOLINA Y NEUMÁTICOS
 
-        private async void CheckFuelAndTyres(PosicionPistaModel hf)
+        private async void CheckFuelAndTyres(PosicionPistaModel racer)
         {
             if (pitlaneConfig == null)
                 return;
 
             // Only cars on track or in the pit lane take part; cars that are retired, finished or
             // switched off are left alone.
-            if (hf.StatusRacer != FlagStatus.Racing && hf.StatusRacer != FlagStatus.PitLane)
+            if (racer.StatusRacer != FlagStatus.Racing && racer.StatusRacer != FlagStatus.PitLane)
                 return;
 
             // Each of these settings picks what happens when fuel runs out: 0 retires the car, 1
             // puts it into the reduced-speed sequence once per resource, and 2 takes no action.
-            if (hf.Gasolina <= 0)
+            if (racer.Gasolina <= 0)
             {
                 switch (pitlaneConfig.IndiceGasolina)
                 {
                     case 0:
-                        hf.StatusRacer = FlagStatus.Retirado;
-                        ApplyFlagStatus(hf, FlagStatus.Retirado);
-                        isTyreWarningShown = await telemetryHub.SendWithRetryAsync($"{StringTable.CachedString169()}{hf.PosMem.ToString(StringTable.fva())}{StringTable.gie()}", VarGlobal.intTiempoRespuestaBT);
+                        racer.StatusRacer = FlagStatus.Retirado;
+                        ApplyFlagStatus(racer, FlagStatus.Retirado);
+                        lastCarCommandSent = await bluetoothLink.SendWithRetryAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gie()}", VarGlobal.intTiempoRespuestaBT);
                         break;
 
                     case 1:
                         // The fuel notified flag (shared with the per-second notice) sends the
                         // reduced-speed command once for fuel; tyres have their own.
-                        if (hf.SeAcaboGasolinaNotificado)
+                        if (racer.SeAcaboGasolinaNotificado)
                         {
                         }
                         else
                         {
-                            hf.SeAcaboGasolinaNotificado = true;
-                            hf.SecuenciaGasRedu = true;
-                            isTyreWarningShown = await telemetryHub.SendWithRetryAsync($"{StringTable.CachedString169()}{hf.PosMem.ToString(StringTable.fva())}{StringTable.gif()}", VarGlobal.intTiempoRespuestaBT);
+                            racer.SeAcaboGasolinaNotificado = true;
+                            racer.SecuenciaGasRedu = true;
+                            lastCarCommandSent = await bluetoothLink.SendWithRetryAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gif()}", VarGlobal.intTiempoRespuestaBT);
                         }
                         break;
 
@@ -161,25 +161,25 @@ namespace GalveTec
 
             // Tyres follow the same rule as fuel but use their own setting, so one car can be
             // retired for tyres after being slowed for fuel.
-            if (hf.Neumaticos <= 0)
+            if (racer.Neumaticos <= 0)
             {
                 switch (pitlaneConfig.IndiceNeumaticos)
                 {
                     case 0:
-                        hf.StatusRacer = FlagStatus.Retirado;
-                        ApplyFlagStatus(hf, FlagStatus.Retirado);
-                        isTyreWarningShown = await telemetryHub.SendWithRetryAsync($"{StringTable.CachedString169()}{hf.PosMem.ToString(StringTable.fva())}{StringTable.gie()}", VarGlobal.intTiempoRespuestaBT);
+                        racer.StatusRacer = FlagStatus.Retirado;
+                        ApplyFlagStatus(racer, FlagStatus.Retirado);
+                        lastCarCommandSent = await bluetoothLink.SendWithRetryAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gie()}", VarGlobal.intTiempoRespuestaBT);
                         break;
 
                     case 1:
-                        if (hf.SeAcaboNeumaticosNotificado)
+                        if (racer.SeAcaboNeumaticosNotificado)
                         {
                         }
                         else
                         {
-                            hf.SeAcaboNeumaticosNotificado = true;
-                            hf.SecuenciaGasRedu = true;
-                            isTyreWarningShown = await telemetryHub.SendWithRetryAsync($"{StringTable.CachedString169()}{hf.PosMem.ToString(StringTable.fva())}{StringTable.gif()}", VarGlobal.intTiempoRespuestaBT);
+                            racer.SeAcaboNeumaticosNotificado = true;
+                            racer.SecuenciaGasRedu = true;
+                            lastCarCommandSent = await bluetoothLink.SendWithRetryAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gif()}", VarGlobal.intTiempoRespuestaBT);
                         }
                         break;
 
@@ -200,70 +200,65 @@ namespace GalveTec
                     MessageBox.Show(StringTable.gig(), StringTable.gih(), MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
-                if (positions.Count(hf => !FlagStatusHelper.EsEstadoOff(hf.StatusRacer)) == 0)
+                if (positions.Count(racer => !FlagStatusHelper.EsEstadoOff(racer.StatusRacer)) == 0)
                 {
                     MessageBox.Show(StringTable.gii(), StringTable.gij(), MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
                 // Without an active pit lane or a config, these defaults still feed the lap-time
                 // reference below.
-                var nz = (pitLaneActive && pitlaneConfig != null) ? pitlaneConfig.VelocidadPromedioKmh : 8d;
-                var jl = (pitLaneActive && pitlaneConfig != null) ? pitlaneConfig.VueltasPromedioGasolina : 3;
-                var la = (pitLaneActive && pitlaneConfig != null) ? pitlaneConfig.VueltasPromedioNeumaticos : 2;
+                var velocidadPromedioKmh = (pitLaneActive && pitlaneConfig != null) ? pitlaneConfig.VelocidadPromedioKmh : 8d;
+                var vueltasPromedioGasolina = (pitLaneActive && pitlaneConfig != null) ? pitlaneConfig.VueltasPromedioGasolina : 3;
+                var vueltasPromedioNeumaticos = (pitLaneActive && pitlaneConfig != null) ? pitlaneConfig.VueltasPromedioNeumaticos : 2;
                 // Seconds for one lap at the average speed: track length in metres over speed in
                 // m/s (km/h / 3.6). At the default 8 km/h, about 2.22 m/s, a 20 m track gives 9 s
                 // per lap.
-                double kv = VarGlobal.LongitudPistaMetros / (nz / 3.6);
+                double segundosPorVuelta = VarGlobal.LongitudPistaMetros / (velocidadPromedioKmh / 3.6);
                 // Percent of fuel used per lap; the default 3 laps on a full tank gives about 33.3
                 // per lap.
-                double xr = 100.0 / jl;
+                double gasolinaPorVuelta = 100.0 / vueltasPromedioGasolina;
                 // Percent of tyre wear per lap; the default 2 laps gives 50 per lap.
-                double mo = 100.0 / la;
-                foreach (var hf in positions)
+                double neumaticosPorVuelta = 100.0 / vueltasPromedioNeumaticos;
+                foreach (var racer in positions)
                 {
-                    hf.SeAcaboGasolinaNotificado = false;
-                    hf.SeAcaboNeumaticosNotificado = false;
-                    hf.SecuenciaGasRedu = false;
-                    hf.PrimeraVueltaCompletada = false;
-                    hf.TiempoPrimeraVuelta = 0;
-                    hf.UltimoTiempoVueltaRegistrado = 0;
-                    hf.AcumuladorGasolina = 0;
-                    hf.AcumuladorNeumaticos = 0;
-                    hf.AcumuladorRecargaGasolina = 0;
-                    hf.AcumuladorRecargaNeumaticos = 0;
+                    racer.SeAcaboGasolinaNotificado = false;
+                    racer.SeAcaboNeumaticosNotificado = false;
+                    racer.SecuenciaGasRedu = false;
+                    racer.PrimeraVueltaCompletada = false;
+                    racer.TiempoPrimeraVuelta = 0;
+                    racer.UltimoTiempoVueltaRegistrado = 0;
+                    racer.AcumuladorGasolina = 0;
+                    racer.AcumuladorNeumaticos = 0;
+                    racer.AcumuladorRecargaGasolina = 0;
+                    racer.AcumuladorRecargaNeumaticos = 0;
 
                     if (pitLaneActive)
                     {
-                        hf.ConsumoBasePorVueltaGasolina = xr;
-                        hf.ConsumoBasePorVueltaNeumaticos = mo;
-                        hf.TiempoBaseReferencia = kv;
-                        if (kv > 0)
+                        racer.ConsumoBasePorVueltaGasolina = gasolinaPorVuelta;
+                        racer.ConsumoBasePorVueltaNeumaticos = neumaticosPorVuelta;
+                        racer.TiempoBaseReferencia = segundosPorVuelta;
+                        if (segundosPorVuelta > 0)
                         {
                             // Wear per second is wear per lap over seconds per lap, for example
-                            // 33.3 / 9 ≈ 3.7 percent per second. The kv > 0 guard keeps a zero
-                            // track length from setting these rates to zero.
-                            hf.DecrementoActualGasolina = xr / kv;
-                            hf.DecrementoActualNeumaticos = mo / kv;
+                            // 33.3 / 9 ≈ 3.7 percent per second. The segundosPorVuelta > 0 guard keeps
+                            // a zero track length from setting these rates to zero.
+                            racer.DecrementoActualGasolina = gasolinaPorVuelta / segundosPorVuelta;
+                            racer.DecrementoActualNeumaticos = neumaticosPorVuelta / segundosPorVuelta;
                         }
                     }
                     else
                     {
                         // With the pit lane off, fuel and tyres stay at 100 for the whole race.
-                        hf.DecrementoActualGasolina = 0;
-                        hf.DecrementoActualNeumaticos = 0;
+                        racer.DecrementoActualGasolina = 0;
+                        racer.DecrementoActualNeumaticos = 0;
                     }
-                }
-                if (lastLapTimes.Count > 0 || alertedCars.Count > 0)
-                {
-                    _ = lastLapTimes.Count;
-                    _ = alertedCars.Count;
                 }
                 lastLapTimes.Clear();
                 alertedCars.Clear();
                 raceViewModel.PitlaneHabilitado = pitLaneActive;
 
-                string eo = BuildRaceTimeText();
-                bool hx = eo != StringTable.CachedString33();
+                string tiempoConfigurado = BuildRaceTimeText();
+                bool hayTiempoConfigurado = tiempoConfigurado != StringTable.CachedString33();
                 raceState = default;
 
                 // When the chronometer is set to this counting direction, it needs a configured
@@ -282,48 +277,46 @@ namespace GalveTec
                 SetMainButtonsEnabled(false, true, false);
                 SetBorderEnabled(false, false, false);
 
-                foreach (PosicionPistaModel hf in positions)
+                foreach (PosicionPistaModel racer in positions)
                 {
                     // Cars with a jump start or switched off are left as they are; every other car
                     // is reset to full fuel and tyres with zero laps.
-                    if (hf.StatusRacer != FlagStatus.JumpStart && hf.StatusRacer != FlagStatus.RetiradoOff && hf.StatusRacer != FlagStatus.MandoOff)
+                    if (racer.StatusRacer != FlagStatus.JumpStart && racer.StatusRacer != FlagStatus.RetiradoOff && racer.StatusRacer != FlagStatus.MandoOff)
                     {
-                        hf.TiempoSensorAnterior = 0;
-                        hf.StatusRacer = FlagStatus.Racing;
-                        ApplyFlagStatus(hf, FlagStatus.Racing);
-                        hf.UltimoTiempoVuelta = 0;
-                        hf.VelocidadMediaKmh = 0;
-                        hf.Gasolina = 100;
-                        hf.Neumaticos = 100;
-                        hf.Vueltas = 0;
+                        racer.TiempoSensorAnterior = 0;
+                        racer.StatusRacer = FlagStatus.Racing;
+                        ApplyFlagStatus(racer, FlagStatus.Racing);
+                        racer.UltimoTiempoVuelta = 0;
+                        racer.VelocidadMediaKmh = 0;
+                        racer.Gasolina = 100;
+                        racer.Neumaticos = 100;
+                        racer.Vueltas = 0;
                     }
                 }
-                string ei = BuildRaceTimeText();
-                int ry = ParseLapCount(lapsTextBox);
+                string textoTiempo = BuildRaceTimeText();
+                int vueltasObjetivo = ParseLapCount(lapsTextBox);
                 lapAverages.Clear();
-                RefreshLapStatusByText(ei, ry);
+                RefreshLapStatusByText(textoTiempo, vueltasObjetivo);
                 SemaphoreManager.Instance.ShowSemaphore();
                 // This leaves four seconds for the start lights to show before the countdown
                 // begins.
                 await Task.Delay(4000);
                 SemaphoreManager.Instance.StartCountdown();
 
-                if (hx && ry > 0)
+                if (hayTiempoConfigurado && vueltasObjetivo > 0)
                 {
                     try
                     {
                         // The time text must be in minutes:seconds:hundredths form, for example
                         // 2:30:00. A badly formed value is ignored here rather than ending the
                         // start.
-                        TimeSpan ht = TimeSpan.ParseExact(ei, "m\\:ss\\:ff", null);
-                        double dw = 100.0 / ht.TotalSeconds;
+                        TimeSpan duracion = TimeSpan.ParseExact(textoTiempo, "m\\:ss\\:ff", null);
+                        double porcentajePorSegundo = 100.0 / duracion.TotalSeconds;
                     }
                     catch
                     {
                     }
                 }
-
-                ei = null;
             }
             catch (Exception ex)
             {
@@ -343,8 +336,8 @@ namespace GalveTec
         {
             try
             {
-                ((UIElement)headerGrid).IsEnabled = false;
-                ((UIElement)progressBar).Visibility = System.Windows.Visibility.Visible;
+                headerGrid.IsEnabled = false;
+                progressBar.Visibility = System.Windows.Visibility.Visible;
                 // Yielding lets the UI draw the disabled header and the progress bar before the
                 // slower work begins.
                 await Task.Yield();
@@ -359,52 +352,44 @@ namespace GalveTec
                     secondaryNameSource.MomentoDeteccion = DateTime.MinValue;
                     RunOnUi();
                     RefreshOnUi(true);
-                    if (lastLapTimes.Count > 0)
-                    {
-                        foreach (var eh in lastLapTimes.Keys.ToList()) { _ = eh; }
-                    }
-                    if (alertedCars.Count > 0)
-                    {
-                        foreach (var eh in alertedCars.Keys.ToList()) { _ = eh; }
-                    }
                     lastLapTimes.Clear();
                     alertedCars.Clear();
-                    bool dc = false;
+                    bool reiniciarCoches = false;
                     switch (EstadoGlobal.EstadoActual)
                     {
                         case EstadoAT.ModoCarreraCompetencia:
                             // Cars are reset only before a race has started in competition mode,
                             // and in listing mode only while some car has not finished.
-                            dc = !isRaceActive && positions.Count > 0;
+                            reiniciarCoches = !isRaceActive && positions.Count > 0;
                             break;
 
                         case EstadoAT.ModoCarreraListado:
-                            dc = positions.Count > 0 && !positions.All(ba => ba.StatusRacer == FlagStatus.Finished);
+                            reiniciarCoches = positions.Count > 0 && !positions.All(racer => racer.StatusRacer == FlagStatus.Finished);
                             break;
 
                         default:
-                            dc = false;
+                            reiniciarCoches = false;
                             break;
                     }
                     // Only cars that are switched on get the power, braking and lights commands;
                     // nothing is sent without a Bluetooth connection.
-                    if (dc && positions.Count > 0 && telemetryHub.IsConnected)
+                    if (reiniciarCoches && positions.Count > 0 && bluetoothLink.IsConnected)
                     {
-                        Dictionary<int, (int Potencia, int Frenado, bool Luces)> cv = new Dictionary<int, (int, int, bool)>();
-                        foreach (var hf in positions)
+                        Dictionary<int, (int Potencia, int Frenado, bool Luces)> ajustesCoches = new Dictionary<int, (int, int, bool)>();
+                        foreach (var racer in positions)
                         {
-                            if (!FlagStatusHelper.EsEstadoOff(hf.StatusRacer))
+                            if (!FlagStatusHelper.EsEstadoOff(racer.StatusRacer))
                             {
-                                cv[hf.PosMem] = (hf.ValorPotencia, hf.ValorFrenado, hf.ValorLuces);
+                                ajustesCoches[racer.PosMem] = (racer.ValorPotencia, racer.ValorFrenado, racer.ValorLuces);
                             }
                         }
-                        if (cv.Count > 0)
+                        if (ajustesCoches.Count > 0)
                         {
                             // The progress bar allows four steps for each car that is reset.
-                            int eq = cv.Count * 4;
-                            progressBar.Maximum = eq;
+                            int pasosProgreso = ajustesCoches.Count * 4;
+                            progressBar.Maximum = pasosProgreso;
                             progressBar.Value = 0;
-                            await telemetryHub.ResetCarsAsync(cv);
+                            await bluetoothLink.ResetCarsAsync(ajustesCoches);
                         }
                     }
                     switch (EstadoGlobal.EstadoActual)
@@ -429,8 +414,8 @@ namespace GalveTec
                     }
                     chronometer.Refresh();
                     DispatchFirstUpdate();
-                    int ee = ParseLapCount(lapsTextBox);
-                    raceViewModel.ActualizarVueltas(0, ee, null);
+                    int vueltasObjetivo = ParseLapCount(lapsTextBox);
+                    raceViewModel.ActualizarVueltas(0, vueltasObjetivo, null);
                     StopAllFlashing();
                     // Speech is optional; a failure here must not undo the grid preparation.
                     try { VoiceSynth.Instance?.Speak("Parrilla de Salida"); } catch (Exception) { }
@@ -441,7 +426,7 @@ namespace GalveTec
             {
                 progressBar.Visibility = System.Windows.Visibility.Collapsed;
                 progressBar.Value = 0;
-                ((UIElement)headerGrid).IsEnabled = true;
+                headerGrid.IsEnabled = true;
             }
         }
 

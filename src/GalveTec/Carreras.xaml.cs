@@ -54,7 +54,7 @@ namespace GalveTec
         private Dictionary<int, DateTime> lastLapTimes = new Dictionary<int, DateTime>();
         private Dictionary<int, bool> alertedCars = new Dictionary<int, bool>();
 
-        private bool isTyreWarningShown = false;
+        private bool lastCarCommandSent = false;
 
         private int activeSlot = -1;
         private bool isBrakeWarningShown = false;
@@ -73,7 +73,7 @@ namespace GalveTec
         public Carreras(BluetoothConnection connection, DataFileStore dataStore)
         {
             this.InitializeComponent();
-            this.telemetryHub = connection;
+            this.bluetoothLink = connection;
             this.carService = dataStore;
             this.LoadCatalogs();
 
@@ -103,8 +103,8 @@ namespace GalveTec
             this.SubscribeEvents();
 
             // The connection can be null here; SubscribeEvents checks it too before using it.
-            if (this.telemetryHub != null)
-                this.telemetryHub.ProgresoCola += this.OnProgressChanged;
+            if (this.bluetoothLink != null)
+                this.bluetoothLink.ProgresoCola += this.OnProgressChanged;
 
             // The global state must switch to race listing mode before buttons are set, so that
             // other windows see the correct mode.
@@ -127,7 +127,7 @@ namespace GalveTec
             this.Closed += OnWindowClosed;
         }
 
-        private readonly BluetoothConnection telemetryHub;
+        private readonly BluetoothConnection bluetoothLink;
         private readonly DataFileStore carService;
         private readonly ViewModels.CarreraViewModel raceViewModel;
         private PlaylistPlayer musicPlayer;
@@ -277,15 +277,15 @@ namespace GalveTec
         private void SubscribeEvents()
         {
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(this.OnScreenChanged);
-            if (this.telemetryHub != null)
+            if (this.bluetoothLink != null)
             {
-                this.telemetryHub.NotificacionPistaApagado += this.RunStartSequence;
-                this.telemetryHub.NotificacionPistaPresento += this.RefreshCarSensorByPosition;
-                this.telemetryHub.NotificacionPistaVUEL += this.OnCarSensorReceived;
-                this.telemetryHub.NotificacionGASO_OK += this.OnLapSignal;
-                this.telemetryHub.NotificacionREDU_OK += this.OnSectorSignal;
-                this.telemetryHub.NotificacionFRENO_OK += this.OnRaceSignal;
-                this.telemetryHub.NotificacionSTOP_OK += this.InvokeOnUiThread;
+                this.bluetoothLink.NotificacionPistaApagado += this.RunStartSequence;
+                this.bluetoothLink.NotificacionPistaPresento += this.RefreshCarSensorByPosition;
+                this.bluetoothLink.NotificacionPistaVUEL += this.OnCarSensorReceived;
+                this.bluetoothLink.NotificacionGASO_OK += this.OnLapSignal;
+                this.bluetoothLink.NotificacionREDU_OK += this.OnSectorSignal;
+                this.bluetoothLink.NotificacionFRENO_OK += this.OnRaceSignal;
+                this.bluetoothLink.NotificacionSTOP_OK += this.InvokeOnUiThread;
             }
             this.musicPlayer.PlaybackStarted += this.OnPlaybackStarted;
             this.musicPlayer.PlaybackStopped += this.OnPlaybackStopped;
@@ -898,16 +898,16 @@ namespace GalveTec
             // handler added at start is removed here.
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= new EventHandler(this.OnScreenChanged);
             UnsubscribeSemaforoEvents(SemaphoreManager.Instance);
-            if (telemetryHub != null)
+            if (bluetoothLink != null)
             {
-                telemetryHub.NotificacionPistaApagado -= RunStartSequence;
-                telemetryHub.NotificacionPistaPresento -= RefreshCarSensorByPosition;
-                telemetryHub.NotificacionPistaVUEL -= OnCarSensorReceived;
-                telemetryHub.NotificacionGASO_OK -= OnLapSignal;
-                telemetryHub.NotificacionREDU_OK -= OnSectorSignal;
-                telemetryHub.NotificacionFRENO_OK -= OnRaceSignal;
-                telemetryHub.NotificacionSTOP_OK -= InvokeOnUiThread;
-                telemetryHub.ProgresoCola -= OnProgressChanged;
+                bluetoothLink.NotificacionPistaApagado -= RunStartSequence;
+                bluetoothLink.NotificacionPistaPresento -= RefreshCarSensorByPosition;
+                bluetoothLink.NotificacionPistaVUEL -= OnCarSensorReceived;
+                bluetoothLink.NotificacionGASO_OK -= OnLapSignal;
+                bluetoothLink.NotificacionREDU_OK -= OnSectorSignal;
+                bluetoothLink.NotificacionFRENO_OK -= OnRaceSignal;
+                bluetoothLink.NotificacionSTOP_OK -= InvokeOnUiThread;
+                bluetoothLink.ProgresoCola -= OnProgressChanged;
             }
             hwndSource?.RemoveHook(HandleWindowMessage);
             StopAllFlashing();
