@@ -148,7 +148,7 @@ namespace Bluetooth
                 };
 
                 // Si la pista ya es conocida usamos su nombre guardado
-                Pista pista = Context.Owner.calibrationRunner.FindTrackByMac(Address);
+                Pista pista = Context.Owner.trackStore.FindTrackByMac(Address);
                 if (pista != null && !string.IsNullOrEmpty(pista.Nombre))
                 {
                     dispositivo.Nombre = pista.Nombre;

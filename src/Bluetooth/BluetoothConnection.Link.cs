@@ -82,8 +82,8 @@ namespace Bluetooth
         // Parte del enlace que no depende de la ventana
         internal BluetoothConnection(TrackDataStore pistas, DataFileStore vinculos)
         {
-            calibrationRunner = pistas;
-            commandSender = vinculos;
+            trackStore = pistas;
+            dataRepository = vinculos;
             commandChannel = Channel.CreateUnbounded<string>();
             outgoingChannel = Channel.CreateUnbounded<string>();
             readerCancel = new CancellationTokenSource();

@@ -161,16 +161,16 @@ namespace Bluetooth {
             // DispatchLineAsync sees a lap marker, so the slots are processed one reply at a time.
             int slot = pendingSlotQueue.Dequeue();
 
-            var mando = commandSender.FindMandoByPosMem(slot);
+            var mando = dataRepository.FindMandoByPosMem(slot);
             if (mando != null) {
                 mando.PosMem = 0;
-                commandSender.UpdateMandoPosMem(mando);
+                dataRepository.UpdateMandoPosMem(mando);
             }
 
-            var coche = commandSender.FindCocheByPosMem(slot);
+            var coche = dataRepository.FindCocheByPosMem(slot);
             if (coche != null) {
                 coche.PosMem = 0;
-                commandSender.UpdateCochePosMem(coche);
+                dataRepository.UpdateCochePosMem(coche);
             }
 
             empaResetHandlers?.Invoke();

@@ -183,8 +183,8 @@ namespace Bluetooth
 
                 try
                 {
-                    var model = commandSender.LoadData();
-                    commandSender.SaveData(model);
+                    var model = dataRepository.LoadData();
+                    dataRepository.SaveData(model);
                 }
                 catch (Exception)
                 {
@@ -288,7 +288,7 @@ namespace Bluetooth
         {
             try
             {
-                var model = commandSender.LoadData();
+                var model = dataRepository.LoadData();
                 foreach (var coche in model.Coches)
                 {
                     coche.PosMem = 0;
@@ -298,7 +298,7 @@ namespace Bluetooth
                     mando.PosMem = 0;
                 }
                 // Escribir cambios en BBDD
-                commandSender.SaveData(model);
+                dataRepository.SaveData(model);
             }
             catch (Exception)
             {
@@ -313,12 +313,12 @@ namespace Bluetooth
         private Queue<int> BuildPositionQueue()
         {
             var posiciones = new HashSet<int>();
-            Coche coche = commandSender.FindCocheByIdentifier(VarGlobal.identificadorCocheTem);
+            Coche coche = dataRepository.FindCocheByIdentifier(VarGlobal.identificadorCocheTem);
             if (coche != null && coche.PosMem != 0)
             {
                 posiciones.Add(coche.PosMem);
             }
-            Mando mando = commandSender.FindMandoByIdentifier(VarGlobal.identificadorMandoTem);
+            Mando mando = dataRepository.FindMandoByIdentifier(VarGlobal.identificadorMandoTem);
             if (mando != null && mando.PosMem != 0)
             {
                 posiciones.Add(mando.PosMem);
@@ -329,42 +329,42 @@ namespace Bluetooth
         // Asegura que el mando y el coche por defecto existan
         private void EnsureDefaultEntities()
         {
-            if (commandSender.FindMandoByIdentifier(VarGlobal.identificadorMandoTem) == null)
+            if (dataRepository.FindMandoByIdentifier(VarGlobal.identificadorMandoTem) == null)
             {
-                commandSender.AddMando(new Mando
+                dataRepository.AddMando(new Mando
                 {
                     PosMem = 0,
                     Identificador = VarGlobal.identificadorMandoTem,
-                    Nombre = commandSender.NextMandoIdentifier(),
-                    Color = commandSender.GenerateRandomColor()
+                    Nombre = dataRepository.NextMandoIdentifier(),
+                    Color = dataRepository.GenerateRandomColor()
                 });
             }
 
             // The piloto and escuderia are added before the car because the car takes their Id
             // values, which must already be set by the time AddPiloto and AddEscuderia return.
-            if (commandSender.FindCocheByIdentifier(VarGlobal.identificadorCocheTem) == null)
+            if (dataRepository.FindCocheByIdentifier(VarGlobal.identificadorCocheTem) == null)
             {
                 var pilotoUwb = new Piloto
                 {
-                    Nombre = commandSender.NextPilotoIdentifier(),
+                    Nombre = dataRepository.NextPilotoIdentifier(),
                     Nacionalidad = StringTable.flz(),
                     FotoPath = StringTable.fma()
                 };
-                commandSender.AddPiloto(pilotoUwb);
+                dataRepository.AddPiloto(pilotoUwb);
 
                 var escuderiaUwb = new Escuderia
                 {
-                    Nombre = commandSender.NextEscuderiaIdentifier(),
+                    Nombre = dataRepository.NextEscuderiaIdentifier(),
                     Pais = StringTable.fmb(),
                     LogoPath = StringTable.fmc()
                 };
-                commandSender.AddEscuderia(escuderiaUwb);
+                dataRepository.AddEscuderia(escuderiaUwb);
 
                 var cocheUwbNuevo = new Coche
                 {
                     PosMem = 0,
                     Identificador = VarGlobal.identificadorCocheTem,
-                    Nombre = commandSender.NextCocheIdentifier(),
+                    Nombre = dataRepository.NextCocheIdentifier(),
                     Velocidad = 100,
                     Freno = 50,
                     Luces = true,
@@ -372,14 +372,14 @@ namespace Bluetooth
                     EscuderiaID = escuderiaUwb.Id,
                     FullPatchFoto = StringTable.fmd()
                 };
-                commandSender.AddCoche(cocheUwbNuevo);
+                dataRepository.AddCoche(cocheUwbNuevo);
             }
 
             // Load then save with no change in between; any error is ignored.
             try
             {
-                var model = commandSender.LoadData();
-                commandSender.SaveData(model);
+                var model = dataRepository.LoadData();
+                dataRepository.SaveData(model);
             }
             catch (Exception)
             {
@@ -649,13 +649,13 @@ namespace Bluetooth
         {
             try
             {
-                string ident = commandSender.NormalizeIdentifier(identificador);
-                Mando mando = commandSender.FindMandoByIdentifier(ident);
+                string ident = dataRepository.NormalizeIdentifier(identificador);
+                Mando mando = dataRepository.FindMandoByIdentifier(ident);
                 if (mando == null)
                 {
-                    string color = commandSender.GenerateRandomColor();
-                    string nombre = commandSender.NextMandoIdentifier();
-                    commandSender.AddMando(new Mando
+                    string color = dataRepository.GenerateRandomColor();
+                    string nombre = dataRepository.NextMandoIdentifier();
+                    dataRepository.AddMando(new Mando
                     {
                         PosMem = posMem,
                         Identificador = ident,
@@ -666,7 +666,7 @@ namespace Bluetooth
                 else
                 {
                     mando.PosMem = posMem;
-                    commandSender.UpdateMandoPosMem(mando);
+                    dataRepository.UpdateMandoPosMem(mando);
                 }
             }
             catch (Exception)
@@ -678,32 +678,32 @@ namespace Bluetooth
         {
             try
             {
-                string ident = commandSender.NormalizeIdentifier(identificador);
-                Coche coche = commandSender.FindCocheByIdentifier(ident);
+                string ident = dataRepository.NormalizeIdentifier(identificador);
+                Coche coche = dataRepository.FindCocheByIdentifier(ident);
                 if (coche == null)
                 {
-                    string nombrePiloto = commandSender.NextPilotoIdentifier();
+                    string nombrePiloto = dataRepository.NextPilotoIdentifier();
                     var piloto = new Piloto
                     {
                         Nombre = nombrePiloto,
                         Nacionalidad = StringTable.flz(),
                         FotoPath = StringTable.fma()
                     };
-                    commandSender.AddPiloto(piloto);
+                    dataRepository.AddPiloto(piloto);
                     int pilotoId = piloto.Id;
 
-                    string nombreEscuderia = commandSender.NextEscuderiaIdentifier();
+                    string nombreEscuderia = dataRepository.NextEscuderiaIdentifier();
                     var escuderia = new Escuderia
                     {
                         Nombre = nombreEscuderia,
                         Pais = StringTable.fmb(),
                         LogoPath = StringTable.fmc()
                     };
-                    commandSender.AddEscuderia(escuderia);
+                    dataRepository.AddEscuderia(escuderia);
                     int escuderiaId = escuderia.Id;
 
-                    string nombreCoche = commandSender.NextCocheIdentifier();
-                    commandSender.AddCoche(new Coche
+                    string nombreCoche = dataRepository.NextCocheIdentifier();
+                    dataRepository.AddCoche(new Coche
                     {
                         PosMem = posMem,
                         Identificador = ident,
@@ -719,7 +719,7 @@ namespace Bluetooth
                 else
                 {
                     coche.PosMem = posMem;
-                    commandSender.UpdateCochePosMem(coche);
+                    dataRepository.UpdateCochePosMem(coche);
                 }
             }
             catch (Exception)
@@ -732,9 +732,9 @@ namespace Bluetooth
         {
             try
             {
-                var model = commandSender.LoadData();
+                var model = dataRepository.LoadData();
                 // The model is only used to check that both lists exist; the lookups below go
-                // through commandSender directly.
+                // through dataRepository directly.
                 if (model?.Mandos == null || model?.Coches == null)
                 {
                     return;
@@ -744,20 +744,20 @@ namespace Bluetooth
                 // it.
                 foreach (int pos in posiciones)
                 {
-                    Mando mando = commandSender.FindMandoByPosMem(pos);
+                    Mando mando = dataRepository.FindMandoByPosMem(pos);
                     if (mando != null && mando.PosMem != 0)
                     {
                         mando.PosMem = 0;
-                        commandSender.UpdateMandoPosMem(mando);
+                        dataRepository.UpdateMandoPosMem(mando);
                     }
                 }
                 foreach (int pos in posiciones)
                 {
-                    Coche coche = commandSender.FindCocheByPosMem(pos);
+                    Coche coche = dataRepository.FindCocheByPosMem(pos);
                     if (coche != null && coche.PosMem != 0)
                     {
                         coche.PosMem = 0;
-                        commandSender.UpdateCochePosMem(coche);
+                        dataRepository.UpdateCochePosMem(coche);
                     }
                 }
             }

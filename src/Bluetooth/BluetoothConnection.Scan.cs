@@ -152,8 +152,8 @@ public partial class BluetoothConnection : IDisposable
             // The separator is taken as two characters wide; everything after it is the controller
             // identifier.
             string macM = content[(idx + 2)..];
-            VarGlobal.identificadorCocheTem = commandSender.NormalizeIdentifier(macC);
-            VarGlobal.identificadorMandoTem = commandSender.NormalizeIdentifier(macM);
+            VarGlobal.identificadorCocheTem = dataRepository.NormalizeIdentifier(macC);
+            VarGlobal.identificadorMandoTem = dataRepository.NormalizeIdentifier(macM);
 
             if (string.IsNullOrWhiteSpace(VarGlobal.identificadorCocheTem) || string.IsNullOrWhiteSpace(VarGlobal.identificadorMandoTem))
             {

@@ -26,8 +26,8 @@ namespace Bluetooth
         /// </summary>
         private MainWindow mainWindow;
 
-        private TrackDataStore calibrationRunner = null!;
-        private DataFileStore commandSender = null!;
+        private TrackDataStore trackStore = null!;
+        private DataFileStore dataRepository = null!;
 
         private BluetoothLEAdvertisementWatcher? advertisementWatcher;
         private BluetoothLEDevice? bluetoothDevice;

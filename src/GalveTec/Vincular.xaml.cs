@@ -13,16 +13,16 @@ namespace GalveTec
 {
     public partial class Vincular : Window
     {
-        private BluetoothConnection? empaBrain;
-        private DataFileStore? dynamicMsgBrain;
+        private BluetoothConnection? bluetoothLink;
+        private DataFileStore? dataRepository;
         private MandosCochesPilotos mandos;
         private Action? desuscribirSesion;
         public Vincular(MandosCochesPilotos m, DataFileStore d, BluetoothConnection e)
         {
             InitializeComponent();
             mandos = m;
-            dynamicMsgBrain = d;
-            empaBrain = e;
+            dataRepository = d;
+            bluetoothLink = e;
 
             // Setup del control incrustado de PopupPersonalizado
             PopupManager.Show(this, customPopup);
@@ -105,11 +105,11 @@ namespace GalveTec
                 {
                     PopupManager.PopupTimeout -= popupTimeoutHandler;
                     PopupManager.PopupCerrado -= popupClosedHandler;
-                    if (empaBrain != null)
+                    if (bluetoothLink != null)
                     {
-                        empaBrain.NotificacionEMPA_Begin -= empaBeginHandler;
-                        empaBrain.NotificacionEMPA_Reset -= empaResetHandler;
-                        empaBrain.NotificacionPARE_Update -= pareUpdateHandler;
+                        bluetoothLink.NotificacionEMPA_Begin -= empaBeginHandler;
+                        bluetoothLink.NotificacionEMPA_Reset -= empaResetHandler;
+                        bluetoothLink.NotificacionPARE_Update -= pareUpdateHandler;
                     }
                 }
                 catch (Exception)
@@ -125,13 +125,13 @@ namespace GalveTec
                     // isFinished unchanged, so the user can start linking again.
                     if (isFinished) return;
                     UnsubscribePopups();
-                    if (empaBrain != null && empaBrain.IsConnected)
+                    if (bluetoothLink != null && bluetoothLink.IsConnected)
                     {
                         try
                         {
                             // This blocks the calling thread for up to 2 seconds. A failed or
                             // timed-out abort is swallowed so that cleanup still continues.
-                            empaBrain.SendWithTimeoutAsync(StringTable.AbortEMPA(), 0).Wait(2000);
+                            bluetoothLink.SendWithTimeoutAsync(StringTable.AbortEMPA(), 0).Wait(2000);
                         }
                         catch (Exception)
                         {
@@ -150,11 +150,11 @@ namespace GalveTec
                 void ShowErrorAndClose()
                 {
                     UnsubscribePopups();
-                    if (empaBrain != null && empaBrain.IsConnected)
+                    if (bluetoothLink != null && bluetoothLink.IsConnected)
                     {
                         try
                         {
-                            empaBrain.SendWithTimeoutAsync(StringTable.AbortEMPA(), 0).Wait(2000);
+                            bluetoothLink.SendWithTimeoutAsync(StringTable.AbortEMPA(), 0).Wait(2000);
                         }
                         catch (Exception)
                         {
@@ -342,7 +342,7 @@ namespace GalveTec
                 // ============================================================
                 // VALIDACION
                 // ============================================================
-                if (empaBrain?.IsConnected != true)
+                if (bluetoothLink?.IsConnected != true)
                 {
                     // This returns before any handler is attached, so there is nothing to undo.
                     MessageBox.Show("Falta VINCULAR el Puente EMPA ", StringTable.CachedString220(), MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -365,9 +365,9 @@ namespace GalveTec
                 desuscribirSesion = UnsubscribePopups;
                 PopupManager.PopupTimeout += popupTimeoutHandler;
                 PopupManager.PopupCerrado += popupClosedHandler;
-                empaBrain.NotificacionEMPA_Begin += empaBeginHandler;
-                empaBrain.NotificacionEMPA_Reset += empaResetHandler;
-                empaBrain.NotificacionPARE_Update += pareUpdateHandler;
+                bluetoothLink.NotificacionEMPA_Begin += empaBeginHandler;
+                bluetoothLink.NotificacionEMPA_Reset += empaResetHandler;
+                bluetoothLink.NotificacionPARE_Update += pareUpdateHandler;
 
                 // ============================================================
                 // ARRANCAR PUENTE
@@ -392,7 +392,7 @@ namespace GalveTec
 
                 // A failed send is caught below and closes the window with the sync error prefixed
                 // to the exception message.
-                await empaBrain.SendWithTimeoutAsync(StringTable.CmdOk(), 0);
+                await bluetoothLink.SendWithTimeoutAsync(StringTable.CmdOk(), 0);
             }
             catch (Exception ex)
             {
@@ -412,12 +412,12 @@ namespace GalveTec
         private void ButtonCancelar(object sender, RoutedEventArgs e)
         {
             // 1. Verificamos si hay alguna conexión activa ahora mismo
-            if (empaBrain != null && empaBrain.IsConnected)
+            if (bluetoothLink != null && bluetoothLink.IsConnected)
             {
                 try
                 {
                     // 2. Mandamos la cancelación
-                    empaBrain.SendWithTimeoutAsync(StringTable.AbortEMPA(), 0).Wait(2000);
+                    bluetoothLink.SendWithTimeoutAsync(StringTable.AbortEMPA(), 0).Wait(2000);
                 }
                 catch (Exception)
                 {
@@ -466,7 +466,7 @@ namespace GalveTec
                         EstadoGlobal.EstadoActual = EstadoAT.MCP_Listado;
                         // The state is reset before the send, so the Close that follows passes
                         // this check without asking again.
-                        empaBrain.SendWithTimeoutAsync(StringTable.AbortEMPA(), 0);
+                        bluetoothLink.SendWithTimeoutAsync(StringTable.AbortEMPA(), 0);
 
                         EstadoGlobal.EstadoActual = EstadoAT.MCP_Listado;
                 }
