@@ -142,7 +142,7 @@ namespace Bluetooth
 
         #region Encolar Comandos en Dicitivos Bluetooth
 
-        public async Task FunBufferDataReceived(CancellationToken token)
+        public async Task SendQueuedCommandsAsync(CancellationToken token)
         {
             try
             {

@@ -194,7 +194,7 @@ namespace Bluetooth
             {
                 return;
             }
-            // An index of -1 (nothing played yet, or after Stop2) or one past the end starts again
+            // An index of -1 (nothing played yet, or after Stop) or one past the end starts again
             // at the first track.
             if (_currentIndex >= _playlist.Count || _currentIndex < 0)
             {
@@ -271,7 +271,7 @@ namespace Bluetooth
             PlayCurrent();
         }
 
-        public void Stop2()
+        public void Stop()
         {
             if (_isPlaying || _isPaused)
             {
@@ -337,7 +337,7 @@ namespace Bluetooth
             }
             else if (_currentIndex >= _playlist.Count - 1)
             {
-                Stop2();
+                Stop();
                 PlaylistEnded?.Invoke(this, EventArgs.Empty);
             }
             else

@@ -693,7 +693,7 @@ namespace GalveTec
                 // starting over.
                 if (musicPlayer.IsPlaying || musicPlayer.IsPaused)
                 {
-                    musicPlayer.Stop2();
+                    musicPlayer.Stop();
                 }
                 else
                 {

@@ -28,7 +28,7 @@ namespace GalveTec
         #endregion
         #region Modelo de presentación
 
-        private class ListItem2
+        private class ListItem
         {
             public int Id { get; set; }
             public string Nombre { get; set; } = string.Empty;
@@ -401,7 +401,7 @@ namespace GalveTec
 
                 AplicarFiltro(Textos.CadenaVacia);
 
-                var nuevoElemento = (ItemsList.ItemsSource as IEnumerable<ListItem2>)?.FirstOrDefault(x => x.Id == nuevoId);
+                var nuevoElemento = (ItemsList.ItemsSource as IEnumerable<ListItem>)?.FirstOrDefault(x => x.Id == nuevoId);
                 if (nuevoElemento != null)
                 {
                     ItemsList.SelectedItem = nuevoElemento;
@@ -428,7 +428,7 @@ namespace GalveTec
             // just refreshed.
             if (ventanaFoto.ShowDialog() == true && !string.IsNullOrEmpty(ventanaFoto.RutaImagen))
             {
-                var elementoSeleccionado = ItemsList.SelectedItem as ListItem2;
+                var elementoSeleccionado = ItemsList.SelectedItem as ListItem;
                 if (elementoSeleccionado != null)
                 {
                     var item = _items.FirstOrDefault(i => ObtenerId(i) == elementoSeleccionado.Id);
@@ -459,7 +459,7 @@ namespace GalveTec
         /// </summary>
         private void SeleccionarElemento()
         {
-            var elementoSeleccionado = ItemsList.SelectedItem as ListItem2;
+            var elementoSeleccionado = ItemsList.SelectedItem as ListItem;
             if (elementoSeleccionado != null)
             {
                 IdSeleccionado = elementoSeleccionado.Id;
@@ -482,7 +482,7 @@ namespace GalveTec
             // buttons.
             int idFila = (int)button!.Tag;
 
-            var item = (ItemsList.ItemsSource as IEnumerable<ListItem2>)?.FirstOrDefault(i => i.Id == idFila);
+            var item = (ItemsList.ItemsSource as IEnumerable<ListItem>)?.FirstOrDefault(i => i.Id == idFila);
             if (item != null)
             {
                 ItemsList.SelectedItem = item;
@@ -495,7 +495,7 @@ namespace GalveTec
             var button = sender as Button;
             int idAEliminar = (int)button!.Tag;
 
-            var item = (ItemsList.ItemsSource as IEnumerable<ListItem2>)?.FirstOrDefault(i => i.Id == idAEliminar);
+            var item = (ItemsList.ItemsSource as IEnumerable<ListItem>)?.FirstOrDefault(i => i.Id == idAEliminar);
             // Entries used by a car are refused here with their tooltip text; the Delete key path
             // below applies the same check.
             if (item != null && !item.BotonEliminarHabilitado)
@@ -546,7 +546,7 @@ namespace GalveTec
                         if (enUso) tooltip = Textos.AvisoEscuderiaAsociada;
                     }
 
-                    return new ListItem2
+                    return new ListItem
                     {
                         Id = id,
                         Nombre = ObtenerNombre(item),
@@ -643,7 +643,7 @@ namespace GalveTec
 
             if (e.Key == Key.Delete)
             {
-                if (ItemsList.SelectedItem is ListItem2 elementoSeleccionado)
+                if (ItemsList.SelectedItem is ListItem elementoSeleccionado)
                 {
                     if (!elementoSeleccionado.BotonEliminarHabilitado)
                         MessageBox.Show(elementoSeleccionado.ToolTipEliminar, Textos.OperacionNoPermitida, MessageBoxButton.OK, MessageBoxImage.Information);
@@ -729,7 +729,7 @@ namespace GalveTec
                 int cantidadTotal = _items.Count;
 
                 // Cantidad de items mostrados (filtrados)
-                int cantidadFiltrada = (ItemsList.ItemsSource as IEnumerable<ListItem2>)?.Count() ?? 0;
+                int cantidadFiltrada = (ItemsList.ItemsSource as IEnumerable<ListItem>)?.Count() ?? 0;
 
                 // Actualizar el texto del contador
                 CountText.Text = string.Format(Textos.FormatoContador, cantidadTotal, cantidadFiltrada);
@@ -816,7 +816,7 @@ namespace GalveTec
                     // Filtering happens after the target is chosen because AplicarFiltro rebuilds
                     // the rows that are searched next.
                     AplicarFiltro(SearchBox.Text);
-                    var elementoSeleccionado = (ItemsList.ItemsSource as IEnumerable<ListItem2>)
+                    var elementoSeleccionado = (ItemsList.ItemsSource as IEnumerable<ListItem>)
                         ?.FirstOrDefault(x => x.Id == ObtenerId(itemParaSeleccionar));
 
                     if (elementoSeleccionado != null)
@@ -837,7 +837,7 @@ namespace GalveTec
 
         private void lsvCuadricula_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var selItem = ItemsList.SelectedItem as ListItem2;
+            var selItem = ItemsList.SelectedItem as ListItem;
             if (selItem != null)
             {
                 IdSeleccionado = selItem.Id;
@@ -847,7 +847,7 @@ namespace GalveTec
 
         private void Item_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            if (ItemsList.SelectedItem is ListItem2)
+            if (ItemsList.SelectedItem is ListItem)
             {
                 SeleccionarElemento();
                 e.Handled = true;

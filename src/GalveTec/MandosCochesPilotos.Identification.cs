@@ -42,7 +42,7 @@ namespace GalveTec
         #endregion
 
         #region Botón Iniciar
-        private async Task IniciarCalrifen()
+        private async Task IniciarRecargaAsync()
         {
             try
             {
@@ -71,7 +71,7 @@ namespace GalveTec
             try
             {
                 // The slot list is read once before capture starts, so the counts logged after the
-                // capture still describe this snapshot, not anything cuj adds or removes.
+                // capture still describe this snapshot, not anything the capture adds or removes.
                 var datosRecopilados = bluetoothLink.GetPendingPositions();
 
                 LogEntry(StringTable.gkl());

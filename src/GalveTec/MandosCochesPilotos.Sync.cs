@@ -31,7 +31,7 @@ namespace GalveTec
 
         private async void RunRefresh()
         {
-            await RefreshAsync2();
+            await RefreshAsync();
         }
 
         private async void RunInitializeData()
@@ -249,7 +249,7 @@ namespace GalveTec
             ScheduleLayoutUpdate();
         }
 
-        private Task RefreshAsync2()
+        private Task RefreshAsync()
         {
             return ReloadAsync();
         }
