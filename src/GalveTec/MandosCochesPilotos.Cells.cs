@@ -524,8 +524,8 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
 
     private void ShowError(string text, string caption = "Error") {
         var dialog = new GalveTec.MandosCochesPilotos.ErrorDialogContext();
-        dialog.title = text;
-        dialog.message = caption;
+        dialog.message = text;
+        dialog.title = caption;
         System.Windows.Application.Current.Dispatcher.Invoke(dialog.ShowMessage);
     }
 

@@ -398,9 +398,7 @@ namespace GalveTec
 
             internal void ShowMessage()
             {
-                // MessageBox.Show takes the text first and the caption second, so "title" is
-                // displayed as the body and "message" as the caption.
-                MessageBox.Show(title, message, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
