@@ -32,11 +32,11 @@ namespace Bluetooth
         private DateTime lastActivity = DateTime.MinValue;
 
         // Trozos recibidos de la característica (los lee ReadLoopAsync)
-        private readonly Channel<string> commandChannel;
-        // Líneas completas recibidas (las lee WriteLoopAsync)
-        private readonly Channel<string> outgoingChannel;
+        private readonly Channel<string> receivedChunks;
+        // Líneas completas recibidas (las lee DispatchLoopAsync)
+        private readonly Channel<string> receivedLines;
         private CancellationTokenSource readerCancel;
-        private CancellationTokenSource statusCancel;
+        private CancellationTokenSource dispatchCancel;
 
         private readonly SemaphoreSlim commandLock = new SemaphoreSlim(1, 1);
         private readonly SemaphoreSlim commandLock2 = new SemaphoreSlim(1, 1);
@@ -62,8 +62,8 @@ namespace Bluetooth
         public event Action<int> TiempoRespuestaActualizado;
         public event Action<string> DatosDispositivoRecibidos { add { SubscribeHandler(ref deviceDataHandler, value); } remove { UnsubscribeHandler(ref deviceDataHandler, value); } }
         public event EventHandler<int> DatosRecibidosActualizados { add { SubscribeHandler(ref dataUpdated, value); } remove { UnsubscribeHandler(ref dataUpdated, value); } }
-        public event Action<string> OnVersionChanged { add { SubscribeHandler(ref statusHandlers, value); } remove { UnsubscribeHandler(ref statusHandlers, value); } }
-        public event Action<string> OnPitLaneChanged { add { SubscribeHandler(ref logHandlers, value); } remove { UnsubscribeHandler(ref logHandlers, value); } }
+        public event Action<string> OnVersionChanged { add { SubscribeHandler(ref versionChangedHandlers, value); } remove { UnsubscribeHandler(ref versionChangedHandlers, value); } }
+        public event Action<string> OnPitLaneChanged { add { SubscribeHandler(ref pitLaneChangedHandlers, value); } remove { UnsubscribeHandler(ref pitLaneChangedHandlers, value); } }
         public event EventHandler<DatosCocheSensor> NotificacionPistaVUEL { add { SubscribeHandler(ref lapSensorHandler, value); } remove { UnsubscribeHandler(ref lapSensorHandler, value); } }
         public event Action<int> NotificacionPistaApagado { add { SubscribeHandler(ref indexHandlers, value); } remove { UnsubscribeHandler(ref indexHandlers, value); } }
         public event Action<int> NotificacionPistaPresento { add { SubscribeHandler(ref levelHandlers, value); } remove { UnsubscribeHandler(ref levelHandlers, value); } }
@@ -75,8 +75,8 @@ namespace Bluetooth
             mainWindow = ventana;
             dispatcher = ventana.Dispatcher;
             // Los reintentos de reconexión corren en el hilo de la ventana
-            pollTimer = new DispatcherTimer(DispatcherPriority.Normal, dispatcher);
-            pollTimer.Tick += OnRetryTimerTick;
+            retryTimer = new DispatcherTimer(DispatcherPriority.Normal, dispatcher);
+            retryTimer.Tick += OnRetryTimerTick;
         }
 
         // Parte del enlace que no depende de la ventana
@@ -84,10 +84,10 @@ namespace Bluetooth
         {
             trackStore = pistas;
             dataRepository = vinculos;
-            commandChannel = Channel.CreateUnbounded<string>();
-            outgoingChannel = Channel.CreateUnbounded<string>();
+            receivedChunks = Channel.CreateUnbounded<string>();
+            receivedLines = Channel.CreateUnbounded<string>();
             readerCancel = new CancellationTokenSource();
-            statusCancel = new CancellationTokenSource();
+            dispatchCancel = new CancellationTokenSource();
             connectionState = EstadoGlobal.EstadoActual;
             SetStateHandler(connectionState);
         }
@@ -124,7 +124,7 @@ namespace Bluetooth
                 string texto = Encoding.UTF8.GetString(datos);
                 lastEventTime = DateTime.Now;
                 dataUpdated?.Invoke(this, texto.Length);
-                commandChannel.Writer.TryWrite(texto);
+                receivedChunks.Writer.TryWrite(texto);
             }
             catch (Exception)
             {
@@ -137,20 +137,20 @@ namespace Bluetooth
         }
 
         // Bombeo: lectura de trozos y reparto de líneas. Un bombeo anterior se corta antes.
-        private async Task ReleaseResourcesAsync()
+        private async Task RestartPumpAsync()
         {
             readerCancel.Cancel();
-            statusCancel.Cancel();
+            dispatchCancel.Cancel();
             readerCancel = new CancellationTokenSource();
-            statusCancel = new CancellationTokenSource();
+            dispatchCancel = new CancellationTokenSource();
             await Task.WhenAll(RunReaderAsync(), RunWriterAsync());
         }
 
-        private async Task WriteLoopAsync(CancellationToken ct)
+        private async Task DispatchLoopAsync(CancellationToken ct)
         {
             try
             {
-                await foreach (string linea in outgoingChannel.Reader.ReadAllAsync(ct))
+                await foreach (string linea in receivedLines.Reader.ReadAllAsync(ct))
                 {
                     try
                     {
@@ -167,7 +167,7 @@ namespace Bluetooth
 
         // Línea suelta de la pista (al arrancar la conexión o un OK durante el paso 1 del PARE):
         // se muestra como estado de la conexión
-        private Task SendDataAsync(string linea)
+        private Task ShowLineAsStatusAsync(string linea)
         {
             initialConnectionPending = false;
             connectionStatusHandlers?.Invoke(this, linea);
@@ -175,28 +175,28 @@ namespace Bluetooth
         }
 
         // VersionSecuencia: la respuesta es la versión; sigue la secuencia del pit lane
-        private async Task SendRaceCommandAsync(string linea)
+        private async Task HandleVersionReplyAsync(string linea)
         {
-            statusHandlers?.Invoke(StringTable.gpj() + linea.Trim());
+            versionChangedHandlers?.Invoke(StringTable.gpj() + linea.Trim());
             await StartPitlaneSequenceAsync();
         }
 
         // PitlaneSecuencia: la respuesta dice si hay pit lane; fin de la secuencia de conexión
-        private Task ProcessMessageAsync(string linea)
+        private Task HandlePitLaneReplyAsync(string linea)
         {
             string d = linea.StartsWith(StringTable.fxv()) ? StringTable.gpm() : StringTable.gip();
-            logHandlers?.Invoke(StringTable.gpn() + d);
+            pitLaneChangedHandlers?.Invoke(StringTable.gpn() + d);
             EstadoGlobal.EstadoActual = EstadoAT.NADA;
             return Task.CompletedTask;
         }
 
         // MEMO: la marca de inicio abre el MEMO, la secuencia completa confirma el reset
-        private Task ProcessNotificationAsync(string linea)
+        private Task HandleMemoLineAsync(string linea)
         {
             bool enSecuencia = notifying;
             if (MatchLapMarker(linea.Trim()))
             {
-                memoCompleted?.Invoke();
+                memoResetOkHandlers?.Invoke();
             }
             else if (!enSecuencia && notifying)
             {
@@ -210,7 +210,7 @@ namespace Bluetooth
         }
 
         // EMPA_SI: la pista acepta el emparejamiento; se espera el mensaje &EMPA
-        private Task HandleReplyAsync(string linea)
+        private Task BeginEmpaBlockAsync(string linea)
         {
             ChunkProcessor.ResetCadenaTemp();
             EstadoGlobal.EstadoActual = EstadoAT.EMPA_OK;
@@ -221,7 +221,7 @@ namespace Bluetooth
         }
 
         // EMPA_OK: ChunkProcessor junta el mensaje &EMPA con el coche y el mando
-        private async Task DispatchCommandAsync(string linea)
+        private async Task CollectEmpaBlockAsync(string linea)
         {
             string empa = ChunkProcessor.CadenaOKEMPA(linea);
             if (ChunkProcessor.EsCadenaEMPACompleta(empa))
@@ -307,8 +307,8 @@ namespace Bluetooth
                 return;
             }
             retryPending = true;
-            pollTimer.Interval = TimeSpan.FromMilliseconds(ComputeRetryDelay(retryCount + 1));
-            pollTimer.Start();
+            retryTimer.Interval = TimeSpan.FromMilliseconds(ComputeRetryDelay(retryCount + 1));
+            retryTimer.Start();
         }
 
         // 1 s, 2 s, 4 s, 8 s, 16 s
@@ -357,7 +357,7 @@ namespace Bluetooth
         public void Disconnect(bool porUsuario)
         {
             string pista = NombrePistaConectada;
-            pollTimer?.Stop();
+            retryTimer?.Stop();
             retryPending = false;
             retryCount = 0;
             ReleaseBluetoothHandles();

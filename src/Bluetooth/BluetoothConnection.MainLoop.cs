@@ -26,11 +26,11 @@ namespace Bluetooth {
         private async Task DispatchLineAsync(string linea) {
             switch (EstadoGlobal.EstadoActual) {
                 case EstadoAT.VersionSecuencia:
-                    if (!IsKnownMessage(linea)) await SendRaceCommandAsync(linea);
+                    if (!IsKnownMessage(linea)) await HandleVersionReplyAsync(linea);
                     break;
 
                 case EstadoAT.PitlaneSecuencia:
-                    if (!IsKnownMessage(linea)) await ProcessMessageAsync(linea);
+                    if (!IsKnownMessage(linea)) await HandlePitLaneReplyAsync(linea);
                     break;
 
                 case EstadoAT.MCP_Listado:
@@ -75,7 +75,7 @@ namespace Bluetooth {
                             await SendWithTimeoutAsync(StringTable.gmt(), 0);
                         }
                     } else if (linea.Contains(StringTable.gap())) {
-                        await SendDataAsync(linea.Trim());
+                        await ShowLineAsStatusAsync(linea.Trim());
                     }
                     break;
 
@@ -86,11 +86,11 @@ namespace Bluetooth {
                     break;
 
                 case EstadoAT.MEMO:
-                    if (!IsKnownMessage(linea)) await ProcessNotificationAsync(linea);
+                    if (!IsKnownMessage(linea)) await HandleMemoLineAsync(linea);
                     break;
 
                 case EstadoAT.EMPA_SI:
-                    if (!IsKnownMessage(linea)) await HandleReplyAsync(linea);
+                    if (!IsKnownMessage(linea)) await BeginEmpaBlockAsync(linea);
                     break;
 
                 case EstadoAT.EMPA_Reset:
@@ -100,12 +100,12 @@ namespace Bluetooth {
                     break;
 
                 case EstadoAT.EMPA_OK:
-                    await DispatchCommandAsync(linea);
+                    await CollectEmpaBlockAsync(linea);
                     break;
 
                 case EstadoAT.ELIM:
                     if (!IsKnownMessage(linea) && MatchLapMarker(linea.Trim())) {
-                        elimCompleted?.Invoke();
+                        elimOkHandlers?.Invoke();
                     }
                     break;
 
@@ -140,7 +140,7 @@ namespace Bluetooth {
                     break;
 
                 case EstadoAT.InicialConexion:
-                    if (!IsKnownMessage(linea)) await SendDataAsync(linea);
+                    if (!IsKnownMessage(linea)) await ShowLineAsStatusAsync(linea);
                     break;
             }
         }

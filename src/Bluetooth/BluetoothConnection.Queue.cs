@@ -102,7 +102,7 @@ namespace Bluetooth
         {
             // The timer is stopped first so a slow reconnect attempt cannot overlap the next tick;
             // it is restarted only when another retry is scheduled.
-            this.pollTimer.Stop();
+            this.retryTimer.Stop();
 
             try
             {
@@ -119,14 +119,14 @@ namespace Bluetooth
                     return;
                 }
 
-                // Retries stop once retryCount reaches 5, after which the connection is dropped;
-                // the delay for each attempt comes from ComputeRetryDelay with the next attempt
-                // number.
-                if (this.retryCount < 5)
+                // Retries stop once retryCount reaches maxRetries, after which the connection is
+                // dropped; the delay for each attempt comes from ComputeRetryDelay with the next
+                // attempt number.
+                if (this.retryCount < maxRetries)
                 {
                     var miliSec = this.ComputeRetryDelay(++this.retryCount);
-                    this.pollTimer.Interval = TimeSpan.FromMilliseconds(miliSec);
-                    this.pollTimer.Start();
+                    this.retryTimer.Interval = TimeSpan.FromMilliseconds(miliSec);
+                    this.retryTimer.Start();
                     return;
                 }
 
@@ -148,7 +148,7 @@ namespace Bluetooth
             {
                 // Sends commands strictly one after another in arrival order; the loop ends when
                 // the token is cancelled or the channel is completed.
-                await foreach (var stringReceived in this.outgoingChannel.Reader.ReadAllAsync(token))
+                await foreach (var stringReceived in this.receivedLines.Reader.ReadAllAsync(token))
                     await this.SendCommandAsync(stringReceived);
 
             }

@@ -51,12 +51,12 @@ namespace Bluetooth
 
         private Task RunWriterAsync()
         {
-            return WriteLoopAsync(statusCancel.Token);
+            return DispatchLoopAsync(dispatchCancel.Token);
         }
 
         private async Task RunPumpAsync()
         {
-            await ReleaseResourcesAsync();
+            await RestartPumpAsync();
         }
 
         public void SaveDelaySettings()
@@ -207,7 +207,7 @@ namespace Bluetooth
                 }
 
                 // Llamar al callback para que el ViewModel actualice la UI
-                completedCallback?.Invoke();
+                pareOkHandlers?.Invoke();
                 finishHandler?.Invoke();
                 return Task.CompletedTask;
             }
@@ -781,16 +781,16 @@ namespace Bluetooth
                 StopScan();
                 Disconnect(true);
                 advertisementWatcher?.Stop();
-                pollTimer?.Stop();
+                retryTimer?.Stop();
                 CloseSession();
                 // The channels are completed before their tokens are cancelled, so the loops can
                 // finish what is already queued before they are cut off.
-                commandChannel.Writer.TryComplete(null);
+                receivedChunks.Writer.TryComplete(null);
                 readerCancel?.Cancel();
                 readerCancel?.Dispose();
-                outgoingChannel.Writer.TryComplete(null);
-                statusCancel?.Cancel();
-                statusCancel?.Dispose();
+                receivedLines.Writer.TryComplete(null);
+                dispatchCancel?.Cancel();
+                dispatchCancel?.Dispose();
                 commandLock?.Dispose();
                 commandLock2?.Dispose();
                 commandLock3?.Dispose();

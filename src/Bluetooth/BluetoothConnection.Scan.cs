@@ -103,11 +103,11 @@ public partial class BluetoothConnection : IDisposable
     {
         string? resp = await ReadVersionAsync();
         if (string.IsNullOrEmpty(resp)) return false;
-        statusHandlers?.Invoke(StringTable.gpj() + resp);
+        versionChangedHandlers?.Invoke(StringTable.gpj() + resp);
         // A pit lane check that times out throws rather than returning false, and that exception
         // leaves this method.
         string d = await VerifyPitLaneAsync() ? StringTable.gpm() : StringTable.gip();
-        logHandlers?.Invoke(StringTable.gpn() + d);
+        pitLaneChangedHandlers?.Invoke(StringTable.gpn() + d);
         return true;
     }
 
@@ -190,7 +190,7 @@ public partial class BluetoothConnection : IDisposable
     {
         try
         {
-            await foreach (string chunk in commandChannel.Reader.ReadAllAsync(ct))
+            await foreach (string chunk in receivedChunks.Reader.ReadAllAsync(ct))
             {
                 try
                 {
@@ -208,7 +208,7 @@ public partial class BluetoothConnection : IDisposable
                     {
                         NormalizeText(completa);
                         deviceDataHandler?.Invoke(completa);
-                        outgoingChannel.Writer.TryWrite(completa);
+                        receivedLines.Writer.TryWrite(completa);
                     }
                 }
                 catch (Exception ex) when (ex is not OperationCanceledException) { connectionErrorHandlers?.Invoke(this, ex.Message); }

@@ -42,15 +42,15 @@ namespace Bluetooth
         private Action? resetBeginHandlers;
         private Action? resetEndHandlers;
         private Action<int, int>? queueProgressHandlers;
-        private Action? completedCallback;
-        private Action? elimCompleted;
+        private Action? pareOkHandlers;
+        private Action? elimOkHandlers;
         private Action<bool>? empaStep1Handlers;
         private Action<bool>? empaStep2Handlers;
         private Action<bool>? linkingCompletedHandlers;
         private Action<EstadoAT>? sendErrorHandlers;
         private Action? memoHandlers;
         private Action? memoBeginHandlers;
-        private Action? memoCompleted;
+        private Action? memoResetOkHandlers;
         private Action? empaBeginHandlers;
         private Action? empaResetHandlers;
         private Action? pareUpdateHandlers;
@@ -64,13 +64,13 @@ namespace Bluetooth
         private EventHandler<string>? connectionErrorHandlers;
         private EventHandler<int>? dataUpdated;
         private Action<string>? deviceDataHandler;
-        private Action<string>? statusHandlers;
-        private Action<string>? logHandlers;
+        private Action<string>? versionChangedHandlers;
+        private Action<string>? pitLaneChangedHandlers;
         private Action<int>? indexHandlers;
         private Action<int>? levelHandlers;
         private EventHandler<DatosCocheSensor>? lapSensorHandler;
 
-        private System.Windows.Threading.DispatcherTimer pollTimer;
+        private System.Windows.Threading.DispatcherTimer retryTimer;
 
         private bool retryPending = false;
 
@@ -161,8 +161,8 @@ namespace Bluetooth
 
         public event Action<int, int>? ProgresoCola { add { SubscribeHandler(ref queueProgressHandlers, value); } remove { UnsubscribeHandler(ref queueProgressHandlers, value); } }
 
-        public event Action? NotificacionPARE_OK { add { SubscribeHandler(ref completedCallback, value); } remove { UnsubscribeHandler(ref completedCallback, value); } }
-        public event Action? NotificacionELIM_OK { add { SubscribeHandler(ref elimCompleted, value); } remove { UnsubscribeHandler(ref elimCompleted, value); } }
+        public event Action? NotificacionPARE_OK { add { SubscribeHandler(ref pareOkHandlers, value); } remove { UnsubscribeHandler(ref pareOkHandlers, value); } }
+        public event Action? NotificacionELIM_OK { add { SubscribeHandler(ref elimOkHandlers, value); } remove { UnsubscribeHandler(ref elimOkHandlers, value); } }
         public event Action<bool>? NotificacionEMPA_Paso1 { add { SubscribeHandler(ref empaStep1Handlers, value); } remove { UnsubscribeHandler(ref empaStep1Handlers, value); } }
         public event Action<bool>? NotificacionEMPA_Paso2 { add { SubscribeHandler(ref empaStep2Handlers, value); } remove { UnsubscribeHandler(ref empaStep2Handlers, value); } }
         public event Action<bool>? VinculacionCompletada { add { SubscribeHandler(ref linkingCompletedHandlers, value); } remove { UnsubscribeHandler(ref linkingCompletedHandlers, value); } }
@@ -170,7 +170,7 @@ namespace Bluetooth
 
         public event Action? NotificacionMEMO { add { SubscribeHandler(ref memoHandlers, value); } remove { UnsubscribeHandler(ref memoHandlers, value); } }
         public event Action? NotificacionMEMOBegin { add { SubscribeHandler(ref memoBeginHandlers, value); } remove { UnsubscribeHandler(ref memoBeginHandlers, value); } }
-        public event Action? NotificacionMEMOResetOk { add { SubscribeHandler(ref memoCompleted, value); } remove { UnsubscribeHandler(ref memoCompleted, value); } }
+        public event Action? NotificacionMEMOResetOk { add { SubscribeHandler(ref memoResetOkHandlers, value); } remove { UnsubscribeHandler(ref memoResetOkHandlers, value); } }
         public event Action? NotificacionEMPA_Begin { add { SubscribeHandler(ref empaBeginHandlers, value); } remove { UnsubscribeHandler(ref empaBeginHandlers, value); } }
         public event Action? NotificacionEMPA_Reset { add { SubscribeHandler(ref empaResetHandlers, value); } remove { UnsubscribeHandler(ref empaResetHandlers, value); } }
         public event Action? NotificacionPARE_Update { add { SubscribeHandler(ref pareUpdateHandlers, value); } remove { UnsubscribeHandler(ref pareUpdateHandlers, value); } }

@@ -71,7 +71,7 @@ namespace GalveTec.Tests
         // What the characteristic notifications would hand to the link
         private static void Receive(BluetoothConnection link, params string[] chunks)
         {
-            var channel = (Channel<string>)typeof(BluetoothConnection).GetField("commandChannel", Private).GetValue(link);
+            var channel = (Channel<string>)typeof(BluetoothConnection).GetField("receivedChunks", Private).GetValue(link);
             foreach (string chunk in chunks)
             {
                 channel.Writer.TryWrite(chunk);
