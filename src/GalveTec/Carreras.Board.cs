@@ -187,7 +187,7 @@ namespace GalveTec
             InvokeLayoutUpdate();
         }
 
-        private void UpdateStartButtonCaption()
+        private void UpdateBoardToggleImage()
         {
             // A disabled reset button always shows the same image, whatever the board visibility.
             if (!resetButton.IsEnabled)
@@ -203,7 +203,7 @@ namespace GalveTec
         {
             // The tracking timer starts only when the board is shown and the podium window exists
             // and is visible.
-            if (isBoardVisible && podiumWindow != null && podiumWindow.IsVisible)
+            if (isBoardVisible && boardWindow != null && boardWindow.IsVisible)
             {
                 // Each call builds a new handler and timer ticking every 500 ms; nothing here
                 // keeps a reference to stop an earlier one.

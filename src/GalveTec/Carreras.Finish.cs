@@ -176,7 +176,7 @@ namespace GalveTec
 
                 // If neither condition is met, nothing happens. Once a condition is met it stays
                 // latched, because both checks return early when EstaCumplido is already true.
-                if (!positionCondition.EstaCumplido && !secondaryNameSource.EstaCumplido)
+                if (!positionCondition.EstaCumplido && !timeCondition.EstaCumplido)
                 {
                     return;
                 }
@@ -247,14 +247,14 @@ namespace GalveTec
             string tiempo = BuildRaceTimeText();
             // If the time text equals the fixed unset string, the time condition counts as not
             // configured.
-            secondaryNameSource.EstaConfigurado = tiempo != StringTable.CachedString33();
+            timeCondition.EstaConfigurado = tiempo != StringTable.CachedString33();
 
-            if (!secondaryNameSource.EstaConfigurado || chronometer == null)
+            if (!timeCondition.EstaConfigurado || chronometer == null)
             {
                 return;
             }
 
-            if (secondaryNameSource.EstaCumplido)
+            if (timeCondition.EstaCumplido)
             {
                 return;
             }
@@ -281,20 +281,20 @@ namespace GalveTec
 
             if (cumplido)
             {
-                secondaryNameSource.EstaCumplido = true;
-                secondaryNameSource.MomentoDeteccion = DateTime.Now;
+                timeCondition.EstaCumplido = true;
+                timeCondition.MomentoDeteccion = DateTime.Now;
             }
         }
 
         private RequirementStatus PickFinishCondition()
         {
             bool porPosicion = positionCondition.EstaConfigurado && positionCondition.EstaCumplido;
-            bool porTiempo = secondaryNameSource.EstaConfigurado && secondaryNameSource.EstaCumplido;
+            bool porTiempo = timeCondition.EstaConfigurado && timeCondition.EstaCumplido;
 
             // If only one condition is met, that one wins. If neither is met, this returns null.
             if (!porPosicion && porTiempo)
             {
-                return secondaryNameSource;
+                return timeCondition;
             }
 
             if (porPosicion && !porTiempo)
@@ -306,9 +306,9 @@ namespace GalveTec
             {
                 // When both are met, the lap condition wins only if it was detected strictly
                 // earlier. Equal times go to the time condition.
-                if (!(positionCondition.MomentoDeteccion < secondaryNameSource.MomentoDeteccion))
+                if (!(positionCondition.MomentoDeteccion < timeCondition.MomentoDeteccion))
                 {
-                    return secondaryNameSource;
+                    return timeCondition;
                 }
                 return positionCondition;
             }
@@ -333,7 +333,7 @@ namespace GalveTec
                 return;
             }
 
-            if (condicion == secondaryNameSource)
+            if (condicion == timeCondition)
             {
                 CompleteByTime();
             }
@@ -389,14 +389,14 @@ namespace GalveTec
                 int minimoPodio = Math.Min(3, enPista.Count);
                 if (llegados.Count >= minimoPodio)
                 {
-                    // The awards window opens once per race (finishWarningShown), although the
+                    // The awards window opens once per race (awardsWindowShown), although the
                     // latched time condition brings every later pass back here. If every racer on
                     // track has arrived, the race then completes.
-                    if (!finishWarningShown)
+                    if (!awardsWindowShown)
                     {
                         OpenAwardsWindow();
                     }
-                    finishWarningShown = true;
+                    awardsWindowShown = true;
                     if (llegados.Count >= enPista.Count)
                     {
                         EndRaceSession();
@@ -455,13 +455,13 @@ namespace GalveTec
                         // the other monitors (modoDemo).
                         new PremiacionWindow(positions) { Owner = this }.Show();
 
-                        if (podiumWindow != null && podiumWindow.IsVisible)
+                        if (boardWindow != null && boardWindow.IsVisible)
                         {
                             try
                             {
                                 // The window on the board monitor gets its own collection copy of
                                 // the same racer objects.
-                                new PremiacionWindow(new ObservableCollection<PosicionPistaModel>(positions)) { Owner = podiumWindow }.Show();
+                                new PremiacionWindow(new ObservableCollection<PosicionPistaModel>(positions)) { Owner = boardWindow }.Show();
                             }
                             catch (Exception) { }
                         }
@@ -537,11 +537,11 @@ namespace GalveTec
                     {
                         new PremiacionWindow(positions) { Owner = this }.Show();
 
-                        if (podiumWindow != null && podiumWindow.IsVisible)
+                        if (boardWindow != null && boardWindow.IsVisible)
                         {
                             try
                             {
-                                new PremiacionWindow(new ObservableCollection<PosicionPistaModel>(positions)) { Owner = podiumWindow }.Show();
+                                new PremiacionWindow(new ObservableCollection<PosicionPistaModel>(positions)) { Owner = boardWindow }.Show();
                             }
                             catch (Exception) { }
                         }
@@ -720,19 +720,19 @@ namespace GalveTec
             }
         }
 
-        private void OnLapSignal(int numero)
+        private void OnGasoOk(int numero)
         {
         }
 
-        private void OnSectorSignal(int numero)
+        private void OnReduOk(int numero)
         {
         }
 
-        private void OnRaceSignal(int numero)
+        private void OnFrenoOk(int numero)
         {
         }
 
-        private void InvokeOnUiThread(int numero)
+        private void OnStopOkRetireCar(int numero)
         {
             // The retirement runs on the application dispatcher, so it can be called from a non-UI
             // thread.
@@ -759,7 +759,7 @@ namespace GalveTec
 
         public void InvokeLayoutUpdate()
         {
-            Dispatcher.Invoke(new Action(UpdateStartButtonCaption));
+            Dispatcher.Invoke(new Action(UpdateBoardToggleImage));
         }
 
         private void LoadFlagImage(string nombreImagen)
@@ -787,39 +787,39 @@ namespace GalveTec
         private void OnScreenChanged(object sender, EventArgs e)
         {
             InvokeUiRefresh();
-            ArrangePodiumWindow();
+            ArrangeBoardWindow();
         }
 
-        private void ArrangePodiumWindow()
+        private void ArrangeBoardWindow()
         {
             bool multiMonitor = IsMultiMonitorLayout();
 
             // On a multi-monitor setup, the board window follows isBoardVisible. With a single
             // monitor it is always hidden.
-            if (podiumWindow != null)
+            if (boardWindow != null)
             {
                 if (multiMonitor)
                 {
-                    if (isBoardVisible && !podiumWindow.IsVisible)
+                    if (isBoardVisible && !boardWindow.IsVisible)
                     {
-                        PlaceOnVirtualScreen(podiumWindow);
-                        podiumWindow.Show();
-                        podiumWindow.Visibility = Visibility.Visible;
+                        PlaceOnVirtualScreen(boardWindow);
+                        boardWindow.Show();
+                        boardWindow.Visibility = Visibility.Visible;
                     }
-                    else if (isBoardVisible && podiumWindow.IsVisible)
+                    else if (isBoardVisible && boardWindow.IsVisible)
                     {
-                        PlaceOnVirtualScreen(podiumWindow);
+                        PlaceOnVirtualScreen(boardWindow);
                     }
-                    else if (!isBoardVisible && podiumWindow.IsVisible)
+                    else if (!isBoardVisible && boardWindow.IsVisible)
                     {
-                        podiumWindow.Hide();
-                        podiumWindow.Visibility = Visibility.Hidden;
+                        boardWindow.Hide();
+                        boardWindow.Visibility = Visibility.Hidden;
                     }
                 }
-                else if (podiumWindow.IsVisible)
+                else if (boardWindow.IsVisible)
                 {
-                    podiumWindow.Hide();
-                    podiumWindow.Visibility = Visibility.Hidden;
+                    boardWindow.Hide();
+                    boardWindow.Visibility = Visibility.Hidden;
                 }
             }
 
@@ -893,11 +893,11 @@ namespace GalveTec
             return IntPtr.Zero;
         }
 
-        private void SyncPodiumWindow()
+        private void SyncBoardWindow()
         {
-            if (podiumWindow != null && podiumWindow.IsVisible)
+            if (boardWindow != null && boardWindow.IsVisible)
             {
-                PlaceOnVirtualScreen(podiumWindow);
+                PlaceOnVirtualScreen(boardWindow);
                 RefreshRacersList();
             }
         }
@@ -928,7 +928,7 @@ namespace GalveTec
                 {
                     // While the finish is shown, the lap field accepts only 1 to 3. A value of 0
                     // or above 3 is forced to 3 with a warning.
-                    if (textBox == lapsTextBox && !VarGlobal.IsInterDataActiva && isFinishShown)
+                    if (textBox == lapsTextBox && !VarGlobal.IsInterDataActiva && isRaceMode)
                     {
                         if (valor == 0 || valor > 3)
                         {

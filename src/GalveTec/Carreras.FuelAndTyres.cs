@@ -27,15 +27,15 @@ namespace GalveTec
             // The timer can fire several times within one whole second; comparing the truncated
             // seconds against the last handled slot makes each second's consumption or refill run
             // once.
-            if (segundosTotales == activeSlot) return;
+            if (segundosTotales == lastHandledSecond) return;
 
             // The flag guards against re-entry while a previous tick is still inside the try; the
             // finally always clears it, even if a step throws.
-            if (isBrakeWarningShown) return;
-            isBrakeWarningShown = true;
+            if (isTickRunning) return;
+            isTickRunning = true;
             // The slot is recorded before any work runs, so a tick that fails part way is not
             // retried for the same second.
-            activeSlot = segundosTotales;
+            lastHandledSecond = segundosTotales;
 
             try
             {           
@@ -51,7 +51,7 @@ namespace GalveTec
                         {
                             RechargeResources(coche, coche.PosMem);
                         }
-                        else if (coche.StatusRacer == FlagStatus.Racing && (alertedCars.TryGetValue(coche.PosMem, out bool flag) ? flag : false) == false)
+                        else if (coche.StatusRacer == FlagStatus.Racing && (carsInPitLane.TryGetValue(coche.PosMem, out bool flag) ? flag : false) == false)
                         {
                             ConsumeResources(coche, 1000d, timeSpan);
                         }
@@ -74,7 +74,7 @@ namespace GalveTec
             }
             finally
             {
-                isBrakeWarningShown = false;
+                isTickRunning = false;
             }
         }
 
@@ -91,14 +91,14 @@ namespace GalveTec
                 // nothing beyond setting the notified flag.
                 switch (pitlaneConfig.IndiceGasolina)
                 {
-                    case 0:
+                    case ConfigPitlaneModel.INDICE_DETENER_COCHE:
                         coche.StatusRacer = FlagStatus.Retirado;
                         ApplyFlagStatus(coche, FlagStatus.Retirado);
 
                         // Notifica semaforo (en denied) en SL debido que el piloto se retiró x falta de gasolina
                         lastCarCommandSent = await bluetoothLink.SendAndRetryAsync(coche.PosMem, new List<string> { StringTable.RetireNotice() }, 2000, 100);
                         break;
-                    case 1:
+                    case ConfigPitlaneModel.INDICE_TIRONES:
                         // The notified flag above limits the reduce notice to one per resource;
                         // SecuenciaGasRedu marks the car as slowed.
                         coche.SecuenciaGasRedu = true;
@@ -118,14 +118,14 @@ namespace GalveTec
 
                 switch (pitlaneConfig.IndiceNeumaticos)
                 {
-                    case 0:
+                    case ConfigPitlaneModel.INDICE_DETENER_COCHE:
                         coche.StatusRacer = FlagStatus.Retirado;
                         ApplyFlagStatus(coche, FlagStatus.Retirado);
 
                         // Notifica semaforo (en denied) en SL debido que el piloto se retiró x falta de neumáticos
                         lastCarCommandSent = await bluetoothLink.SendAndRetryAsync(coche.PosMem, new List<string> { StringTable.RetireNotice() }, 2000, 100);
                         break;
-                    case 1:
+                    case ConfigPitlaneModel.INDICE_TIRONES:
                         // Tyres send their own reduce notice, guarded by their own notified flag,
                         // even when fuel already slowed the car.
                         coche.SecuenciaGasRedu = true;

@@ -217,7 +217,7 @@ namespace GalveTec
             {
                 // With the finish panel shown and inter data off, this field accepts only 1 to 3;
                 // zero or anything higher is forced to 3 with a warning.
-                if (!VarGlobal.IsInterDataActiva && isFinishShown)
+                if (!VarGlobal.IsInterDataActiva && isRaceMode)
                 {
                     if (number == 0 || number > 3)
                     {
@@ -262,7 +262,7 @@ namespace GalveTec
 
             // While the finish panel is shown, the lap count is pushed to the view model on every
             // edit.
-            if (isFinishShown)
+            if (isRaceMode)
             {
                 int vueltas = ParseLapCount(lapsTextBox);
                 raceViewModel.ActualizarVueltas(0, vueltas, null);
@@ -908,8 +908,8 @@ namespace GalveTec
                 double deltaSegundos = tipoDatos / 1000.0;
 
                 // An index of 2 turns that resource off, so its gauge is left untouched.
-                bool gasolinaActiva = pitlaneConfig.IndiceGasolina != 2;
-                bool neumaticosActivo = pitlaneConfig.IndiceNeumaticos != 2;
+                bool gasolinaActiva = pitlaneConfig.IndiceGasolina != ConfigPitlaneModel.INDICE_NADA;
+                bool neumaticosActivo = pitlaneConfig.IndiceNeumaticos != ConfigPitlaneModel.INDICE_NADA;
 
                 if (!gasolinaActiva && !neumaticosActivo)
                     return;
@@ -1000,11 +1000,11 @@ namespace GalveTec
                     return;
 
                 // Recharging happens only for sensors that already hold a lap time.
-                if (!lastLapTimes.ContainsKey(sensorNum))
+                if (!pitEntryTimes.ContainsKey(sensorNum))
                     return;
 
-                bool gasolinaActiva = pitlaneConfig.IndiceGasolina != 2;
-                bool neumaticosActivo = pitlaneConfig.IndiceNeumaticos != 2;
+                bool gasolinaActiva = pitlaneConfig.IndiceGasolina != ConfigPitlaneModel.INDICE_NADA;
+                bool neumaticosActivo = pitlaneConfig.IndiceNeumaticos != ConfigPitlaneModel.INDICE_NADA;
 
                 if (gasolinaActiva && pos.Gasolina < 100)
                 {

@@ -361,21 +361,21 @@ namespace GalveTec
         private void TogglePracticeMode(object sender, RoutedEventArgs e)
         {
             var botonImagen = (Image)BtnRetire.Content;
-            // The practice toggle flips isPitLaneOpen and switches the image on BtnRetire.
-            isPitLaneOpen = !isPitLaneOpen;
+            // The practice toggle flips isPracticeMode and switches the image on BtnRetire.
+            isPracticeMode = !isPracticeMode;
 
-            if (isPitLaneOpen)
+            if (isPracticeMode)
             {
-                GetCountOnUi();
+                RemoveOffCarsOnUi();
                 botonImagen.Source = new BitmapImage(new Uri(StringTable.CachedString45(), UriKind.Relative));
                 SetRaceButtonsEnabled(true, true, false, false);
                 SetMainButtonsEnabled(false, false, false);
                 SetBorderEnabled(false, false, false);
                 EstadoGlobal.EstadoActual = Common.EstadoAT.ModoCarreraPracticas;
                 DispatchFirstUpdate();
-                RefreshOnUi(true);
+                ResetRaceOnUi(true);
                 currentFlag = Common.FlagStatus.Practices;
-                QueryFlagOnUi(Common.FlagStatus.Practices);
+                ApplyFlagToAllOnUi(Common.FlagStatus.Practices);
                 raceViewModel.CambiarModoCarrera(StringTable.CachedString46());
                 raceViewModel.VUELTAValor = StringTable.CachedString39();
                 UpdateStartButtonEnabled();
@@ -388,7 +388,7 @@ namespace GalveTec
             SetBorderEnabled(false, false, false);
             EstadoGlobal.EstadoActual = Common.EstadoAT.ModoCarreraListado;
             DispatchFirstUpdate();
-            QueryFlagOnUi(Common.FlagStatus.Nada);
+            ApplyFlagToAllOnUi(Common.FlagStatus.Nada);
             raceViewModel.CambiarModoCarrera(StringTable.CachedString48());
             raceViewModel.VUELTAValor = StringTable.CachedString34();
             UpdateStartButtonEnabled();
@@ -398,22 +398,22 @@ namespace GalveTec
         private void ToggleQualifyMode(object sender, RoutedEventArgs e)
         {
             var botonImagen = (Image)BtnMando.Content;
-            // The qualifying toggle uses isSafetyCarActive and BtnMando; leaving it also stops all
+            // The qualifying toggle uses isQualifyMode and BtnMando; leaving it also stops all
             // flashing.
-            isSafetyCarActive = !isSafetyCarActive;
+            isQualifyMode = !isQualifyMode;
 
-            if (isSafetyCarActive)
+            if (isQualifyMode)
             {
-                GetCountOnUi();
+                RemoveOffCarsOnUi();
                 botonImagen.Source = new BitmapImage(new Uri(StringTable.CachedString50(), UriKind.Relative));
                 SetRaceButtonsEnabled(true, false, true, false);
                 SetMainButtonsEnabled(false, false, true);
                 SetBorderEnabled(false, false, false);
                 EstadoGlobal.EstadoActual = Common.EstadoAT.ModoCarreraClasificacion;
                 DispatchFirstUpdate();
-                RefreshOnUi(true);
+                ResetRaceOnUi(true);
                 currentFlag = Common.FlagStatus.Qualify;
-                QueryFlagOnUi(Common.FlagStatus.Qualify);
+                ApplyFlagToAllOnUi(Common.FlagStatus.Qualify);
                 raceViewModel.CambiarModoCarrera(StringTable.CachedString51());
                 raceViewModel.VUELTAValor = StringTable.CachedString39();
                 UpdateStartButtonEnabled();
@@ -426,7 +426,7 @@ namespace GalveTec
             SetBorderEnabled(false, false, false);
             EstadoGlobal.EstadoActual = Common.EstadoAT.ModoCarreraListado;
             DispatchFirstUpdate();
-            QueryFlagOnUi(Common.FlagStatus.Nada);
+            ApplyFlagToAllOnUi(Common.FlagStatus.Nada);
             StopAllFlashing();
             raceViewModel.CambiarModoCarrera(StringTable.CachedString48());
             raceViewModel.VUELTAValor = StringTable.CachedString34();
@@ -437,9 +437,9 @@ namespace GalveTec
         private void ToggleRacingMode(object sender, RoutedEventArgs e)
         {
             var botonImagen = (Image)BtnFlagOff.Content;
-            isFinishShown = !isFinishShown;
+            isRaceMode = !isRaceMode;
 
-            if (isFinishShown)
+            if (isRaceMode)
             {
                 // The time and lap inputs are locked for the race only when IsInterDataActiva is
                 // off.
@@ -449,14 +449,14 @@ namespace GalveTec
                     ValidateLapInput(lapsTextBox, null);
                 }
 
-                GetCountOnUi();
+                RemoveOffCarsOnUi();
                 botonImagen.Source = new BitmapImage(new Uri(StringTable.CachedString54(), UriKind.Relative));
                 SetRaceButtonsEnabled(true, false, false, true);
                 SetMainButtonsEnabled(true, false, false);
                 SetBorderEnabled(true, true, true);
                 EstadoGlobal.EstadoActual = Common.EstadoAT.ModoCarreraCompetencia;
                 DispatchFirstUpdate();
-                RefreshOnUi(true);
+                ResetRaceOnUi(true);
 
                 // The race flag depends on the mode that came before: after qualifying, after
                 // practice, or a plain race.
@@ -474,7 +474,7 @@ namespace GalveTec
                 }
 
                 // The board always gets the plain Racing flag, whatever currentFlag was set to.
-                QueryFlagOnUi(Common.FlagStatus.Racing);
+                ApplyFlagToAllOnUi(Common.FlagStatus.Racing);
                 raceViewModel.CambiarModoCarrera(StringTable.CachedString55());
 
                 int numeroVueltasCompetencia = ParseLapCount(lapsTextBox);
@@ -522,7 +522,7 @@ namespace GalveTec
             SetBorderEnabled(false, false, false);
             EstadoGlobal.EstadoActual = Common.EstadoAT.ModoCarreraListado;
             DispatchFirstUpdate();
-            QueryFlagOnUi(Common.FlagStatus.Nada);
+            ApplyFlagToAllOnUi(Common.FlagStatus.Nada);
             raceViewModel.CambiarModoCarrera(StringTable.CachedString48());
             raceViewModel.VUELTAValor = StringTable.CachedString34();
             UpdateStartButtonEnabled();
@@ -637,7 +637,7 @@ namespace GalveTec
                 TbVuelta vueltaReal = new TbVuelta
                 {
                     ID = Guid.NewGuid().ToString(),
-                    CarreraID = lastTrackName,
+                    CarreraID = currentRaceId,
                     PosicionEnLista = posicion,
                     PilotoID = coche?.PilotoID ?? 0,
                     CocheID = cocheId,
@@ -763,14 +763,14 @@ namespace GalveTec
                 // have finished and more counted cars remain.
                 int cuantosPermitidosMeta = Math.Min(3, totalPilotos);
                 
-                // finishWarningShown keeps the awards window to one opening per race; it is
+                // awardsWindowShown keeps the awards window to one opening per race; it is
                 // cleared in EndRaceSession and StopRace.
                 if (pilotosEnMeta == cuantosPermitidosMeta && 
-                    !finishWarningShown && 
+                    !awardsWindowShown && 
                     cuantosPermitidosMeta < totalPilotos)
                 {
                     OpenAwardsWindow();
-                    finishWarningShown = true;
+                    awardsWindowShown = true;
                 }
 
                 // isRaceActive is cleared by EndRaceSession, so a later crossing cannot end the
@@ -870,7 +870,7 @@ namespace GalveTec
 
                 // If results exist or the awards window has already opened, standings are only
                 // rebuilt; otherwise the remaining racers are finished off.
-                if (hasResults || finishWarningShown)
+                if (hasResults || awardsWindowShown)
                 {
                     RebuildStandings();
                 }
@@ -893,7 +893,7 @@ namespace GalveTec
 
                 // Clearing both flags last readies the next race; doing it earlier would change
                 // the branch above.
-                finishWarningShown = false;
+                awardsWindowShown = false;
                 hasResults = false;
             }
             catch (Exception)
@@ -930,9 +930,9 @@ namespace GalveTec
                     RebuildStandings();
                     // After the awards window, only the flag is reset; without it, the remaining
                     // racers are finished off.
-                    if (finishWarningShown)
+                    if (awardsWindowShown)
                     {
-                        finishWarningShown = false;
+                        awardsWindowShown = false;
                     }
                     else
                     {

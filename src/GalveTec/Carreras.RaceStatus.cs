@@ -97,7 +97,7 @@ namespace GalveTec
 						racer.TiempoSensorAnterior = 0.0;
 						racer.Vueltas = 0;
 						racer.VelocidadMediaKmh = 0.0;
-						Race.LogAndBeep(racer.NombrePiloto);
+						Race.SpeakAndBeep(racer.NombrePiloto);
 						Race.RebuildStandings();
 						Race.RefreshRacersList();
 					}
@@ -114,12 +114,12 @@ namespace GalveTec
 						return;
 					}
 					// The entry time is recorded only on the first entry, so a repeated entry
-					// sample keeps the original time. alertedCars marks the car so the exit branch
+					// sample keeps the original time. carsInPitLane marks the car so the exit branch
 					// resets its fuel and tyre state.
-					if (!Race.lastLapTimes.ContainsKey(CarId))
+					if (!Race.pitEntryTimes.ContainsKey(CarId))
 					{
-						Race.lastLapTimes[CarId] = DateTime.Now;
-						Race.alertedCars[CarId] = true;
+						Race.pitEntryTimes[CarId] = DateTime.Now;
+						Race.carsInPitLane[CarId] = true;
 					}
 					racer.StatusRacer = FlagStatus.PitLane;
 					Race.ApplyFlagStatus(racer, FlagStatus.PitLane);
@@ -156,9 +156,9 @@ namespace GalveTec
 					racer.TiempoSensorAnterior = SensorData.tiempoSensor;
 					// The fuel and tyre reset runs only for a car that was marked on entry, so an
 					// exit sample with no matching entry only counts the lap.
-					if (Race.alertedCars.ContainsKey(CarId) && Race.alertedCars[CarId])
+					if (Race.carsInPitLane.ContainsKey(CarId) && Race.carsInPitLane[CarId])
 					{
-						Race.alertedCars[CarId] = false;
+						Race.carsInPitLane[CarId] = false;
 						if (Race.pitLaneActive && Race.pitlaneConfig != null)
 						{
 							racer.SeAcaboGasolinaNotificado = false;
@@ -173,9 +173,9 @@ namespace GalveTec
 							racer.AcumuladorRecargaGasolina = 0.0;
 							racer.AcumuladorRecargaNeumaticos = 0.0;
 						}
-						if (Race.lastLapTimes.ContainsKey(CarId))
+						if (Race.pitEntryTimes.ContainsKey(CarId))
 						{
-							Race.lastLapTimes.Remove(CarId);
+							Race.pitEntryTimes.Remove(CarId);
 						}
 					}
 					// The car is set back to Racing only when the lap did not finish its race, so
@@ -385,11 +385,11 @@ namespace GalveTec
 				Race.hasResults = false;
 				Race.fixedLapTarget = 0;
 				Race.countdownSeconds = 0;
-				Race.finishWarningShown = false;
+				Race.awardsWindowShown = false;
 				Race.positionCondition.EstaCumplido = false;
 				Race.positionCondition.MomentoDeteccion = DateTime.MinValue;
-				Race.secondaryNameSource.EstaCumplido = false;
-				Race.secondaryNameSource.MomentoDeteccion = DateTime.MinValue;
+				Race.timeCondition.EstaCumplido = false;
+				Race.timeCondition.MomentoDeteccion = DateTime.MinValue;
 				Race.lapAverages.Clear();
 				Race.RefreshRacersList();
 			}
@@ -656,16 +656,16 @@ namespace GalveTec
 					Race.SetPositionStatusOnUi(CarId, FlagStatus.MandoOff);
 					break;
 				case EstadoAT.ModoCarreraPracticas:
-					Race.SetValueOnUi(CarId);
+					Race.RemoveCarOnUi(CarId);
 					break;
 				case EstadoAT.ModoCarreraCompetencia:
 					if (EstadoGlobal.EstadoSemaforo == SemaforoStatus.Verde)
 					{
-						Race.SetLapsOnUi(CarId);
+						Race.MarkCarOffOnUi(CarId);
 					}
 					else
 					{
-						Race.SetValueOnUi(CarId);
+						Race.RemoveCarOnUi(CarId);
 					}
 					break;
 				}
@@ -706,7 +706,7 @@ namespace GalveTec
 			{
 				// The timer is stopped first, so the podium window is synced once per start.
 				Timer.Stop();
-				Race.SyncPodiumWindow();
+				Race.SyncBoardWindow();
 			}
 		}
 

@@ -134,13 +134,13 @@ namespace GalveTec
             {
                 switch (pitlaneConfig.IndiceGasolina)
                 {
-                    case 0:
+                    case ConfigPitlaneModel.INDICE_DETENER_COCHE:
                         racer.StatusRacer = FlagStatus.Retirado;
                         ApplyFlagStatus(racer, FlagStatus.Retirado);
                         lastCarCommandSent = await bluetoothLink.SendWithRetryAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gie()}", VarGlobal.intTiempoRespuestaBT);
                         break;
 
-                    case 1:
+                    case ConfigPitlaneModel.INDICE_TIRONES:
                         // The fuel notified flag (shared with the per-second notice) sends the
                         // reduced-speed command once for fuel; tyres have their own.
                         if (racer.SeAcaboGasolinaNotificado)
@@ -154,7 +154,7 @@ namespace GalveTec
                         }
                         break;
 
-                    case 2:
+                    case ConfigPitlaneModel.INDICE_NADA:
                         break;
                 }
             }
@@ -165,13 +165,13 @@ namespace GalveTec
             {
                 switch (pitlaneConfig.IndiceNeumaticos)
                 {
-                    case 0:
+                    case ConfigPitlaneModel.INDICE_DETENER_COCHE:
                         racer.StatusRacer = FlagStatus.Retirado;
                         ApplyFlagStatus(racer, FlagStatus.Retirado);
                         lastCarCommandSent = await bluetoothLink.SendWithRetryAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gie()}", VarGlobal.intTiempoRespuestaBT);
                         break;
 
-                    case 1:
+                    case ConfigPitlaneModel.INDICE_TIRONES:
                         if (racer.SeAcaboNeumaticosNotificado)
                         {
                         }
@@ -183,7 +183,7 @@ namespace GalveTec
                         }
                         break;
 
-                    case 2:
+                    case ConfigPitlaneModel.INDICE_NADA:
                         break;
                 }
             }
@@ -253,8 +253,8 @@ namespace GalveTec
                         racer.DecrementoActualNeumaticos = 0;
                     }
                 }
-                lastLapTimes.Clear();
-                alertedCars.Clear();
+                pitEntryTimes.Clear();
+                carsInPitLane.Clear();
                 raceViewModel.PitlaneHabilitado = pitLaneActive;
 
                 string tiempoConfigurado = BuildRaceTimeText();
@@ -348,12 +348,12 @@ namespace GalveTec
                     raceState = default;
                     positionCondition.EstaCumplido = false;
                     positionCondition.MomentoDeteccion = DateTime.MinValue;
-                    secondaryNameSource.EstaCumplido = false;
-                    secondaryNameSource.MomentoDeteccion = DateTime.MinValue;
-                    RunOnUi();
-                    RefreshOnUi(true);
-                    lastLapTimes.Clear();
-                    alertedCars.Clear();
+                    timeCondition.EstaCumplido = false;
+                    timeCondition.MomentoDeteccion = DateTime.MinValue;
+                    RemoveRetiredCarsOnUi();
+                    ResetRaceOnUi(true);
+                    pitEntryTimes.Clear();
+                    carsInPitLane.Clear();
                     bool reiniciarCoches = false;
                     switch (EstadoGlobal.EstadoActual)
                     {
@@ -395,15 +395,15 @@ namespace GalveTec
                     switch (EstadoGlobal.EstadoActual)
                     {
                         case EstadoAT.ModoCarreraPracticas:
-                            QueryFlagOnUi(FlagStatus.Practices);
+                            ApplyFlagToAllOnUi(FlagStatus.Practices);
                             break;
 
                         case EstadoAT.ModoCarreraClasificacion:
-                            QueryFlagOnUi(FlagStatus.Qualify);
+                            ApplyFlagToAllOnUi(FlagStatus.Qualify);
                             break;
 
                         case EstadoAT.ModoCarreraCompetencia:
-                            QueryFlagOnUi(FlagStatus.Racing);
+                            ApplyFlagToAllOnUi(FlagStatus.Racing);
                             SetRaceButtonsEnabled(true, false, false, true);
                             SetMainButtonsEnabled(true, false, true);
                             SetBorderEnabled(true, true, true);

@@ -224,26 +224,26 @@ namespace GalveTec
             {
                 // The board window is created once and reused. Later calls with an existing window
                 // do nothing.
-                if (podiumWindow == null)
+                if (boardWindow == null)
                 {
                     // Crear nueva ventana TableroPosiciones
-                    podiumWindow = new TableroPosiciones(this);
+                    boardWindow = new TableroPosiciones(this);
 
                     // Determinar si usar pantalla secundaria
-                    if (IsVirtualScreenWider())
+                    if (HasSecondaryScreen())
                     {
                         // MODO PANTALLA SECUNDARIA: Ventana muda y fullscreen
-                        PlaceOnVirtualScreen(podiumWindow);
+                        PlaceOnVirtualScreen(boardWindow);
                     }
                     else
                     {
                         // MODO PANTALLA ÚNICA: Ventana normal (visible en taskbar, redimensionable)
-                        PlaceOnPrimaryScreen(podiumWindow);
+                        PlaceOnPrimaryScreen(boardWindow);
                     }
 
                     // The board is created hidden. Only ShowStandings makes it visible.
-                    podiumWindow.Visibility = Visibility.Hidden;
-                    podiumWindow.Hide();
+                    boardWindow.Visibility = Visibility.Hidden;
+                    boardWindow.Hide();
                 }
             }
             catch (Exception)
@@ -289,35 +289,35 @@ namespace GalveTec
         {
             try
             {
-                if (podiumWindow == null)
+                if (boardWindow == null)
                 {
                     // Si no se ha inicializado, crearlo
                     EnsureStandingsWindow();
                 }
 
-                if (podiumWindow != null && !podiumWindow.IsVisible)
+                if (boardWindow != null && !boardWindow.IsVisible)
                 {
                     // Registers the board with the semaphore toast only once, then marks it active
                     // after showing.
-                    if (!SemaphoreManager.Instance.HasToast(podiumWindow))
+                    if (!SemaphoreManager.Instance.HasToast(boardWindow))
                     {
-                        SemaphoreManager.Instance.ShowToast(podiumWindow, false);
+                        SemaphoreManager.Instance.ShowToast(boardWindow, false);
                     }
 
-                    podiumWindow.Visibility = Visibility.Visible;
-                    podiumWindow.Show();
-                    podiumWindow.Activate();
+                    boardWindow.Visibility = Visibility.Visible;
+                    boardWindow.Show();
+                    boardWindow.Activate();
 
                     // Actualizar datos
                     PushStandingsData();
                     // Chronometer state is restored after the table and label have been filled.
-                    podiumWindow.RestaurarEstadoCronometroActual();
+                    boardWindow.RestaurarEstadoCronometroActual();
 
-                    SemaphoreManager.Instance.UpdateToast(podiumWindow, true);
+                    SemaphoreManager.Instance.UpdateToast(boardWindow, true);
                 }
-                else if (podiumWindow != null && podiumWindow.IsVisible)
+                else if (boardWindow != null && boardWindow.IsVisible)
                 {
-                    podiumWindow.Activate();
+                    boardWindow.Activate();
                     PushPositionsToBoard();
                 }
             }
@@ -329,34 +329,34 @@ namespace GalveTec
         private void PushStandingsData()
         {
             // Skipped until the window has loaded, since its controls may not exist yet.
-            if (podiumWindow == null || !podiumWindow.IsLoaded)
+            if (boardWindow == null || !boardWindow.IsLoaded)
                 return;
 
             try
             {
                 // Actualizar tabla de posiciones
-                podiumWindow.ActualizarTablaPosiciones(positions);
+                boardWindow.ActualizarTablaPosiciones(positions);
 
                 // Actualizar etiqueta VUELTAS
-                podiumWindow.ActualizarLabelVuelta(StringTable.CachedString76(), raceViewModel.ModoValor, raceViewModel.VUELTAValor);
+                boardWindow.ActualizarLabelVuelta(StringTable.CachedString76(), raceViewModel.ModoValor, raceViewModel.VUELTAValor);
 
                 // Actualizar cronómetro si existe
                 if (chronometer != null)
                 {
-                    podiumWindow.ActualizarTiempoMostrado(chronometer.TiempoActual);
+                    boardWindow.ActualizarTiempoMostrado(chronometer.TiempoActual);
 
                     // Actualizar estado
                     if (chronometer.EstaEnEjecucion)
                     {
-                        podiumWindow.TableroPosicionesControl.Start();
+                        boardWindow.TableroPosicionesControl.Start();
                     }
                     else if (chronometer.EstaPausado)
                     {
-                        podiumWindow.TableroPosicionesControl.Pause();
+                        boardWindow.TableroPosicionesControl.Pause();
                     }
                     else if (chronometer.EstaFinalizado)
                     {
-                        podiumWindow.TableroPosicionesControl.Stop();
+                        boardWindow.TableroPosicionesControl.Stop();
                     }
                 }
             }
@@ -369,12 +369,12 @@ namespace GalveTec
         {
             try
             {
-                if (podiumWindow != null && podiumWindow.IsVisible)
+                if (boardWindow != null && boardWindow.IsVisible)
                 {
                     // The toast is marked inactive before hiding, but it stays registered, so a
                     // later show does not register it again.
-                    SemaphoreManager.Instance.UpdateToast(podiumWindow, false);
-                    podiumWindow.Hide();
+                    SemaphoreManager.Instance.UpdateToast(boardWindow, false);
+                    boardWindow.Hide();
                 }
             }
             catch (Exception)
@@ -384,13 +384,13 @@ namespace GalveTec
 
         private void PushPositionsToBoard()
         {
-            if (podiumWindow == null || !podiumWindow.IsLoaded)
+            if (boardWindow == null || !boardWindow.IsLoaded)
                 return;
 
             try
             {
-                podiumWindow.ActualizarTablaPosiciones(positions);
-                podiumWindow.ActualizarLabelVuelta(StringTable.CachedString76(), raceViewModel.ModoValor, raceViewModel.VUELTAValor);
+                boardWindow.ActualizarTablaPosiciones(positions);
+                boardWindow.ActualizarLabelVuelta(StringTable.CachedString76(), raceViewModel.ModoValor, raceViewModel.VUELTAValor);
             }
             catch (Exception)
             {
@@ -405,7 +405,7 @@ namespace GalveTec
         /// Detecta si hay una pantalla secundaria disponible
         /// </summary>
         /// <returns>True si hay pantalla secundaria, False si solo hay pantalla principal</returns>
-        private bool IsVirtualScreenWider()
+        private bool HasSecondaryScreen()
         {
             try
             {
@@ -550,7 +550,7 @@ namespace GalveTec
 
         #region Avisos
 
-        private void LogAndBeep(string mensaje)
+        private void SpeakAndBeep(string mensaje)
         {
             try
             {
@@ -863,7 +863,7 @@ namespace GalveTec
 
         #region Operaciones en el hilo de interfaz
 
-        public int QueryFlagOnUi(FlagStatus flag)
+        public int ApplyFlagToAllOnUi(FlagStatus flag)
         {
             var invoker = new FlagQueryInvoker
             {
@@ -893,7 +893,7 @@ namespace GalveTec
             return invoker.ChangedCount;
         }
 
-        public void RefreshOnUi(bool reiniciarGasolinaYNeumaticos = false)
+        public void ResetRaceOnUi(bool reiniciarGasolinaYNeumaticos = false)
         {
             var context = new RaceResetContext
             {
@@ -904,7 +904,7 @@ namespace GalveTec
             Dispatcher.Invoke(new Action(context.ResetRace));
         }
 
-        public void SetValueOnUi(int cocheId)
+        public void RemoveCarOnUi(int cocheId)
         {
             var context = new RemoveCarContext
             {
@@ -914,7 +914,7 @@ namespace GalveTec
             Dispatcher.Invoke(new Action(context.RemoveCar));
         }
 
-        public int GetCountOnUi()
+        public int RemoveOffCarsOnUi()
         {
             var invoker = new CountInvoker
             {
@@ -927,12 +927,12 @@ namespace GalveTec
             return invoker.RemovedCount;
         }
 
-        public void RunOnUi()
+        public void RemoveRetiredCarsOnUi()
         {
             Dispatcher.Invoke(new Action(RemoveRetiredCars));
         }
 
-        private void SetLapsOnUi(int cocheId)
+        private void MarkCarOffOnUi(int cocheId)
         {
             var context = new MarkCarOffContext
             {

@@ -34,8 +34,8 @@ namespace GalveTec
         private bool _conteoVueltasActivo => raceState == LinkStatus.ConteoVueltas;
 
         private readonly ObservableCollection<GalveTec.Models.PosicionPistaModel> positions = new ObservableCollection<GalveTec.Models.PosicionPistaModel>();
-        private Dictionary<int, GalveTec.Models.Mando> remotesById = new Dictionary<int, GalveTec.Models.Mando>();
-        private Dictionary<int, GalveTec.Models.Coche> carsById = new Dictionary<int, GalveTec.Models.Coche>();
+        private Dictionary<int, GalveTec.Models.Mando> remotesByPosMem = new Dictionary<int, GalveTec.Models.Mando>();
+        private Dictionary<int, GalveTec.Models.Coche> carsByPosMem = new Dictionary<int, GalveTec.Models.Coche>();
         private Dictionary<int, GalveTec.Models.Piloto> driversById = new Dictionary<int, GalveTec.Models.Piloto>();
         private Dictionary<int, GalveTec.Models.Escuderia> teamsById = new Dictionary<int, GalveTec.Models.Escuderia>();
 
@@ -44,26 +44,26 @@ namespace GalveTec
         private int fixedLapTarget;
         private bool hasResults = false;
         private int countdownSeconds = 0;
-        private bool finishWarningShown = false;
+        private bool awardsWindowShown = false;
 
         private Dictionary<int, double> lapAverages = new Dictionary<int, double>();
         private const int LapSignalCode = 126;
 
         private ConfigPitlaneModel pitlaneConfig;
 
-        private Dictionary<int, DateTime> lastLapTimes = new Dictionary<int, DateTime>();
-        private Dictionary<int, bool> alertedCars = new Dictionary<int, bool>();
+        private Dictionary<int, DateTime> pitEntryTimes = new Dictionary<int, DateTime>();
+        private Dictionary<int, bool> carsInPitLane = new Dictionary<int, bool>();
 
         private bool lastCarCommandSent = false;
 
-        private int activeSlot = -1;
-        private bool isBrakeWarningShown = false;
+        private int lastHandledSecond = -1;
+        private bool isTickRunning = false;
 
         private Dictionary<int, int> lapCounts = new Dictionary<int, int>();
         private MediaPlayer fxPlayer;
         private string fxFilePath;
         private EstadisticasCarrera raceStatistics;
-        private string lastTrackName = null;
+        private string currentRaceId = null;
         private Dictionary<int, DateTime> lastSeenTimes;
         private bool isVoiceEnabled = false;
 
@@ -132,18 +132,18 @@ namespace GalveTec
         private readonly ViewModels.CarreraViewModel raceViewModel;
         private PlaylistPlayer musicPlayer;
         private RequirementStatus positionCondition = new RequirementStatus { Nombre = StringTable.CachedString13() };
-        private RequirementStatus secondaryNameSource = new RequirementStatus { Nombre = StringTable.CachedString14() };
+        private RequirementStatus timeCondition = new RequirementStatus { Nombre = StringTable.CachedString14() };
         private PlayListWindow playListWindow = null; // Renderiza la lista de reproduccion
         // Control de estado de banderas
         private FlagStatus currentFlag;
         private FlagStatus lastFlag;
 
         private bool isRaceActive = false;
-        private bool isPitLaneOpen = false;
-        private bool isSafetyCarActive;
-        private bool isFinishShown = false;
+        private bool isPracticeMode = false;
+        private bool isQualifyMode;
+        private bool isRaceMode = false;
         private bool pitLaneActive = false;
-        private TableroPosiciones podiumWindow = null;
+        private TableroPosiciones boardWindow = null;
         private bool isBoardVisible = false;
         private bool isLoaded = false;
         private HwndSource hwndSource;
@@ -169,7 +169,7 @@ namespace GalveTec
                 }
                 this.LoadPitlaneConfig();
                 this.LoadCompetenciaConfig();
-                this.MuteVoices();
+                this.PreloadVoiceNames();
                 this.LoadPlaylistVolumes();
                 this.LoadVolumeKnob();
                 this.HookWindowMessages();
@@ -181,9 +181,9 @@ namespace GalveTec
                 // EnsureStandingsWindow produced one.
                 semaphoreManager.ShowToast(this, true);
                 this.EnsureStandingsWindow();
-                if (this.podiumWindow != null)
+                if (this.boardWindow != null)
                 {
-                    semaphoreManager.ShowToast(this.podiumWindow, false);
+                    semaphoreManager.ShowToast(this.boardWindow, false);
                 }
                 // These hooks are attached only after the first resize, so rows follow later
                 // changes in list and window height.
@@ -279,13 +279,13 @@ namespace GalveTec
             Microsoft.Win32.SystemEvents.DisplaySettingsChanged += new EventHandler(this.OnScreenChanged);
             if (this.bluetoothLink != null)
             {
-                this.bluetoothLink.NotificacionPistaApagado += this.RunStartSequence;
+                this.bluetoothLink.NotificacionPistaApagado += this.OnCarSwitchedOff;
                 this.bluetoothLink.NotificacionPistaPresento += this.RefreshCarSensorByPosition;
                 this.bluetoothLink.NotificacionPistaVUEL += this.OnCarSensorReceived;
-                this.bluetoothLink.NotificacionGASO_OK += this.OnLapSignal;
-                this.bluetoothLink.NotificacionREDU_OK += this.OnSectorSignal;
-                this.bluetoothLink.NotificacionFRENO_OK += this.OnRaceSignal;
-                this.bluetoothLink.NotificacionSTOP_OK += this.InvokeOnUiThread;
+                this.bluetoothLink.NotificacionGASO_OK += this.OnGasoOk;
+                this.bluetoothLink.NotificacionREDU_OK += this.OnReduOk;
+                this.bluetoothLink.NotificacionFRENO_OK += this.OnFrenoOk;
+                this.bluetoothLink.NotificacionSTOP_OK += this.OnStopOkRetireCar;
             }
             this.musicPlayer.PlaybackStarted += this.OnPlaybackStarted;
             this.musicPlayer.PlaybackStopped += this.OnPlaybackStopped;
@@ -331,15 +331,15 @@ namespace GalveTec
                 // lookups empty rather than partly filled.
                 // Remotes and cars are looked up by their slot (PosMem), drivers and teams by Id;
                 // slot 0 means unassigned.
-                this.remotesById = mandos.Where(m => m != null && m.PosMem > 0).ToDictionary(m => m.PosMem, m => m);
-                this.carsById = coches.Where(c => c != null && c.PosMem > 0).ToDictionary(c => c.PosMem, c => c);
+                this.remotesByPosMem = mandos.Where(m => m != null && m.PosMem > 0).ToDictionary(m => m.PosMem, m => m);
+                this.carsByPosMem = coches.Where(c => c != null && c.PosMem > 0).ToDictionary(c => c.PosMem, c => c);
                 this.driversById = pilotos.Where(p => p != null).ToDictionary(p => p.Id, p => p);
                 this.teamsById = escuderias.Where(e => e != null).ToDictionary(e => e.Id, e => e);
             }
             catch (Exception)
             {
-                this.remotesById = new Dictionary<int, Mando>();
-                this.carsById = new Dictionary<int, Coche>();
+                this.remotesByPosMem = new Dictionary<int, Mando>();
+                this.carsByPosMem = new Dictionary<int, Coche>();
                 this.driversById = new Dictionary<int, Piloto>();
                 this.teamsById = new Dictionary<int, Escuderia>();
             }
@@ -354,7 +354,7 @@ namespace GalveTec
                 return null;
             }
             Mando mando;
-            this.remotesById.TryGetValue(id, out mando);
+            this.remotesByPosMem.TryGetValue(id, out mando);
             return mando;
         }
 
@@ -365,7 +365,7 @@ namespace GalveTec
                 return null;
             }
             Coche coche;
-            this.carsById.TryGetValue(id, out coche);
+            this.carsByPosMem.TryGetValue(id, out coche);
             return coche;
         }
 
@@ -379,9 +379,9 @@ namespace GalveTec
                 return (null, null);
             }
             Mando mando;
-            this.remotesById.TryGetValue(id, out mando);
+            this.remotesByPosMem.TryGetValue(id, out mando);
             Coche coche;
-            this.carsById.TryGetValue(id, out coche);
+            this.carsByPosMem.TryGetValue(id, out coche);
             return (mando, coche);
         }
 
@@ -450,7 +450,7 @@ namespace GalveTec
             }
         }
 
-        private void MuteVoices()
+        private void PreloadVoiceNames()
         {
             try
             {
@@ -882,7 +882,7 @@ namespace GalveTec
         {
             // A race's statistics start at lights out (StartRaceStatistics).
             raceStatistics = null;
-            lastTrackName = null;
+            currentRaceId = null;
         }
 
         private void OnWindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -900,13 +900,13 @@ namespace GalveTec
             UnsubscribeSemaforoEvents(SemaphoreManager.Instance);
             if (bluetoothLink != null)
             {
-                bluetoothLink.NotificacionPistaApagado -= RunStartSequence;
+                bluetoothLink.NotificacionPistaApagado -= OnCarSwitchedOff;
                 bluetoothLink.NotificacionPistaPresento -= RefreshCarSensorByPosition;
                 bluetoothLink.NotificacionPistaVUEL -= OnCarSensorReceived;
-                bluetoothLink.NotificacionGASO_OK -= OnLapSignal;
-                bluetoothLink.NotificacionREDU_OK -= OnSectorSignal;
-                bluetoothLink.NotificacionFRENO_OK -= OnRaceSignal;
-                bluetoothLink.NotificacionSTOP_OK -= InvokeOnUiThread;
+                bluetoothLink.NotificacionGASO_OK -= OnGasoOk;
+                bluetoothLink.NotificacionREDU_OK -= OnReduOk;
+                bluetoothLink.NotificacionFRENO_OK -= OnFrenoOk;
+                bluetoothLink.NotificacionSTOP_OK -= OnStopOkRetireCar;
                 bluetoothLink.ProgresoCola -= OnProgressChanged;
             }
             hwndSource?.RemoveHook(HandleWindowMessage);
@@ -936,7 +936,7 @@ namespace GalveTec
         /// <summary>
         /// A car switched off on the track: its row follows the current mode (ModeStatusContext).
         /// </summary>
-        private void RunStartSequence(int carId)
+        private void OnCarSwitchedOff(int carId)
         {
             ModeStatusContext contexto = new ModeStatusContext { Race = this, CarId = carId };
             Dispatcher.Invoke(new Action(contexto.ApplyModeStatus));
@@ -981,35 +981,35 @@ namespace GalveTec
         // The board's chronometer is a mirror: it follows the direction and state of this one.
         private void OnCountDirectionChanged(object sender, GalveTec.Domain.ToggleState direccion)
         {
-            if (podiumWindow != null)
+            if (boardWindow != null)
             {
-                podiumWindow.TableroPosicionesControl.DireccionConteo = direccion;
+                boardWindow.TableroPosicionesControl.DireccionConteo = direccion;
             }
         }
 
         private void OnChronometerTimeChanged(object sender, TimeSpan tiempo)
         {
             SegundoContTimer(tiempo);
-            if (podiumWindow != null && podiumWindow.IsVisible)
+            if (boardWindow != null && boardWindow.IsVisible)
             {
-                podiumWindow.ActualizarTiempoMostrado(tiempo);
+                boardWindow.ActualizarTiempoMostrado(tiempo);
             }
         }
 
         private void OnChronometerStopped(object sender, EventArgs e)
         {
-            podiumWindow?.TableroPosicionesControl.Stop();
+            boardWindow?.TableroPosicionesControl.Stop();
         }
 
         private void OnChronometerEnded(object sender, EventArgs e)
         {
-            podiumWindow?.TableroPosicionesControl.Stop();
+            boardWindow?.TableroPosicionesControl.Stop();
             CheckCountdownState();
         }
 
         private void OnChronometerReset(object sender, EventArgs e)
         {
-            podiumWindow?.TableroPosicionesControl.Reset();
+            boardWindow?.TableroPosicionesControl.Reset();
         }
 
         #endregion
@@ -1062,7 +1062,7 @@ namespace GalveTec
                     HoraInicio = DateTime.Now
                 }
             };
-            lastTrackName = raceStatistics.Carrera.ID;
+            currentRaceId = raceStatistics.Carrera.ID;
         }
 
         /// <summary>
@@ -1079,7 +1079,7 @@ namespace GalveTec
             raceStatistics.Vueltas.Add(new TbVuelta
             {
                 ID = Guid.NewGuid().ToString(),
-                CarreraID = lastTrackName,
+                CarreraID = currentRaceId,
                 PosicionEnLista = racer.Posicion,
                 PilotoID = coche?.PilotoID ?? 0,
                 CocheID = racer.PosMem,
