@@ -17,12 +17,12 @@ namespace GalveTec
         private DataFileStore? dataRepository;
         private MandosCochesPilotos mandos;
         private Action? desuscribirSesion;
-        public Vincular(MandosCochesPilotos m, DataFileStore d, BluetoothConnection e)
+        public Vincular(MandosCochesPilotos ventanaMandos, DataFileStore dataStore, BluetoothConnection bluetooth)
         {
             InitializeComponent();
-            mandos = m;
-            dataRepository = d;
-            bluetoothLink = e;
+            mandos = ventanaMandos;
+            dataRepository = dataStore;
+            bluetoothLink = bluetooth;
 
             // Setup del control incrustado de PopupPersonalizado
             PopupManager.Show(this, customPopup);
@@ -185,7 +185,7 @@ namespace GalveTec
                 }
             }
 
-            void OnOwnerPopupClosed(object? senderPopup, PopupEventArgs args)
+            void OnOwnerPopupTimeout(object? senderPopup, PopupEventArgs args)
             {
                 // PopupManager is shared between windows, so events raised for another window are
                 // ignored.
@@ -193,7 +193,7 @@ namespace GalveTec
                 CloseWithError(StringTable.PopupTimeoutError());
             }
 
-            void OnOwnerPopupTimeout(object? senderPopup, PopupEventArgs args)
+            void OnOwnerPopupClosed(object? senderPopup, PopupEventArgs args)
             {
                 if (args.Ventana != this || isFinished || isOpening) return;
                 CloseOwner();
@@ -208,7 +208,7 @@ namespace GalveTec
             {
                 try
                 {
-                    // While this flag is set, timeout notices for this window are ignored, so
+                    // While this flag is set, close notices for this window are ignored, so
                     // hiding and replacing the current popup does not end the session.
                     isOpening = true;
                     if (PopupManager.IsVisible(this)) PopupManager.Hide(this);
@@ -352,8 +352,8 @@ namespace GalveTec
                 // ============================================================
                 // SUSCRIPCION CALLBACKS
                 // ============================================================
-                popupTimeoutHandler = OnOwnerPopupClosed;
-                popupClosedHandler = OnOwnerPopupTimeout;
+                popupTimeoutHandler = OnOwnerPopupTimeout;
+                popupClosedHandler = OnOwnerPopupClosed;
                 empaBeginHandler = ShowOpenPopup;
                 empaResetHandler = ShowTimedPopup;
                 pareUpdateHandler = ShowAsync;
