@@ -25,7 +25,7 @@ namespace GalveTec
         #region Variables privadas
 
         private TramosViewModel _viewModel;
-        private TrackDataStore _localStorageService;
+        private TrackDataStore _trackStore;
         private DataFileStore _vinculosStorageService;
         private BluetoothConnection _bluetoothService;
         private readonly InterDataSessionManager _dataStore;
@@ -34,11 +34,11 @@ namespace GalveTec
         private Window _ventanaAbierta;
         private DispositivoBluetooth _dispositivoSeleccionado;
         private DispositivoBluetooth _pistaConectada;
-        private bool _isRulButtonClicked = false;
+        private bool _isConnecting = false;
         private CancellationTokenSource _cancellationTokenSourceBuscando;
         private bool _searchCancel;
-        private bool _isRulButtonCheckEnabled;
-        private bool _isUpdatingRulCheck;
+        private bool _usarPitlane;
+        private bool _cargandoPitlane;
         private bool _inicialized = false;
         private bool _conexionCancelada;
         private bool _abriendoCarreras;
@@ -82,7 +82,7 @@ namespace GalveTec
             // Connect stays disabled until a device is selected, and all feature buttons stay off
             // until Loaded has finished initialising.
             connectButton.IsEnabled = false;
-            SetWaitingPanels(false, false, false, false, false);
+            SetFeatureButtonsEnabled(false, false, false, false, false);
             this.Loaded += MainWindow_Loaded;
         }
 
@@ -164,13 +164,13 @@ namespace GalveTec
 
         private void CargarPistasDesdeStorage()
         {
-            _localStorageService = new TrackDataStore(VarGlobal.RutaArchivoPistas);
+            _trackStore = new TrackDataStore(VarGlobal.RutaArchivoPistas);
             _vinculosStorageService = new DataFileStore(VarGlobal.FullPatchGalveTecVinculos);
             InicializarVinculosVacios();
             // The Bluetooth service is built only after both stores exist and the link file is
             // ensured, because it receives both stores.
             _bluetoothService = new BluetoothConnection(this,
-                                        _localStorageService,
+                                        _trackStore,
                                         _vinculosStorageService);
         }
 
@@ -257,7 +257,7 @@ namespace GalveTec
                 ActualizarImagenBotones();
                 // Until a track is connected, only statistics and membership are available.
                 // OnPitLaneChanged enables all five.
-                SetWaitingPanels(false, false, true, true, false);
+                SetFeatureButtonsEnabled(false, false, true, true, false);
                 vBitacora.Instance.AgregarEntrada(StringTable.CachedString1028());
             }
             catch (Exception ex)
@@ -393,7 +393,7 @@ namespace GalveTec
                 OcultarPopup();
                 // Pit-lane data arriving marks the end of connection set-up, so the popup is
                 // closed and every feature button is enabled.
-                SetWaitingPanels(true, true, true, true, true);
+                SetFeatureButtonsEnabled(true, true, true, true, true);
             });
         }
 
@@ -541,7 +541,7 @@ namespace GalveTec
 
                 // While a connect is in progress, the connect button shows the disabled image even
                 // if it is enabled.
-                if (_isRulButtonClicked)
+                if (_isConnecting)
                 {
                     EstablecerImagenBoton(connectButton, StringTable.CachedString311());
                     return;
@@ -550,7 +550,7 @@ namespace GalveTec
                 ActualizarImagenConectar(false);
                 // The idle state, with a device selected and nothing connected or connecting,
                 // drops the feature buttons back to statistics and membership.
-                SetWaitingPanels(false, false, true, true, false);
+                SetFeatureButtonsEnabled(false, false, true, true, false);
             });
         }
 
@@ -575,7 +575,7 @@ namespace GalveTec
             Application.Current.Dispatcher.Invoke(() =>
             {
                 // Search is blocked while connected or while a connect is in progress.
-                if (_bluetoothService.IsConnected || _isRulButtonClicked)
+                if (_bluetoothService.IsConnected || _isConnecting)
                 {
                     searchButton.IsEnabled = false;
                 }
@@ -589,7 +589,7 @@ namespace GalveTec
                     connectButton.IsEnabled = true;
                     ActualizarImagenConectar(true);
                 }
-                else if (_isRulButtonClicked)
+                else if (_isConnecting)
                 {
                     connectButton.IsEnabled = false;
                     EstablecerImagenBoton(connectButton, StringTable.CachedString311());
@@ -618,7 +618,7 @@ namespace GalveTec
         /// Enables the feature buttons in the order mandos, carreras, statistics, membership,
         /// section admin.
         /// </summary>
-        private void SetWaitingPanels(bool mandos, bool carreras, bool estadisticas, bool membresia, bool tramosAdmin)
+        private void SetFeatureButtonsEnabled(bool mandos, bool carreras, bool estadisticas, bool membresia, bool tramosAdmin)
         {
             mandosButton.IsEnabled = mandos;
             carrerasButton.IsEnabled = carreras;
@@ -685,9 +685,9 @@ namespace GalveTec
                     await Task.Delay(500);
                 }
 
-                // While _isRulButtonClicked is true, ActualizarEstadoBotones disables both search
+                // While _isConnecting is true, ActualizarEstadoBotones disables both search
                 // and connect and shows the disabled connect image.
-                _isRulButtonClicked = true;
+                _isConnecting = true;
                 _conexionCancelada = false;
                 ActualizarEstadoBotones();
 
@@ -710,7 +710,7 @@ namespace GalveTec
 
                             MostrarErrorConexion();
 
-                            if (_isRulButtonClicked || _bluetoothService.IsConnected)
+                            if (_isConnecting || _bluetoothService.IsConnected)
                             {
                                 Desconectar();
                             }
@@ -736,7 +736,7 @@ namespace GalveTec
                             cancelacion.Cancel();
                             DesuscribirEventosPopup(timeoutHandler, cancelHandler);
 
-                            if (_isRulButtonClicked || _bluetoothService.IsConnected)
+                            if (_isConnecting || _bluetoothService.IsConnected)
                             {
                                 Desconectar();
                             }
@@ -939,9 +939,9 @@ namespace GalveTec
             finally
             {
                 // Runs on every exit, including each early return and both catch blocks.
-                // _isRulButtonClicked is cleared and the button state is recomputed, so the window
+                // _isConnecting is cleared and the button state is recomputed, so the window
                 // never stays in the connecting state.
-                _isRulButtonClicked = false;
+                _isConnecting = false;
                 ActualizarEstadoBotones();
                 cancelacion.Dispose();
             }
@@ -1256,7 +1256,7 @@ namespace GalveTec
                 // LongitudPistaMetros is recomputed from the view model after PistaMAC changes, in
                 // metres, for example 2500 gives 25.
                 VarGlobal.LongitudPistaMetros = _viewModel.TotalCentimetros / 100.0;
-                CargarUsoPista(_dispositivoSeleccionado.MAC);
+                CargarUsoPitlane(_dispositivoSeleccionado.MAC);
                 vBitacora.Instance.AgregarEntrada(StringTable.CachedString286() + _dispositivoSeleccionado.Nombre + StringTable.CachedString189());
                 VarGlobal.PistaNombre = _dispositivoSeleccionado.Nombre;
             }
@@ -1286,11 +1286,11 @@ namespace GalveTec
                     // nombreAnterior, so the list never shows a name that storage rejected.
                     dispositivo.Nombre = nuevoNombre;
 
-                    Pista pistaArchivo = _localStorageService.FindTrackByMac(dispositivo.MAC);
+                    Pista pistaArchivo = _trackStore.FindTrackByMac(dispositivo.MAC);
                     if (pistaArchivo != null)
                     {
                         pistaArchivo.Nombre = nuevoNombre;
-                        var updateResult = _localStorageService.UpdateTrack(pistaArchivo);
+                        var updateResult = _trackStore.UpdateTrack(pistaArchivo);
 
                         if (!updateResult.Success)
                         {
@@ -1310,7 +1310,7 @@ namespace GalveTec
                         // No stored track has this MAC, so a new record is added holding the MAC
                         // and the new name.
                         var pistaNueva = new Pista { MAC = dispositivo.MAC, Nombre = nuevoNombre };
-                        var addResult = _localStorageService.AddTrack(pistaNueva);
+                        var addResult = _trackStore.AddTrack(pistaNueva);
 
                         if (!addResult.Success)
                         {
@@ -1319,7 +1319,7 @@ namespace GalveTec
                         }
                         else
                         {
-                            CargarUsoPista(dispositivo.MAC);
+                            CargarUsoPitlane(dispositivo.MAC);
                             vBitacora.Instance.AgregarEntrada(StringTable.CachedString292() + nuevoNombre + StringTable.CachedString290());
                             RefrescarListaDispositivos();
                         }
@@ -1329,7 +1329,7 @@ namespace GalveTec
                     if (_pistaConectada != null && _pistaConectada.MAC == dispositivo.MAC)
                     {
                         _pistaConectada.Nombre = nuevoNombre;
-                        CargarUsoPista(dispositivo.MAC);
+                        CargarUsoPitlane(dispositivo.MAC);
                     }
                 }
             }
@@ -1354,26 +1354,26 @@ namespace GalveTec
             devicesListView.ItemsSource = itemsSource;
         }
 
-        private void CargarUsoPista(string mac)
+        private void CargarUsoPitlane(string mac)
         {
             if (string.IsNullOrEmpty(mac))
             {
                 return;
             }
 
-            // _isUpdatingRulCheck is true only while the pit-lane setting is being loaded. A
+            // _cargandoPitlane is true only while the pit-lane setting is being loaded. A
             // missing pit-lane record counts as false.
-            _isUpdatingRulCheck = true;
-            Pitlane pitlane = _localStorageService.FindPitlaneByMac(mac);
+            _cargandoPitlane = true;
+            Pitlane pitlane = _trackStore.FindPitlaneByMac(mac);
             if (pitlane != null)
             {
-                _isRulButtonCheckEnabled = pitlane.UsarPista;
+                _usarPitlane = pitlane.UsarPista;
             }
             else
             {
-                _isRulButtonCheckEnabled = false;
+                _usarPitlane = false;
             }
-            _isUpdatingRulCheck = false;
+            _cargandoPitlane = false;
         }
 
         #endregion
