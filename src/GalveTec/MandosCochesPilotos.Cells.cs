@@ -413,19 +413,19 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         try {
             if (System.IO.File.Exists(GalveTec.Common.VarGlobal.FullPatchGalveTecConfig)) {
                 string json = System.IO.File.ReadAllText(GalveTec.Common.VarGlobal.FullPatchGalveTecConfig);
-                this.pageState = Newtonsoft.Json.JsonConvert.DeserializeObject<GalveTec.MandosCochesPilotos.CameraSettings>(json) ?? new GalveTec.MandosCochesPilotos.CameraSettings();
+                this.cameraSettings = Newtonsoft.Json.JsonConvert.DeserializeObject<GalveTec.MandosCochesPilotos.CameraSettings>(json) ?? new GalveTec.MandosCochesPilotos.CameraSettings();
             }
             else {
-                this.pageState = new GalveTec.MandosCochesPilotos.CameraSettings();
+                this.cameraSettings = new GalveTec.MandosCochesPilotos.CameraSettings();
             }
-            this.selectedRow = this.pageState.AjustesGenerales.VelocidadGeneral;
-            this.brakeValue = this.pageState.AjustesGenerales.FrenoGeneral;
-            this.hasSelection = this.pageState.AjustesGenerales.LucesGenerales;
-            this.ScaleSlider.Value = (double)this.selectedRow;
+            this.velocidadGeneral = this.cameraSettings.AjustesGenerales.VelocidadGeneral;
+            this.brakeValue = this.cameraSettings.AjustesGenerales.FrenoGeneral;
+            this.lucesGenerales = this.cameraSettings.AjustesGenerales.LucesGenerales;
+            this.ScaleSlider.Value = (double)this.velocidadGeneral;
             this.brakeSlider.Value = (double)this.brakeValue;
-            this.StatusLight.HorizontalAlignment = this.hasSelection ? System.Windows.HorizontalAlignment.Right : System.Windows.HorizontalAlignment.Left;
-            this.SelectionBorder.Background = this.hasSelection ? System.Windows.Media.Brushes.LightGreen : System.Windows.Media.Brushes.LightCoral;
-            this.ScaleValueText.Text = this.selectedRow.ToString();
+            this.StatusLight.HorizontalAlignment = this.lucesGenerales ? System.Windows.HorizontalAlignment.Right : System.Windows.HorizontalAlignment.Left;
+            this.SelectionBorder.Background = this.lucesGenerales ? System.Windows.Media.Brushes.LightGreen : System.Windows.Media.Brushes.LightCoral;
+            this.ScaleValueText.Text = this.velocidadGeneral.ToString();
             this.brakeLabel.Text = this.brakeValue.ToString();
         }
         catch (System.Exception) {
@@ -434,9 +434,9 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
     }
 
     private void ResetDefaults() {
-        this.selectedRow = 50;
+        this.velocidadGeneral = 50;
         this.brakeValue = 50;
-        this.hasSelection = false;
+        this.lucesGenerales = false;
         this.ScaleSlider.Value = 50.0;
         this.brakeSlider.Value = 50.0;
         this.StatusLight.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
@@ -452,13 +452,13 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
                 config = Newtonsoft.Json.JsonConvert.DeserializeObject<GalveTec.MandosCochesPilotos.CameraSettings>(System.IO.File.ReadAllText(GalveTec.Common.VarGlobal.FullPatchGalveTecConfig));
             }
             // The file is read again so the camera fields the camera window saved meanwhile are kept.
-            this.pageState = config ?? this.pageState;
-            this.pageState.AjustesGenerales = new GalveTec.MandosCochesPilotos.GeneralSettings {
-                VelocidadGeneral = this.selectedRow,
+            this.cameraSettings = config ?? this.cameraSettings;
+            this.cameraSettings.AjustesGenerales = new GalveTec.MandosCochesPilotos.GeneralSettings {
+                VelocidadGeneral = this.velocidadGeneral,
                 FrenoGeneral = this.brakeValue,
-                LucesGenerales = this.hasSelection
+                LucesGenerales = this.lucesGenerales
             };
-            System.IO.File.WriteAllText(GalveTec.Common.VarGlobal.FullPatchGalveTecConfig, Newtonsoft.Json.JsonConvert.SerializeObject(this.pageState, Newtonsoft.Json.Formatting.Indented));
+            System.IO.File.WriteAllText(GalveTec.Common.VarGlobal.FullPatchGalveTecConfig, Newtonsoft.Json.JsonConvert.SerializeObject(this.cameraSettings, Newtonsoft.Json.Formatting.Indented));
         }
         catch (System.Exception ex) {
             this.LogEntry(ex.Message);
@@ -467,8 +467,8 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
 
     private void OnSpeedChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e) {
         try {
-            this.selectedRow = (int)this.ScaleSlider.Value;
-            this.ScaleValueText.Text = this.selectedRow.ToString();
+            this.velocidadGeneral = (int)this.ScaleSlider.Value;
+            this.ScaleValueText.Text = this.velocidadGeneral.ToString();
         }
         catch (System.Exception) {
         }
@@ -485,9 +485,9 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
 
     private void OnLightsClicked(object sender, System.Windows.Input.MouseButtonEventArgs e) {
         try {
-            this.hasSelection = !(this.StatusLight.HorizontalAlignment == System.Windows.HorizontalAlignment.Right);
-            this.StatusLight.HorizontalAlignment = this.hasSelection ? System.Windows.HorizontalAlignment.Right : System.Windows.HorizontalAlignment.Left;
-            this.SelectionBorder.Background = this.hasSelection ? System.Windows.Media.Brushes.LightGreen : System.Windows.Media.Brushes.LightCoral;
+            this.lucesGenerales = !(this.StatusLight.HorizontalAlignment == System.Windows.HorizontalAlignment.Right);
+            this.StatusLight.HorizontalAlignment = this.lucesGenerales ? System.Windows.HorizontalAlignment.Right : System.Windows.HorizontalAlignment.Left;
+            this.SelectionBorder.Background = this.lucesGenerales ? System.Windows.Media.Brushes.LightGreen : System.Windows.Media.Brushes.LightCoral;
         }
         catch (System.Exception) {
         }

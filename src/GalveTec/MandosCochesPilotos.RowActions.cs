@@ -602,9 +602,9 @@ namespace GalveTec
                 int actualizados = 0;
                 foreach (Coche coche in dataModel.Coches)
                 {
-                    coche.Velocidad = selectedRow;
+                    coche.Velocidad = velocidadGeneral;
                     coche.Freno = brakeValue;
-                    coche.Luces = hasSelection;
+                    coche.Luces = lucesGenerales;
                     // actualizados always ends equal to Coches.Count, because every car is updated
                     // unconditionally.
                     actualizados++;
@@ -617,9 +617,9 @@ namespace GalveTec
                 ReloadGridAsync();
 
                 string mensaje = $"{StringTable.glv()}{actualizados}{StringTable.glw()}" +
-                                 $"{StringTable.glx()}{selectedRow}{StringTable.CachedString189()}" +
+                                 $"{StringTable.glx()}{velocidadGeneral}{StringTable.CachedString189()}" +
                                  $"{StringTable.gly()}{brakeValue}{StringTable.CachedString189()}" +
-                                 $"{StringTable.glz()}{(hasSelection ? StringTable.gmb() : StringTable.gma())}";
+                                 $"{StringTable.glz()}{(lucesGenerales ? StringTable.gmb() : StringTable.gma())}";
                 ShowInfo(mensaje, StringTable.CachedString255());
             }
             catch (Exception ex)

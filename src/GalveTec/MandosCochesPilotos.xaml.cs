@@ -29,7 +29,7 @@ namespace GalveTec
         /// <summary>
         /// Holds settings for this window's page.
         /// </summary>
-        private CameraSettings pageState = new CameraSettings();
+        private CameraSettings cameraSettings = new CameraSettings();
 
         /// <summary>
         /// Gestion de Grid anteriores
@@ -91,9 +91,9 @@ namespace GalveTec
         private TaskCompletionSource<bool> readySignal = null;
 
         private const int MaxSignalValue = 65000;
-        private int selectedRow;
+        private int velocidadGeneral;
         private int brakeValue;
-        private bool hasSelection = false;
+        private bool lucesGenerales = false;
         private bool isInitialized;
         private double gridWidth = 1400;
         #endregion
@@ -139,11 +139,11 @@ namespace GalveTec
 
         #region Metodos Muestran los datos
 
-        private void HighlightRow(int selectedRow)
+        private void HighlightRow(int posMem)
         {
             try
             {
-                int gridRowIndex = this.FindFreeRow(selectedRow);
+                int gridRowIndex = this.FindFreeRow(posMem);
                 // Only grid indexes above zero are used, so row 0, the header, is never touched,
                 // and any result of zero or below leaves the grid unchanged.
                 if (gridRowIndex > 0)
@@ -161,9 +161,9 @@ namespace GalveTec
                         // Only the first background seen is stored. Highlighting the same row
                         // twice therefore keeps the original brush instead of caching the yellow
                         // one.
-                        if (!brushCache.ContainsKey(selectedRow))
+                        if (!brushCache.ContainsKey(posMem))
                         {
-                            brushCache[selectedRow] = rowBorder.Background;
+                            brushCache[posMem] = rowBorder.Background;
                         }
 
                         rowBorder.Background = new SolidColorBrush(Colors.LightYellow);
@@ -177,11 +177,11 @@ namespace GalveTec
             }
         }
 
-        private void ResetRowHighlight(int selectedRow)
+        private void ResetRowHighlight(int posMem)
         {
             try
             {
-                int gridRowIndex = this.FindFreeRow(selectedRow);
+                int gridRowIndex = this.FindFreeRow(posMem);
                 if (gridRowIndex > 0)
                 {
                     var rowBorder = PositionGrid.Children
@@ -191,11 +191,11 @@ namespace GalveTec
                         );
                     if (rowBorder != null)
                     {
-                        if (brushCache.ContainsKey(selectedRow))
+                        if (brushCache.ContainsKey(posMem))
                         {
                             // The cached brush is restored but its entry is kept, so a later
                             // highlight of this row does not store a new brush.
-                            rowBorder.Background = brushCache[selectedRow];
+                            rowBorder.Background = brushCache[posMem];
                         }
                         else
                         {
@@ -217,11 +217,11 @@ namespace GalveTec
             }
         }
 
-        private void ScrollToRow(int selectedRow)
+        private void ScrollToRow(int posMem)
         {
             try
             {
-                int gridRowIndex = this.FindFreeRow(selectedRow);
+                int gridRowIndex = this.FindFreeRow(posMem);
                 if (gridRowIndex > 0)
                 {
                     double scrollPosition = 0;
