@@ -90,7 +90,7 @@ namespace Bluetooth
 			return await SendWithTimeoutAsync(command, 10000);
 		}
 
-		public async Task<bool> SendWithRetryAsync(string command, int retryDelayMs)
+		public async Task<bool> SendThenPauseAsync(string command, int pauseMs)
 		{
 			if (!await SendWithTimeoutAsync(command, 10000))
 			{
@@ -99,9 +99,9 @@ namespace Bluetooth
 				sendErrorHandlers?.Invoke(EstadoGlobal.EstadoActual);
 				return false;
 			}
-			if (retryDelayMs > 0)
+			if (pauseMs > 0)
 			{
-				await Task.Delay(retryDelayMs);
+				await Task.Delay(pauseMs);
 			}
 			return true;
 		}
@@ -171,7 +171,7 @@ namespace Bluetooth
 			}
 		}
 
-		public async Task<bool> SendAndRetryAsync(int index, List<string> items, int timeout, int delayMs)
+		public async Task<bool> SendAwaitingAcksAsync(int index, List<string> items, int timeout, int delayMs)
 		{
 			if (characteristic == null || !IsConnected)
 			{

@@ -37,7 +37,7 @@ namespace Bluetooth
                         MarkerCompletion.TrySetResult(true);
                     }
                 }
-                if (MarkerSeen && Owner.MatchLapMarker(texto))
+                if (MarkerSeen && Owner.MatchSequenceEnd(texto))
                 {
                     DoneCompletion.TrySetResult(true);
                     // The collector unsubscribes itself once the reply is complete, so later

@@ -194,7 +194,7 @@ namespace Bluetooth
         private Task HandleMemoLineAsync(string linea)
         {
             bool enSecuencia = notifying;
-            if (MatchLapMarker(linea.Trim()))
+            if (MatchSequenceEnd(linea.Trim()))
             {
                 memoResetOkHandlers?.Invoke();
             }

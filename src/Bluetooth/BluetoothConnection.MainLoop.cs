@@ -15,7 +15,7 @@ namespace Bluetooth {
                 if (EstadoGlobal.EstadoActual != estadoEsperado) return;
 
                 if (estadoEsperado == EstadoAT.InicialConexion) {
-                    await ScanForDevicesAsync();
+                    await SendFirstPendingSlotAsync();
                 } else {
                     connectionErrorHandlers?.Invoke(this, mensaje);
                 }
@@ -37,7 +37,7 @@ namespace Bluetooth {
                 case EstadoAT.ModoCarreraListado:
                     // In listing phases the car acknowledgement and sensor lines are dropped
                     // before the level and index prefixes are checked.
-                    if (ContainsAnyPattern(linea, new string[] {
+                    if (StartsWithAny(linea, new string[] {
                             StringTable.gaw(), StringTable.gax(), StringTable.gay(), StringTable.gaz(),
                             StringTable.gba(), StringTable.gbb(), StringTable.gbc(), StringTable.gbd() })) {
                         break;
@@ -61,10 +61,11 @@ namespace Bluetooth {
 
                 case EstadoAT.PARE_Paso1:
                     if (IsKnownMessage(linea)) break;
-                    if (MatchLapMarker(linea.Trim())) {
-                        // Each lap marker in step 1 consumes one pending slot in order. When the
-                        // list is empty, finishHandler runs and the listing is asked again with a
-                        // zero timeout, so the call does not wait for a reply; step 2 reads it.
+                    if (MatchSequenceEnd(linea.Trim())) {
+                        // Each completed marker sequence in step 1 consumes one pending slot in
+                        // order. When the list is empty, finishHandler runs and the listing is asked
+                        // again with a zero timeout, so the call does not wait for a reply; step 2
+                        // reads it.
                         if (pendingSlots.Count > 0) {
                             int slot = pendingSlots[0];
                             pendingSlots.RemoveAt(0);
@@ -94,7 +95,7 @@ namespace Bluetooth {
                     break;
 
                 case EstadoAT.EMPA_Reset:
-                    if (!IsKnownMessage(linea) && MatchLapMarker(linea.Trim())) {
+                    if (!IsKnownMessage(linea) && MatchSequenceEnd(linea.Trim())) {
                         await RunMainLoopAsync();
                     }
                     break;
@@ -104,7 +105,7 @@ namespace Bluetooth {
                     break;
 
                 case EstadoAT.ELIM:
-                    if (!IsKnownMessage(linea) && MatchLapMarker(linea.Trim())) {
+                    if (!IsKnownMessage(linea) && MatchSequenceEnd(linea.Trim())) {
                         elimOkHandlers?.Invoke();
                     }
                     break;
@@ -158,7 +159,8 @@ namespace Bluetooth {
             }
 
             // Each call resets one slot. The next call happens when the EMPA_Reset branch of
-            // DispatchLineAsync sees a lap marker, so the slots are processed one reply at a time.
+            // DispatchLineAsync sees a completed marker sequence, so the slots are processed one
+            // reply at a time.
             int slot = pendingSlotQueue.Dequeue();
 
             var mando = dataRepository.FindMandoByPosMem(slot);

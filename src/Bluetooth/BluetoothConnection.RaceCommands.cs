@@ -12,7 +12,7 @@ namespace Bluetooth
     {
         /// <summary>
         /// Sends one timed mark to a single car as four commands, and retries through
-        /// SendAndRetryAsync with 1500 and 50 passed as its timing arguments.
+        /// SendAwaitingAcksAsync with 1500 and 50 passed as its timing arguments.
         /// </summary>
         private async Task<bool> SendTimedMarkAsync(int deviceId, int index, int count, bool flag)
         {
@@ -24,7 +24,7 @@ namespace Bluetooth
                 StringTable.gpo() + count,
                 mode
             };
-            return await SendAndRetryAsync(deviceId, commands, 1500, 50);
+            return await SendAwaitingAcksAsync(deviceId, commands, 1500, 50);
         }
 
         /// <summary>

@@ -138,7 +138,7 @@ namespace Bluetooth
                     {
                         continue;
                     }
-                    // Unlike ExtractSortedPositions, this comparison is case-sensitive and uses
+                    // Unlike FindClashingSlots, this comparison is case-sensitive and uses
                     // different table entries to tell the two kinds apart.
                     if (ident == StringTable.flx())
                     {
@@ -155,7 +155,7 @@ namespace Bluetooth
                 // Slots are treated as clashing here only when two or more handsets, or two or
                 // more cars, report the same state text; each group is checked apart from the
                 // other, so a handset and a car on the same state never clash.
-                List<int> repetidos = ExtractSortedPositions(lastResponse);
+                List<int> repetidos = FindClashingSlots(lastResponse);
                 if (repetidos.Count > 0)
                 {
                     calibrationRunning = true;
@@ -344,23 +344,23 @@ namespace Bluetooth
             // values, which must already be set by the time AddPiloto and AddEscuderia return.
             if (dataRepository.FindCocheByIdentifier(VarGlobal.identificadorCocheTem) == null)
             {
-                var pilotoUwb = new Piloto
+                var pilotoNuevo = new Piloto
                 {
                     Nombre = dataRepository.NextPilotoIdentifier(),
                     Nacionalidad = StringTable.flz(),
                     FotoPath = StringTable.fma()
                 };
-                dataRepository.AddPiloto(pilotoUwb);
+                dataRepository.AddPiloto(pilotoNuevo);
 
-                var escuderiaUwb = new Escuderia
+                var escuderiaNueva = new Escuderia
                 {
                     Nombre = dataRepository.NextEscuderiaIdentifier(),
                     Pais = StringTable.fmb(),
                     LogoPath = StringTable.fmc()
                 };
-                dataRepository.AddEscuderia(escuderiaUwb);
+                dataRepository.AddEscuderia(escuderiaNueva);
 
-                var cocheUwbNuevo = new Coche
+                var cocheNuevo = new Coche
                 {
                     PosMem = 0,
                     Identificador = VarGlobal.identificadorCocheTem,
@@ -368,11 +368,11 @@ namespace Bluetooth
                     Velocidad = 100,
                     Freno = 50,
                     Luces = true,
-                    PilotoID = pilotoUwb.Id,
-                    EscuderiaID = escuderiaUwb.Id,
+                    PilotoID = pilotoNuevo.Id,
+                    EscuderiaID = escuderiaNueva.Id,
                     FullPatchFoto = StringTable.fmd()
                 };
-                dataRepository.AddCoche(cocheUwbNuevo);
+                dataRepository.AddCoche(cocheNuevo);
             }
 
             // Load then save with no change in between; any error is ignored.
@@ -387,7 +387,7 @@ namespace Bluetooth
         }
 
         // Devuelve true solo cuando se completa la secuencia de marcadores
-        private bool MatchLapMarker(string c)
+        private bool MatchSequenceEnd(string c)
         {
             if (string.IsNullOrEmpty(c))
             {
@@ -432,7 +432,7 @@ namespace Bluetooth
             }
         }
 
-        public bool ContainsAnyPattern(string c, params string[] patrones)
+        public bool StartsWithAny(string c, params string[] patrones)
         {
             PatternMatcher matcher = new PatternMatcher();
             matcher.Prefix = c;
@@ -447,7 +447,7 @@ namespace Bluetooth
         {
             // Only matches whose prefix agrees with one of these ten messages count; empty input
             // or an empty pattern list gives false.
-            return ContainsAnyPattern(c, new string[]
+            return StartsWithAny(c, new string[]
             {
                 StringTable.gau(), StringTable.gav(), StringTable.gaw(), StringTable.gax(), StringTable.gay(),
                 StringTable.gaz(), StringTable.gba(), StringTable.gbb(), StringTable.gbc(), StringTable.gbd()
@@ -571,7 +571,7 @@ namespace Bluetooth
             return null;
         }
 
-        public static List<int> ExtractSortedPositions(string c)
+        public static List<int> FindClashingSlots(string c)
         {
             var repetidos = new HashSet<int>();
             var mandosPorEstado = new Dictionary<string, List<int>>();

@@ -12,7 +12,7 @@ namespace Bluetooth;
 
 public partial class BluetoothConnection : IDisposable
 {
-    public async Task ScanForDevicesAsync()
+    public async Task SendFirstPendingSlotAsync()
     {
         // Works on a copy of pendingPositions; only the first slot is sent per call, and it is
         // removed from the copy, not from pendingPositions.
@@ -223,9 +223,9 @@ public partial class BluetoothConnection : IDisposable
         try
         {
             await Task.Delay(delayMs, connectCancel.Token);
-            // The scan runs only if no other step changed the state during the delay and the
+            // The slot is sent only if no other step changed the state during the delay and the
             // object was not disposed.
-            if (EstadoActual == EstadoAT.InicialConexion && !disposed) await ScanForDevicesAsync();
+            if (EstadoActual == EstadoAT.InicialConexion && !disposed) await SendFirstPendingSlotAsync();
         }
         catch (TaskCanceledException) { }
     }

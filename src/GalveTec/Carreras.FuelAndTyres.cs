@@ -96,13 +96,13 @@ namespace GalveTec
                         ApplyFlagStatus(coche, FlagStatus.Retirado);
 
                         // Notifica semaforo (en denied) en SL debido que el piloto se retiró x falta de gasolina
-                        lastCarCommandSent = await bluetoothLink.SendAndRetryAsync(coche.PosMem, new List<string> { StringTable.RetireNotice() }, 2000, 100);
+                        lastCarCommandSent = await bluetoothLink.SendAwaitingAcksAsync(coche.PosMem, new List<string> { StringTable.RetireNotice() }, 2000, 100);
                         break;
                     case ConfigPitlaneModel.INDICE_TIRONES:
                         // The notified flag above limits the reduce notice to one per resource;
                         // SecuenciaGasRedu marks the car as slowed.
                         coche.SecuenciaGasRedu = true;
-                        lastCarCommandSent = await bluetoothLink.SendAndRetryAsync(coche.PosMem, new List<string> { StringTable.ReduceNotice() }, 2000, 100);
+                        lastCarCommandSent = await bluetoothLink.SendAwaitingAcksAsync(coche.PosMem, new List<string> { StringTable.ReduceNotice() }, 2000, 100);
                         break;
                 }
             }
@@ -123,13 +123,13 @@ namespace GalveTec
                         ApplyFlagStatus(coche, FlagStatus.Retirado);
 
                         // Notifica semaforo (en denied) en SL debido que el piloto se retiró x falta de neumáticos
-                        lastCarCommandSent = await bluetoothLink.SendAndRetryAsync(coche.PosMem, new List<string> { StringTable.RetireNotice() }, 2000, 100);
+                        lastCarCommandSent = await bluetoothLink.SendAwaitingAcksAsync(coche.PosMem, new List<string> { StringTable.RetireNotice() }, 2000, 100);
                         break;
                     case ConfigPitlaneModel.INDICE_TIRONES:
                         // Tyres send their own reduce notice, guarded by their own notified flag,
                         // even when fuel already slowed the car.
                         coche.SecuenciaGasRedu = true;
-                        lastCarCommandSent = await bluetoothLink.SendAndRetryAsync(coche.PosMem, new List<string> { StringTable.ReduceNotice() }, 2000, 100);
+                        lastCarCommandSent = await bluetoothLink.SendAwaitingAcksAsync(coche.PosMem, new List<string> { StringTable.ReduceNotice() }, 2000, 100);
                         break;
                 }
             }

@@ -137,7 +137,7 @@ namespace GalveTec
                     case ConfigPitlaneModel.INDICE_DETENER_COCHE:
                         racer.StatusRacer = FlagStatus.Retirado;
                         ApplyFlagStatus(racer, FlagStatus.Retirado);
-                        lastCarCommandSent = await bluetoothLink.SendWithRetryAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gie()}", VarGlobal.intTiempoRespuestaBT);
+                        lastCarCommandSent = await bluetoothLink.SendThenPauseAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gie()}", VarGlobal.intTiempoRespuestaBT);
                         break;
 
                     case ConfigPitlaneModel.INDICE_TIRONES:
@@ -150,7 +150,7 @@ namespace GalveTec
                         {
                             racer.SeAcaboGasolinaNotificado = true;
                             racer.SecuenciaGasRedu = true;
-                            lastCarCommandSent = await bluetoothLink.SendWithRetryAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gif()}", VarGlobal.intTiempoRespuestaBT);
+                            lastCarCommandSent = await bluetoothLink.SendThenPauseAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gif()}", VarGlobal.intTiempoRespuestaBT);
                         }
                         break;
 
@@ -168,7 +168,7 @@ namespace GalveTec
                     case ConfigPitlaneModel.INDICE_DETENER_COCHE:
                         racer.StatusRacer = FlagStatus.Retirado;
                         ApplyFlagStatus(racer, FlagStatus.Retirado);
-                        lastCarCommandSent = await bluetoothLink.SendWithRetryAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gie()}", VarGlobal.intTiempoRespuestaBT);
+                        lastCarCommandSent = await bluetoothLink.SendThenPauseAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gie()}", VarGlobal.intTiempoRespuestaBT);
                         break;
 
                     case ConfigPitlaneModel.INDICE_TIRONES:
@@ -179,7 +179,7 @@ namespace GalveTec
                         {
                             racer.SeAcaboNeumaticosNotificado = true;
                             racer.SecuenciaGasRedu = true;
-                            lastCarCommandSent = await bluetoothLink.SendWithRetryAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gif()}", VarGlobal.intTiempoRespuestaBT);
+                            lastCarCommandSent = await bluetoothLink.SendThenPauseAsync($"{StringTable.CachedString169()}{racer.PosMem.ToString(StringTable.fva())}{StringTable.gif()}", VarGlobal.intTiempoRespuestaBT);
                         }
                         break;
 

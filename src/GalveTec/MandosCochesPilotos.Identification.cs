@@ -89,7 +89,7 @@ namespace GalveTec
                 LogEntry(StringTable.gkv());
 
                 // Ejecutar la captura
-                await bluetoothLink.ScanForDevicesAsync();
+                await bluetoothLink.SendFirstPendingSlotAsync();
 
                 LogEntry($"{StringTable.gkw()}{datosRecopilados.Count}{StringTable.gkx()}");
             }

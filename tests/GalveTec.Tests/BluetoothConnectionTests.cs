@@ -208,7 +208,7 @@ namespace GalveTec.Tests
             // Handsets 3 and 1 share AA, cars 5 and 4 share BB; car 2 also has AA but is a car,
             // and handset 6 is an empty slot.
             string listado = "MD 3,AA\t\tMD 1,aa\t\tCH 2,AA\t\tCH 5,BB\t\tCH 4,BB\t\tMD 6,--\t\tMD 7,--\t\tOK,1";
-            Assert.Equal(new List<int> { 1, 3, 4, 5 }, BluetoothConnection.ExtractSortedPositions(listado));
+            Assert.Equal(new List<int> { 1, 3, 4, 5 }, BluetoothConnection.FindClashingSlots(listado));
         }
 
         [Fact]
