@@ -24,7 +24,7 @@ namespace GalveTec
             // Any failure while showing the splash is swallowed so startup continues without it.
             try
             {
-                var splashWindow = new hf();
+                var splashWindow = new SplashWindow();
                 splashWindow.Show();
 
                 // The timer runs on the UI dispatcher, so the splash closes two seconds after

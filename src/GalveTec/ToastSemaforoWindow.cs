@@ -8,8 +8,8 @@ using System.Windows.Shapes;
 namespace GalveTec
 {
     /// <summary>
-    /// Start-light toast that SemaphoreManager shows over each race window. Its view is not part
-    /// of the first commit: it is the plainest working window, four lights that SetStep lights up
+    /// Start-light toast that SemaphoreManager shows over each race window. Its view is not in
+    /// the project: it is the plainest working window, four lights that SetStep lights up
     /// (steps 1 to 3 red, step 4 green for the start).
     /// </summary>
     public class ToastSemaforoWindow : Window

@@ -3,7 +3,7 @@ namespace Localization
     internal partial class StringTable
     {
         /// <summary>
-        /// The text block is not part of the first commit: EncodedData is a blank placeholder of
+        /// The text block is not in the project: EncodedData is a blank placeholder of
         /// 31243 zero bytes, the length the ranges reach, and CachedStrings has a slot for every
         /// accessor (0 to 1711).
         /// </summary>
@@ -14,8 +14,8 @@ namespace Localization
         }
 
         /// <summary>
-        /// Accessors that the program calls and the first commit did not hold. Their texts are not
-        /// in the first commit: each reads the empty range at the end of the block (offset 31243,
+        /// Accessors that the program calls and the recovered code did not hold. Their texts are not
+        /// in the project: each reads the empty range at the end of the block (offset 31243,
         /// length 0). A CachedStringN takes slot N; a named one takes the next free slot after 1252.
         /// </summary>
         public static string CachedString349()

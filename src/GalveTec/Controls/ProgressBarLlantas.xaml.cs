@@ -34,7 +34,7 @@ namespace GalveTec.Controls
             DependencyProperty.Register(StringTable.ColorFondoName(), typeof(Brush), typeof(ProgressBarLlantas),
                 new PropertyMetadata(new SolidColorBrush(Colors.DarkSlateGray)));
 
-        public static readonly DependencyProperty ColorSegmentoLllenoProperty =
+        public static readonly DependencyProperty ColorSegmentoLlenoProperty =
             DependencyProperty.Register(StringTable.ColorSegmentoLlenoName(), typeof(Brush), typeof(ProgressBarLlantas),
                 new PropertyMetadata(Brushes.White));
 
@@ -181,8 +181,8 @@ namespace GalveTec.Controls
 
         public Brush ColorSegmentoLleno
         {
-            get => (Brush)GetValue(ColorSegmentoLllenoProperty);
-            set => SetValue(ColorSegmentoLllenoProperty, value);
+            get => (Brush)GetValue(ColorSegmentoLlenoProperty);
+            set => SetValue(ColorSegmentoLlenoProperty, value);
         }
 
         public Brush ColorSegmentoBajo

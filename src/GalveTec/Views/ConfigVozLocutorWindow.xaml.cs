@@ -62,10 +62,10 @@ namespace GalveTec.Views
         {
             try
             {
-                var voceConfig = VoiceSynth.Instance;
-                if (voceConfig != null)
+                var synth = VoiceSynth.Instance;
+                if (synth != null)
                 {
-                    foreach (var voice in voceConfig.AllVoices)
+                    foreach (var voice in synth.AllVoices)
                     {
                     }
                 }
@@ -144,10 +144,10 @@ namespace GalveTec.Views
                 VolumeTextBlock.Text = $"{volumenPorcentaje} / 100";
                 
                 // Aplicar volumen inmediatamente a la voz
-                var voiceConfig = VoiceSynth.Instance;
-                if (voiceConfig != null)
+                var synth = VoiceSynth.Instance;
+                if (synth != null)
                 {
-                    voiceConfig.SetVolume(volumenPorcentaje);
+                    synth.SetVolume(volumenPorcentaje);
                 }
                 
                 currentConfig.Volume = volumenPorcentaje;
@@ -213,8 +213,8 @@ namespace GalveTec.Views
         {
             try
             {
-                var voceConfig = VoiceSynth.Instance;
-                if (voceConfig == null) 
+                var synth = VoiceSynth.Instance;
+                if (synth == null) 
                 {
                     VoiceComboBox.ItemsSource = new[] { "Servicio no disponible" };
                     VoiceComboBox.IsEnabled = false;
@@ -223,7 +223,7 @@ namespace GalveTec.Views
                 
                 // Each entry is a display description. The saved VoiceName is matched against
                 // these strings, not against a separate name list.
-                var voices = voceConfig.GetVoiceDescriptions(true);
+                var voices = synth.GetVoiceDescriptions(true);
                 
                 if (voices != null && voices.Length > 0)
                 {
@@ -342,10 +342,10 @@ namespace GalveTec.Views
         {
             try
             {
-                var voceConfig = GetVoceConfiguradorInstance();
-                if (voceConfig != null)
+                var synth = GetVoiceSynth();
+                if (synth != null)
                 {
-                    StatusTextBlock.Text = $"Voces habilitadas: {voceConfig.EnabledVoices.Count}/{voceConfig.AllVoices.Count}";
+                    StatusTextBlock.Text = $"Voces habilitadas: {synth.EnabledVoices.Count}/{synth.AllVoices.Count}";
                 }
                 else
                 {
@@ -366,10 +366,10 @@ namespace GalveTec.Views
             {
                 bool isEnabled = EnabledCheckBox.IsChecked == true;
                 
-                var voceConfig = GetVoceConfiguradorInstance();
-                if (voceConfig != null)
+                var synth = GetVoiceSynth();
+                if (synth != null)
                 {
-                    voceConfig.IsEnabled = isEnabled;
+                    synth.IsEnabled = isEnabled;
                 }
                 
                 currentConfig.IsEnabled = isEnabled;
@@ -385,7 +385,7 @@ namespace GalveTec.Views
         /// Retries once after 100 ms when the shared instance is null. The wait happens on the
         /// calling thread, which is the UI thread for every caller here.
         /// </summary>
-        private VoiceSynth GetVoceConfiguradorInstance()
+        private VoiceSynth GetVoiceSynth()
         {
             try
             {
@@ -411,8 +411,8 @@ namespace GalveTec.Views
             
             try
             {
-                var voceConfig = VoiceSynth.Instance;
-                if (voceConfig == null) return;
+                var synth = VoiceSynth.Instance;
+                if (synth == null) return;
                 
                 // Obtener el texto seleccionado
                 if (VoiceComboBox.SelectedItem is string selectedVoice)
@@ -425,7 +425,7 @@ namespace GalveTec.Views
                     try
                     {
                         // Intentar establecer la voz directamente
-                        voceConfig.SelectVoice(voiceName);
+                        synth.SelectVoice(voiceName);
                         currentConfig.VoiceName = voiceName;
                         hasChanges = true;
                     }
@@ -434,7 +434,7 @@ namespace GalveTec.Views
                         // Si falla, intentar con el nombre completo
                         try
                         {
-                            voceConfig.SelectVoice(selectedVoice);
+                            synth.SelectVoice(selectedVoice);
                             currentConfig.VoiceName = selectedVoice;
                             hasChanges = true;
                         }
@@ -460,8 +460,8 @@ namespace GalveTec.Views
             
             try
             {
-                var voceConfig = GetVoceConfiguradorInstance();
-                if (voceConfig == null) return;
+                var synth = GetVoiceSynth();
+                if (synth == null) return;
                 
                 // The cast truncates toward zero, so 2.7 becomes 2 and -2.7 becomes -2. The value
                 // stays within the slider range of -10 to 10.
@@ -469,7 +469,7 @@ namespace GalveTec.Views
                 RateTextBlock.Text = rate.ToString();
                 
                 // Aplicar cambios al VoiceSynth
-                voceConfig.SetRate(rate);
+                synth.SetRate(rate);
                 currentConfig.Rate = rate;
                 hasChanges = true; // Marcar que hay cambios pendientes
             }
@@ -483,16 +483,16 @@ namespace GalveTec.Views
         {
             try
             {
-                var voceConfig = GetVoceConfiguradorInstance();
+                var synth = GetVoiceSynth();
                 // The test phrase is spoken only when the synthesizer itself is enabled. The
                 // checkbox updates that flag immediately, not on save.
-                if (voceConfig != null && voceConfig.IsEnabled)
+                if (synth != null && synth.IsEnabled)
                 {
-                    voceConfig.Speak("GalveTec! Audio");
+                    synth.Speak("GalveTec! Audio");
                 }
                 else
                 {
-                    var mensaje = voceConfig == null ? "Servicio de voz no disponible" : "Servicio deshabilitado";
+                    var mensaje = synth == null ? "Servicio de voz no disponible" : "Servicio deshabilitado";
                     MessageBox.Show(mensaje,
                                    "Información", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
@@ -511,11 +511,11 @@ namespace GalveTec.Views
                 StatusTextBlock.Text = "Redetectando voces instaladas...";
                 RefreshButton.IsEnabled = false;
                 
-                var voceConfig = VoiceSynth.Instance;
-                if (voceConfig != null)
+                var synth = VoiceSynth.Instance;
+                if (synth != null)
                 {
                     // Re-escanear voces instaladas
-                    voceConfig.Refresh();
+                    synth.Refresh();
                     
                     // Recargar ComboBox
                     CargarVocesInstaladas();
@@ -523,7 +523,7 @@ namespace GalveTec.Views
                     
                     StatusTextBlock.Text = $"Redetectadas {VoiceComboBox.Items.Count} voces";
                     
-                    MessageBox.Show($"Se redectaron las voces disponibles en el sistema.\nEncontradas: {voceConfig.AllVoices.Count} voces instaladas\nHabilitadas: {voceConfig.EnabledVoices.Count} voces",
+                    MessageBox.Show($"Se redectaron las voces disponibles en el sistema.\nEncontradas: {synth.AllVoices.Count} voces instaladas\nHabilitadas: {synth.EnabledVoices.Count} voces",
                                    "Voces Redetectadas",
                                    MessageBoxButton.OK,
                                    MessageBoxImage.Information);
@@ -558,20 +558,20 @@ namespace GalveTec.Views
             // nothing is written on Cancel.
             if (originalConfig != null)
             {
-                var voceConfig = VoiceSynth.Instance;
-                if (voceConfig != null)
+                var synth = VoiceSynth.Instance;
+                if (synth != null)
                 {
                     // Revertir a configuración original
-                    voceConfig.IsEnabled = originalConfig.IsEnabled;
-                    voceConfig.SetRate(originalConfig.Rate);
-                    voceConfig.SetVolume(originalConfig.Volume);
+                    synth.IsEnabled = originalConfig.IsEnabled;
+                    synth.SetRate(originalConfig.Rate);
+                    synth.SetVolume(originalConfig.Volume);
                     if (!string.IsNullOrEmpty(originalConfig.VoiceName))
                     {
                         try
                         {
                             // A voice that can no longer be selected is ignored, so the other
                             // restored values still stand.
-                            voceConfig.SelectVoice(originalConfig.VoiceName);
+                            synth.SelectVoice(originalConfig.VoiceName);
                         }
                         catch { }
                     }

@@ -4,12 +4,12 @@ using System.Windows.Media;
 namespace GalveTec
 {
     /// <summary>
-    /// Splash window shown by App at start for two seconds. Its art is not part of the first
-    /// commit: it is a blank placeholder window.
+    /// Splash window shown by App at start for two seconds. Its art is not in the project:
+    /// it is a blank placeholder window.
     /// </summary>
-    public class hf : Window
+    public class SplashWindow : Window
     {
-        public hf()
+        public SplashWindow()
         {
             Width = 480;
             Height = 270;
