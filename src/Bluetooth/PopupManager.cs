@@ -59,7 +59,7 @@ namespace Bluetooth
         /// <summary>
         /// Configura una ventana para usar el popup personalizado
         /// </summary>
-        public static void Show(Window ventana, PopupPersonalizado popup)
+        public static void Register(Window ventana, PopupPersonalizado popup)
         {
             // Only the first popup registered for a window is kept: a second call with another
             // popup for the same window is ignored and its events are never subscribed. Nothing is
@@ -293,7 +293,7 @@ namespace Bluetooth
                 try
                 {
                     // An unregistered window is a no-op. The registration is kept, so the popup
-                    // can be shown again without calling Show.
+                    // can be shown again without calling Register.
                     if (popups.TryGetValue(ventana, out PopupPersonalizado popup))
                     {
                         // Hiding also drops the cancel callback, so a later InvokeCancelCallback

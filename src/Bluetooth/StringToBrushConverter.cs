@@ -11,14 +11,14 @@ namespace Bluetooth
     /// </summary>
     public class StringToBrushConverter : IValueConverter
     {
-        public object Convert(object c, Type e, object i, CultureInfo m)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            string n = c as string;
-            if (n != null && !string.IsNullOrEmpty(n))
+            string text = value as string;
+            if (!string.IsNullOrEmpty(text))
             {
                 try
                 {
-                    return new SolidColorBrush((Color)ColorConverter.ConvertFromString(n));
+                    return new SolidColorBrush((Color)ColorConverter.ConvertFromString(text));
                 }
                 catch
                 {
@@ -31,7 +31,7 @@ namespace Bluetooth
         /// <summary>
         /// One-way only; binding back from a brush is not supported.
         /// </summary>
-        public object ConvertBack(object c, Type e, object i, CultureInfo m)
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();
         }

@@ -235,7 +235,7 @@ namespace GalveTec
 
             try
             {
-                PopupManager.Show(this, popupControl);
+                PopupManager.Register(this, popupControl);
                 // The list is bound to the service's observedDevices collection, so devices appear
                 // as the scan adds them.
                 devicesListView.ItemsSource = _bluetoothService.observedDevices;

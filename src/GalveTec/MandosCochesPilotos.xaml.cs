@@ -104,7 +104,7 @@ namespace GalveTec
 
             // Inicializar componentes
             InitializeComponent();
-            PopupManager.Show(this, CustomPopup);
+            PopupManager.Register(this, CustomPopup);
 
             // Inicializar Variables mondas y Globales
             bluetoothLink = bluetoothService;

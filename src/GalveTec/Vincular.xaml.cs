@@ -25,7 +25,7 @@ namespace GalveTec
             bluetoothLink = bluetooth;
 
             // Setup del control incrustado de PopupPersonalizado
-            PopupManager.Show(this, customPopup);
+            PopupManager.Register(this, customPopup);
         }
         private void PopupTimeoutAccion()
         {
@@ -89,7 +89,7 @@ namespace GalveTec
         private async void ButtonVincular(object sender, RoutedEventArgs e)
         {
             // This registers the embedded popup again if this window has no popup host.
-            if (!PopupManager.HasPopup(this)) PopupManager.Show(this, customPopup);
+            if (!PopupManager.HasPopup(this)) PopupManager.Register(this, customPopup);
 
             EventHandler<PopupEventArgs>? popupTimeoutHandler = null;
             EventHandler<PopupEventArgs>? popupClosedHandler = null;
