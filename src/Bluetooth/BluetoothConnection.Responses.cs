@@ -335,7 +335,7 @@ namespace Bluetooth
                 {
                     PosMem = 0,
                     Identificador = VarGlobal.identificadorMandoTem,
-                    Nombre = dataRepository.NextMandoIdentifier(),
+                    Nombre = dataRepository.NextMandoName(),
                     Color = dataRepository.GenerateRandomColor()
                 });
             }
@@ -346,7 +346,7 @@ namespace Bluetooth
             {
                 var pilotoNuevo = new Piloto
                 {
-                    Nombre = dataRepository.NextPilotoIdentifier(),
+                    Nombre = dataRepository.NextPilotoName(),
                     Nacionalidad = StringTable.flz(),
                     FotoPath = StringTable.fma()
                 };
@@ -354,7 +354,7 @@ namespace Bluetooth
 
                 var escuderiaNueva = new Escuderia
                 {
-                    Nombre = dataRepository.NextEscuderiaIdentifier(),
+                    Nombre = dataRepository.NextEscuderiaName(),
                     Pais = StringTable.fmb(),
                     LogoPath = StringTable.fmc()
                 };
@@ -364,7 +364,7 @@ namespace Bluetooth
                 {
                     PosMem = 0,
                     Identificador = VarGlobal.identificadorCocheTem,
-                    Nombre = dataRepository.NextCocheIdentifier(),
+                    Nombre = dataRepository.NextCocheName(),
                     Velocidad = 100,
                     Freno = 50,
                     Luces = true,
@@ -654,7 +654,7 @@ namespace Bluetooth
                 if (mando == null)
                 {
                     string color = dataRepository.GenerateRandomColor();
-                    string nombre = dataRepository.NextMandoIdentifier();
+                    string nombre = dataRepository.NextMandoName();
                     dataRepository.AddMando(new Mando
                     {
                         PosMem = posMem,
@@ -682,7 +682,7 @@ namespace Bluetooth
                 Coche coche = dataRepository.FindCocheByIdentifier(ident);
                 if (coche == null)
                 {
-                    string nombrePiloto = dataRepository.NextPilotoIdentifier();
+                    string nombrePiloto = dataRepository.NextPilotoName();
                     var piloto = new Piloto
                     {
                         Nombre = nombrePiloto,
@@ -692,7 +692,7 @@ namespace Bluetooth
                     dataRepository.AddPiloto(piloto);
                     int pilotoId = piloto.Id;
 
-                    string nombreEscuderia = dataRepository.NextEscuderiaIdentifier();
+                    string nombreEscuderia = dataRepository.NextEscuderiaName();
                     var escuderia = new Escuderia
                     {
                         Nombre = nombreEscuderia,
@@ -702,7 +702,7 @@ namespace Bluetooth
                     dataRepository.AddEscuderia(escuderia);
                     int escuderiaId = escuderia.Id;
 
-                    string nombreCoche = dataRepository.NextCocheIdentifier();
+                    string nombreCoche = dataRepository.NextCocheName();
                     dataRepository.AddCoche(new Coche
                     {
                         PosMem = posMem,

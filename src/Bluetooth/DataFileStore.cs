@@ -487,7 +487,7 @@ namespace Bluetooth
         /// <summary>
         /// Busca la próxima cadena con el prefijo dado que no esté en uso en la lista proporcionada.
         /// </summary>
-        public string GenerateIdentifier<T>(string prefijo, List<T> items, Func<T, string> fnGetNombre) where T : class
+        public string GenerateFreeName<T>(string prefijo, List<T> items, Func<T, string> fnGetNombre) where T : class
         {
             var usedNumbers = new HashSet<int>();
 
@@ -521,40 +521,40 @@ namespace Bluetooth
         /// <summary>
         /// Sugiere el próximo nombre para un piloto nuevo, a partir del último Id asignado.
         /// </summary>
-        public string NextPilotoIdentifier()
+        public string NextPilotoName()
         {
             // The suggestion comes from the counter plus one and does not raise it, so repeated
             // calls return the same text until a piloto is added. For example, with UltimoIdPiloto
             // = 4 the number part is 5 formatted with the shared pattern.
-            int ultId = LoadData().UltimoIdPiloto + 1;
-            return $"{StringTable.CachedString613()}{ultId.ToString(StringTable.CachedString641())}";
+            int nextId = LoadData().UltimoIdPiloto + 1;
+            return $"{StringTable.CachedString613()}{nextId.ToString(StringTable.CachedString641())}";
         }
 
         /// <summary>
         /// Sugiere el próximo nombre para un mando nuevo, a partir del último Id asignado.
         /// </summary>
-        public string NextMandoIdentifier()
+        public string NextMandoName()
         {
-            int ultId = LoadData().UltimoIdMando + 1;
-            return $"{StringTable.CachedString90()}{ultId.ToString(StringTable.CachedString641())}";
+            int nextId = LoadData().UltimoIdMando + 1;
+            return $"{StringTable.CachedString90()}{nextId.ToString(StringTable.CachedString641())}";
         }
 
         /// <summary>
         /// Sugiere el próximo nombre para un coche nuevo, a partir del último Id asignado.
         /// </summary>
-        public string NextCocheIdentifier()
+        public string NextCocheName()
         {
-            int ultId = LoadData().UltimoIdCoche + 1;
-            return $"{StringTable.CachedString391()}{ultId.ToString(StringTable.CachedString641())}";
+            int nextId = LoadData().UltimoIdCoche + 1;
+            return $"{StringTable.CachedString391()}{nextId.ToString(StringTable.CachedString641())}";
         }
 
         /// <summary>
         /// Sugiere el próximo Nombre libre para una escuderia nueva.
         /// </summary>
-        public string NextEscuderiaIdentifier()
+        public string NextEscuderiaName()
         {
             var datos = LoadData();
-            return GenerateIdentifier(StringTable.CachedString846(), datos.Escuderias, e => e.Nombre);
+            return GenerateFreeName(StringTable.CachedString846(), datos.Escuderias, e => e.Nombre);
         }
 
         // ==========================================

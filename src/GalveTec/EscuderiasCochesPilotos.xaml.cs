@@ -532,7 +532,7 @@ namespace GalveTec
                                             {
                                                 // Crear Mando si no existe con la posición guardada
                                                 var colorPuck = dataRepository.GenerateRandomColor();
-                                                var nombrePuck = dataRepository.NextMandoIdentifier();
+                                                var nombrePuck = dataRepository.NextMandoName();
                                                 var nuevoMando = new Mando
                                                 {
                                                     PosMem = respPos,
@@ -574,7 +574,7 @@ namespace GalveTec
                                             else
                                             {
                                                 // Generar valores únicos diferentes del Mando
-                                                var nombrePiloto = dataRepository.NextPilotoIdentifier();
+                                                var nombrePiloto = dataRepository.NextPilotoName();
                                                 // A new car also gets a new Piloto and Escuderia,
                                                 // added first so their Ids can be linked from the
                                                 // Coche. These are added even if AddCoche then
@@ -590,7 +590,7 @@ namespace GalveTec
                                                 dataModel.UltimoIdPiloto = pilotoSimulado.Id;
                                                 var pilotoIdVinculado = pilotoSimulado.Id;
 
-                                                var nombreEscuderia = dataRepository.NextEscuderiaIdentifier();
+                                                var nombreEscuderia = dataRepository.NextEscuderiaName();
                                                 var escuderiaSimulada = new Escuderia
                                                 {
                                                     Nombre = nombreEscuderia,
@@ -602,7 +602,7 @@ namespace GalveTec
                                                 dataModel.UltimoIdEscuderia = escuderiaSimulada.Id;
                                                 var escuderiaIdVinculada = escuderiaSimulada.Id;
 
-                                                var nombreCoche = dataRepository.NextCocheIdentifier();
+                                                var nombreCoche = dataRepository.NextCocheName();
                                                 var nuevoCoche = new Coche
                                                 {
                                                     PosMem = respPos,
