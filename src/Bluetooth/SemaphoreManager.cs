@@ -114,10 +114,10 @@ namespace Bluetooth
         /// <summary>
         /// Returns null when the window has no toast registered.
         /// </summary>
-        public ToastSemaforoWindow FindToast(Window c)
+        public ToastSemaforoWindow FindToast(Window window)
         {
-            ToastSemaforoWindow e;
-            return toasts.TryGetValue(c, out e) ? e : null;
+            ToastSemaforoWindow toast;
+            return toasts.TryGetValue(window, out toast) ? toast : null;
         }
 
         #region Configuración
@@ -128,18 +128,18 @@ namespace Bluetooth
             {
                 // Clamped to 0..100, so 150 becomes 100 and -5 becomes 0.
                 volume = Math.Max(0, Math.Min(100, value));
-                var c = audioDispatcher;
-                if (c != null)
+                var dispatcher = audioDispatcher;
+                if (dispatcher != null)
                 {
                     // Converts to MediaPlayer's 0..1 scale, so 50 becomes 0.5. It is computed here
                     // so the queued lambda uses this value and not a later one.
-                    double e = volume / 100.0;
+                    double playerVolume = volume / 100.0;
                     // If the audio thread has not published its dispatcher yet, only the stored
                     // value changes. The play methods apply it later.
-                    c.InvokeAsync(() =>
+                    dispatcher.InvokeAsync(() =>
                     {
-                        if (startPlayer != null) startPlayer.Volume = e;
-                        if (racePlayer != null) racePlayer.Volume = e;
+                        if (startPlayer != null) startPlayer.Volume = playerVolume;
+                        if (racePlayer != null) racePlayer.Volume = playerVolume;
                     });
                 }
             }
@@ -152,9 +152,9 @@ namespace Bluetooth
         {
             try
             {
-                string c = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.CachedString20());
-                startSoundPath = Path.Combine(c, StringTable.StartSoundFile());
-                raceSoundPath = Path.Combine(c, StringTable.RaceSoundFile());
+                string soundsFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.CachedString20());
+                startSoundPath = Path.Combine(soundsFolder, StringTable.StartSoundFile());
+                raceSoundPath = Path.Combine(soundsFolder, StringTable.RaceSoundFile());
 
                 startPlayer = new MediaPlayer();
                 // Players start silent. Each play call sets the real volume just before playing.
@@ -187,7 +187,7 @@ namespace Bluetooth
             // same sound more than once.
             if (primaryWindow == null) return;
 
-            double c = volume / 100.0;
+            double playerVolume = volume / 100.0;
 
             _ = Task.Run(() =>
             {
@@ -200,7 +200,7 @@ namespace Bluetooth
                     {
                         try
                         {
-                            startPlayer.Volume = c;
+                            startPlayer.Volume = playerVolume;
                             // Stopping and rewinding lets steps 1 to 3 replay the same clip from
                             // the start, even if the previous play has not finished.
                             startPlayer.Stop();
@@ -222,7 +222,7 @@ namespace Bluetooth
         {
             if (primaryWindow == null) return;
 
-            double c = volume / 100.0;
+            double playerVolume = volume / 100.0;
 
             // Raised on the caller's thread before the sound is queued, so listeners do not wait
             // for audio.
@@ -237,7 +237,7 @@ namespace Bluetooth
                     {
                         try
                         {
-                            racePlayer.Volume = c;
+                            racePlayer.Volume = playerVolume;
                             racePlayer.Stop();
                             racePlayer.Position = TimeSpan.Zero;
                             racePlayer.Play();
@@ -334,10 +334,10 @@ namespace Bluetooth
                 // If no primary window has been chosen, the first visible window becomes primary.
                 if (primaryWindow == null && toasts.Count > 0)
                 {
-                    Window c = toasts.Keys.FirstOrDefault(w => w.IsVisible);
-                    if (c != null)
+                    Window firstVisible = toasts.Keys.FirstOrDefault(w => w.IsVisible);
+                    if (firstVisible != null)
                     {
-                        primaryWindow = c;
+                        primaryWindow = firstVisible;
                         hasPrimaryWindow = true;
                     }
                 }
@@ -345,21 +345,21 @@ namespace Bluetooth
                 // Exactly one toast, at most, is marked primary.
                 foreach (KeyValuePair<Window, ToastSemaforoWindow> entry in toasts)
                 {
-                    Window c = entry.Key;
-                    ToastSemaforoWindow e = entry.Value;
-                    bool i = (c == primaryWindow);
-                    e.SetIsPrimary(i);
+                    Window window = entry.Key;
+                    ToastSemaforoWindow toast = entry.Value;
+                    bool isPrimary = (window == primaryWindow);
+                    toast.SetIsPrimary(isPrimary);
                 }
 
                 foreach (KeyValuePair<Window, ToastSemaforoWindow> entry in toasts)
                 {
-                    Window c = entry.Key;
-                    ToastSemaforoWindow e = entry.Value;
-                    if (c.IsVisible)
+                    Window window = entry.Key;
+                    ToastSemaforoWindow toast = entry.Value;
+                    if (window.IsVisible)
                     {
                         // Invoke blocks until each toast is shown. Hidden windows get no toast
                         // until ShowToast or UpdateToast runs.
-                        Application.Current.Dispatcher.Invoke(() => e.ShowSemaphore());
+                        Application.Current.Dispatcher.Invoke(() => toast.ShowSemaphore());
                     }
                 }
 
@@ -415,12 +415,12 @@ namespace Bluetooth
 
                 foreach (KeyValuePair<Window, ToastSemaforoWindow> entry in toasts)
                 {
-                    var c = entry.Value;
+                    var toast = entry.Value;
                     Application.Current.Dispatcher.Invoke(() =>
                         {
                             try
                             {
-                                c.HideSemaphore();
+                                toast.HideSemaphore();
                             }
                             catch (Exception)
                             {
@@ -467,31 +467,31 @@ namespace Bluetooth
             }
         }
 
-        public void ShowToast(Window c, bool e = false)
+        public void ShowToast(Window window, bool wantsPrimary = false)
         {
-            if (toasts.ContainsKey(c))
+            if (toasts.ContainsKey(window))
             {
                 // Only the first window that asks to be primary gets it while none is set. Later
                 // requests are marked non-primary.
-                bool i = e && primaryWindow == null;
+                bool makePrimary = wantsPrimary && primaryWindow == null;
 
-                toasts[c].SetIsPrimary(i);
-                if (i) { primaryWindow = c; hasPrimaryWindow = true; }
+                toasts[window].SetIsPrimary(makePrimary);
+                if (makePrimary) { primaryWindow = window; hasPrimaryWindow = true; }
 
-                if (semaphoreVisible && c.IsVisible)
+                if (semaphoreVisible && window.IsVisible)
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        if (!toasts[c].IsVisible)
+                        if (!toasts[window].IsVisible)
                         {
-                            toasts[c].ShowSemaphore();
+                            toasts[window].ShowSemaphore();
                         }
 
                         // A toast that appears mid-countdown catches up with the current step.
                         // Step 0 has no lights to set.
                         if (countdownRunning && currentStep > 0)
                         {
-                            toasts[c].SetStep(currentStep);
+                            toasts[window].SetStep(currentStep);
                         }
                     });
                 }
@@ -499,15 +499,15 @@ namespace Bluetooth
             else
             {
                 var toast = new ToastSemaforoWindow();
-                toast.AttachTo(c);
+                toast.AttachTo(window);
 
-                bool m = e && primaryWindow == null;
-                if (m) { primaryWindow = c; hasPrimaryWindow = true; }
+                bool makePrimary = wantsPrimary && primaryWindow == null;
+                if (makePrimary) { primaryWindow = window; hasPrimaryWindow = true; }
 
-                toast.SetIsPrimary(m);
-                toasts[c] = toast;
+                toast.SetIsPrimary(makePrimary);
+                toasts[window] = toast;
 
-                if (semaphoreVisible && c.IsVisible)
+                if (semaphoreVisible && window.IsVisible)
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -522,20 +522,20 @@ namespace Bluetooth
             }
         }
 
-        public void RemoveToast(Window c)
+        public void RemoveToast(Window window)
         {
-            if (toasts.ContainsKey(c))
+            if (toasts.ContainsKey(window))
             {
                 // Hides the toast but does not close it.
-                toasts[c].HideSemaphore();
+                toasts[window].HideSemaphore();
 
-                if (primaryWindow == c)
+                if (primaryWindow == window)
                 {
                     primaryWindow = null;
                     hasPrimaryWindow = false;
                 }
 
-                toasts.Remove(c);
+                toasts.Remove(window);
             }
         }
 
@@ -544,9 +544,9 @@ namespace Bluetooth
             return primaryWindow;
         }
 
-        public bool HasToast(Window c)
+        public bool HasToast(Window window)
         {
-            return toasts.ContainsKey(c);
+            return toasts.ContainsKey(window);
         }
 
         public void StartCountdown()
@@ -572,14 +572,14 @@ namespace Bluetooth
             });
         }
 
-        public void UpdateToast(Window c, bool e)
+        public void UpdateToast(Window window, bool visible)
         {
-            if (toasts.ContainsKey(c))
+            if (toasts.ContainsKey(window))
             {
-                ToastSemaforoWindow toast = toasts[c];
+                ToastSemaforoWindow toast = toasts[window];
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    if (e && semaphoreVisible)
+                    if (visible && semaphoreVisible)
                     {
                         if (!toast.IsVisible)
                         {
@@ -591,7 +591,7 @@ namespace Bluetooth
                             toast.SetStep(currentStep);
                         }
                     }
-                    else if (!e)
+                    else if (!visible)
                     {
                         if (toast.IsVisible)
                         {
@@ -631,22 +631,22 @@ namespace Bluetooth
 
                     foreach (KeyValuePair<Window, ToastSemaforoWindow> entry in toasts)
                     {
-                        Window c = entry.Key;
-                        ToastSemaforoWindow e = entry.Value;
-                        if (c.IsVisible)
+                        Window window = entry.Key;
+                        ToastSemaforoWindow toast = entry.Value;
+                        if (window.IsVisible)
                         {
                             // Re-checks countdownRunning inside the dispatched call, because a
                             // hide may have run in between.
                             Application.Current.Dispatcher.Invoke(() =>
                             {
                                 if (countdownRunning)
-                                { e.SetStep(currentStep); }
+                                { toast.SetStep(currentStep); }
                             });
                         }
                     }
 
-                    bool c1 = primaryWindow != null;
-                    if (countdownRunning && c1)
+                    bool hasPrimary = primaryWindow != null;
+                    if (countdownRunning && hasPrimary)
                     {
                         // Steps 1 to 3 play the start sound, and step 4 plays the race sound.
                         if (currentStep >= 1 && currentStep <= 3) { PlayStartSound(); }
@@ -657,8 +657,8 @@ namespace Bluetooth
                     {
                         // The upper bound of Random.Next is exclusive, so the final hold is 2 or 3
                         // seconds.
-                        int e2 = random.Next(2, 4);
-                        timer.Interval = TimeSpan.FromSeconds(e2);
+                        int holdSeconds = random.Next(2, 4);
+                        timer.Interval = TimeSpan.FromSeconds(holdSeconds);
                     }
                     else
                     {
@@ -701,7 +701,7 @@ namespace Bluetooth
             }
         }
 
-        private void OnTimerTick(object c, EventArgs e)
+        private void OnTimerTick(object sender, EventArgs e)
         {
             if (!countdownRunning || !semaphoreVisible)
             {
