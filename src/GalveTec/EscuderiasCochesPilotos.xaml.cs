@@ -150,8 +150,8 @@ namespace GalveTec
 
                 if (mando == null || coche == null) return;
 
-                int rw = FindFreeRow(position);
-                if (rw == -1)
+                int filaSlot = FindFreeRow(position);
+                if (filaSlot == -1)
                 {
                     ReloadGridAsync();
                     return;
@@ -161,11 +161,11 @@ namespace GalveTec
                 var escuderiaActual = dataModel.Escuderias.FirstOrDefault(e => e.Id == coche.EscuderiaID);
 
                 // Eliminar fila antigua
-                ClearRowElements(rw);
+                ClearRowElements(filaSlot);
                 // The row background was removed with the cells, so it is laid again first.
-                AddRowBackground(rw);
+                AddRowBackground(filaSlot);
                 // Crear nueva fila
-                AddCellsToRow(rw, mando, coche, pilotoActual, escuderiaActual, position);
+                AddCellsToRow(filaSlot, mando, coche, pilotoActual, escuderiaActual, position);
             }
             catch (Exception)
             {
@@ -436,8 +436,8 @@ namespace GalveTec
         /// </summary>
         private int ImportFromText()
         {
-            int cargadosClientes = 0;
-            int cargadosTimings = 0;
+            int entradasActualizadas = 0;
+            int entradasCreadas = 0;
 
             try
             {
@@ -486,33 +486,33 @@ namespace GalveTec
                             if (partes.Length == 2)
                             {
                                 var chipPart = partes[0].Substring(linea.StartsWith("SET") ? partes[0].IndexOf("STATE") + 5 : 0).Trim();
-                                var indexStr = partes[1].Trim();
+                                var idTexto = partes[1].Trim();
 
                                 // Extraer la posición del chip
                                 var spaceIndex = chipPart.IndexOf(' ');
                                 if (spaceIndex > 0)
                                 {
-                                    var posStr = chipPart.Substring(0, spaceIndex);
+                                    var tipo = chipPart.Substring(0, spaceIndex);
                                     // A slot number that does not parse skips the line. Lines
                                     // whose id part is "play", or the link's empty-slot state, are
                                     // only logged and never touch a Mando or Coche.
                                     if (int.TryParse(chipPart.Substring(spaceIndex + 1), out int respPos))
                                     {
-                                        if (indexStr == "play" || indexStr == Localization.StringTable.fln())
+                                        if (idTexto == "play" || idTexto == Localization.StringTable.fln())
                                         {
-                                            LogEntry($"Chip en posición {respPos} ({posStr}) está jugando");
+                                            LogEntry($"Chip en posición {respPos} ({tipo}) está jugando");
                                             continue;
                                         }
 
                                         // Matches are made on the normalized id, so stored
                                         // Identificador values have to be in the same normalized
                                         // form or every line will create a new entry.
-                                        var identificador = dataRepository.NormalizeIdentifier(indexStr);
+                                        var identificador = dataRepository.NormalizeIdentifier(idTexto);
 
                                         // Only the kinds "chip" and "car", and the link's handset
                                         // and car tokens, are handled. Any other kind is parsed
                                         // and then dropped without a log entry.
-                                        if (posStr == "chip" || posStr == Localization.StringTable.flr())
+                                        if (tipo == "chip" || tipo == Localization.StringTable.flr())
                                         {
                                             // Buscar Mando por identificador
                                             var mandoPuck = dataModel.Mandos.FirstOrDefault(m => m.Identificador == identificador);
@@ -523,10 +523,10 @@ namespace GalveTec
                                                 mandoPuck.PosMem = respPos;
                                                 LogEntry($"Mando '{mandoPuck.Nombre}' actualizado a posición {respPos}");
                                                 // Updates of either kind are counted in
-                                                // cargadosClientes and creations in cargadosTimings.
+                                                // entradasActualizadas and creations in entradasCreadas.
                                                 // The summary below labels these counters "COCHE"
                                                 // and "MANDO" anyway.
-                                                cargadosClientes++;
+                                                entradasActualizadas++;
                                             }
                                             else
                                             {
@@ -545,21 +545,21 @@ namespace GalveTec
                                                 // it; it is also added to dataModel, with the
                                                 // store's counter, so the save at the end keeps it
                                                 // and later lines of this pass find it.
-                                                var qR = dataRepository.AddMando(nuevoMando);
-                                                if (qR.Success)
+                                                var resultado = dataRepository.AddMando(nuevoMando);
+                                                if (resultado.Success)
                                                 {
                                                     dataModel.Mandos.Add(nuevoMando);
                                                     dataModel.UltimoIdMando = nuevoMando.Id;
                                                     LogEntry($"Mando '{nombrePuck}' creado en posición {respPos}");
-                                                    cargadosTimings++;
+                                                    entradasCreadas++;
                                                 }
                                                 else
                                                 {
-                                                    LogEntry("Error al crear Mando: " + qR.Message);
+                                                    LogEntry("Error al crear Mando: " + resultado.Message);
                                                 }
                                             }
                                         }
-                                        else if (posStr == "car" || posStr == Localization.StringTable.flx())
+                                        else if (tipo == "car" || tipo == Localization.StringTable.flx())
                                         {
                                             // Buscar Coche por identificador
                                             var cocheCar = dataModel.Coches.FirstOrDefault(c => c.Identificador == identificador);
@@ -569,7 +569,7 @@ namespace GalveTec
                                                 // Actualizar posición del Coche vinculado
                                                 cocheCar.PosMem = respPos;
                                                 LogEntry($"Coche '{cocheCar.Nombre}' actualizado a posición {respPos}");
-                                                cargadosClientes++;
+                                                entradasActualizadas++;
                                             }
                                             else
                                             {
@@ -616,18 +616,18 @@ namespace GalveTec
                                                     FullPatchFoto = ""
                                                 };
 
-                                                var qR = dataRepository.AddCoche(nuevoCoche);
-                                                if (qR.Success)
+                                                var resultado = dataRepository.AddCoche(nuevoCoche);
+                                                if (resultado.Success)
                                                 {
                                                     dataModel.Coches.Add(nuevoCoche);
                                                     dataModel.UltimoIdCoche = nuevoCoche.Id;
                                                     LogEntry($"Coche '{nombreCoche}' creado en posición {respPos}");
                                                     LogEntry($"Piloto '{nombrePiloto}' y Escuderia '{nombreEscuderia}' creados automáticamente.");
-                                                    cargadosTimings++;
+                                                    entradasCreadas++;
                                                 }
                                                 else
                                                 {
-                                                    LogEntry("Error al crear Coche: " + qR.Message);
+                                                    LogEntry("Error al crear Coche: " + resultado.Message);
                                                 }
                                             }
                                         }
@@ -642,11 +642,11 @@ namespace GalveTec
                 // counts both updates and creations. For example, 3 updated plus 2 created gives
                 // 5.
                 SaveDataModel();
-                int total = cargadosClientes + cargadosTimings;
+                int total = entradasActualizadas + entradasCreadas;
                 LogEntry("----------------------------------------");
                 LogEntry("Carga desde memo JSON completada:");
-                LogEntry($"- Tipo COCHE: {cargadosClientes}");
-                LogEntry($"- Tipo MANDO: {cargadosTimings}");
+                LogEntry($"- Tipo COCHE: {entradasActualizadas}");
+                LogEntry($"- Tipo MANDO: {entradasCreadas}");
                 LogEntry($"- TOTAL: {total}");
                 return total;
             }
