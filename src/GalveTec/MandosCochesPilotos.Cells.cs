@@ -23,10 +23,10 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
             BorderBrush = System.Windows.Media.Brushes.Yellow,
             BorderThickness = new System.Windows.Thickness(1.0),
             Background = System.Windows.Media.Brushes.White,
-            CornerRadius = new System.Windows.CornerRadius(3.0)
+            CornerRadius = new System.Windows.CornerRadius(GalveTec.Common.UIConstants.CORNER_RADIUS)
         };
-        frame.Width = 59.0;
-        frame.Height = 59.0;
+        frame.Width = GalveTec.Common.UIConstants.COLOR_CONTAINER_SIZE;
+        frame.Height = GalveTec.Common.UIConstants.COLOR_CONTAINER_SIZE;
         frame.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
         frame.VerticalAlignment = System.Windows.VerticalAlignment.Center;
         frame.Cursor = System.Windows.Input.Cursors.Hand;
@@ -38,8 +38,8 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         System.Windows.Controls.Border swatch = new System.Windows.Controls.Border{
             Background = new System.Windows.Media.SolidColorBrush(handler.color)
         };
-        swatch.Width = 65.0;
-        swatch.Height = 65.0;
+        swatch.Width = GalveTec.Common.UIConstants.COLOR_BOX_SIZE;
+        swatch.Height = GalveTec.Common.UIConstants.COLOR_BOX_SIZE;
         swatch.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
         swatch.VerticalAlignment = System.Windows.VerticalAlignment.Center;
         handler.border = swatch;
@@ -67,7 +67,7 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         label.ToolTip = Localization.StringTable.CachedString343();
         label.TextWrapping = System.Windows.TextWrapping.Wrap;
         label.TextAlignment = System.Windows.TextAlignment.Center;
-        label.FontSize = 14.0;
+        label.FontSize = GalveTec.Common.UIConstants.DATA_FONT_SIZE;
         label.FontWeight = System.Windows.FontWeights.Bold;
         label.Background = System.Windows.Media.Brushes.LightYellow;
         label.Foreground = System.Windows.Media.Brushes.Black;
@@ -119,17 +119,17 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
             BorderBrush = System.Windows.Media.Brushes.Black,
             BorderThickness = new System.Windows.Thickness(1.0),
             Background = System.Windows.Media.Brushes.White,
-            CornerRadius = new System.Windows.CornerRadius(3.0)
+            CornerRadius = new System.Windows.CornerRadius(GalveTec.Common.UIConstants.CORNER_RADIUS)
         };
-        frame.Width = 70.0;
-        frame.Height = 70.0;
+        frame.Width = GalveTec.Common.UIConstants.IMAGE_CONTAINER_SIZE;
+        frame.Height = GalveTec.Common.UIConstants.IMAGE_CONTAINER_SIZE;
         frame.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
         frame.VerticalAlignment = System.Windows.VerticalAlignment.Center;
         frame.Cursor = System.Windows.Input.Cursors.Hand;
         frame.ToolTip = handler.secondaryText == Localization.StringTable.CachedString83() ? Localization.StringTable.CachedString345() : Localization.StringTable.CachedString344();
         System.Windows.Controls.Image picture = new System.Windows.Controls.Image();
-        picture.Width = 65.0;
-        picture.Height = 65.0;
+        picture.Width = GalveTec.Common.UIConstants.IMAGE_SIZE;
+        picture.Height = GalveTec.Common.UIConstants.IMAGE_SIZE;
         picture.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
         picture.VerticalAlignment = System.Windows.VerticalAlignment.Center;
         picture.Stretch = System.Windows.Media.Stretch.Uniform;
@@ -240,7 +240,7 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         label.ToolTip = Localization.StringTable.CachedString349();
         label.TextWrapping = System.Windows.TextWrapping.Wrap;
         label.TextAlignment = System.Windows.TextAlignment.Center;
-        label.FontSize = 14.0;
+        label.FontSize = GalveTec.Common.UIConstants.DATA_FONT_SIZE;
         label.FontWeight = System.Windows.FontWeights.Bold;
         label.Background = System.Windows.Media.Brushes.LightYellow;
         label.Foreground = System.Windows.Media.Brushes.Black;
@@ -261,7 +261,7 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         slider.Value = (double)value;
         slider.Minimum = 0.0;
         slider.Maximum = 100.0;
-        slider.Width = 75.0;
+        slider.Width = GalveTec.Common.UIConstants.SLIDER_WIDTH;
         slider.Margin = new System.Windows.Thickness(2.0);
         slider.ToolTip = Localization.StringTable.CachedString350();
         context.valueSlider = slider;
@@ -272,7 +272,7 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         valueLabel.FontWeight = System.Windows.FontWeights.Bold;
         valueLabel.Background = System.Windows.Media.Brushes.White;
         valueLabel.Padding = new System.Windows.Thickness(2.0, 0.0, 2.0, 0.0);
-        valueLabel.FontSize = 11.0;
+        valueLabel.FontSize = GalveTec.Common.UIConstants.LABEL_FONT_SIZE;
         context.valueText = valueLabel;
         panel.Children.Add(context.valueSlider);
         panel.Children.Add(context.valueText);
@@ -284,8 +284,8 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         var context = new GalveTec.MandosCochesPilotos.ToggleContext();
         context.onToggled = onToggled;
         System.Windows.Controls.Border track = new System.Windows.Controls.Border();
-        track.Width = 50.0;
-        track.Height = 25.0;
+        track.Width = GalveTec.Common.UIConstants.TOGGLE_SWITCH_WIDTH;
+        track.Height = GalveTec.Common.UIConstants.TOGGLE_SWITCH_HEIGHT;
         track.Background = isOn ? System.Windows.Media.Brushes.LightGreen : System.Windows.Media.Brushes.LightCoral;
         track.CornerRadius = new System.Windows.CornerRadius(12.5);
         track.Margin = new System.Windows.Thickness(5.0);
@@ -294,8 +294,8 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         track.Cursor = System.Windows.Input.Cursors.Hand;
         context.toggleTrack = track;
         System.Windows.Shapes.Ellipse knob = new System.Windows.Shapes.Ellipse();
-        knob.Width = 21.0;
-        knob.Height = 21.0;
+        knob.Width = GalveTec.Common.UIConstants.TOGGLE_CIRCLE_SIZE;
+        knob.Height = GalveTec.Common.UIConstants.TOGGLE_CIRCLE_SIZE;
         knob.Fill = System.Windows.Media.Brushes.White;
         knob.Stroke = System.Windows.Media.Brushes.Gray;
         knob.StrokeThickness = 1.0;
@@ -327,8 +327,8 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
             }
         }
         System.Windows.Controls.Button button = new System.Windows.Controls.Button();
-        button.Width = 55.0;
-        button.Height = 55.0;
+        button.Width = GalveTec.Common.UIConstants.BUTTON_WIDTH;
+        button.Height = GalveTec.Common.UIConstants.BUTTON_HEIGHT;
         button.Margin = new System.Windows.Thickness(5.0);
         button.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
         button.VerticalAlignment = System.Windows.VerticalAlignment.Center;
@@ -340,8 +340,8 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         button.Tag = context.itemIndex;
         context.actionButton = button;
         System.Windows.Controls.Image buttonImage = new System.Windows.Controls.Image();
-        buttonImage.Width = 55.0;
-        buttonImage.Height = 55.0;
+        buttonImage.Width = GalveTec.Common.UIConstants.BUTTON_WIDTH;
+        buttonImage.Height = GalveTec.Common.UIConstants.BUTTON_HEIGHT;
         buttonImage.Source = GalveTec.MandosCochesPilotos.mandoIcon;
         buttonImage.Stretch = System.Windows.Media.Stretch.Uniform;
         System.Runtime.CompilerServices.DefaultInterpolatedStringHandler nameBuilder = new System.Runtime.CompilerServices.DefaultInterpolatedStringHandler(15, 1);
