@@ -771,7 +771,7 @@ namespace GalveTec
 				// slot stops flashing.
 				if (snapshot.Car != null && snapshot.Car.EstaEnClasificacion)
 				{
-					((DispatcherObject)Race).Dispatcher.Invoke(new Action(() => Carreras.ToggleBackground(snapshot.Car)));
+					Race.Dispatcher.Invoke(new Action(() => Carreras.ToggleBackground(snapshot.Car)));
 				}
 				else
 				{

@@ -258,7 +258,7 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
         panel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
         panel.Orientation = System.Windows.Controls.Orientation.Horizontal;
         System.Windows.Controls.Slider slider = new System.Windows.Controls.Slider();
-        slider.Value = (double)value;
+        slider.Value = value;
         slider.Minimum = 0.0;
         slider.Maximum = 100.0;
         slider.Width = GalveTec.Common.UIConstants.SLIDER_WIDTH;
@@ -421,8 +421,8 @@ public partial class MandosCochesPilotos : System.Windows.Window, System.Windows
             this.velocidadGeneral = this.cameraSettings.AjustesGenerales.VelocidadGeneral;
             this.brakeValue = this.cameraSettings.AjustesGenerales.FrenoGeneral;
             this.lucesGenerales = this.cameraSettings.AjustesGenerales.LucesGenerales;
-            this.ScaleSlider.Value = (double)this.velocidadGeneral;
-            this.brakeSlider.Value = (double)this.brakeValue;
+            this.ScaleSlider.Value = this.velocidadGeneral;
+            this.brakeSlider.Value = this.brakeValue;
             this.StatusLight.HorizontalAlignment = this.lucesGenerales ? System.Windows.HorizontalAlignment.Right : System.Windows.HorizontalAlignment.Left;
             this.SelectionBorder.Background = this.lucesGenerales ? System.Windows.Media.Brushes.LightGreen : System.Windows.Media.Brushes.LightCoral;
             this.ScaleValueText.Text = this.velocidadGeneral.ToString();
