@@ -34,9 +34,9 @@ namespace GalveTec
 
             // A missing or unreadable settings file falls back to defaults so the saved index is
             // still read from an object.
-            AppSettings ccConfigLeida = AppSettings.LoadFromFile(_RutaConfigGalveTec);
-            if (ccConfigLeida == null) { ccConfigLeida = new AppSettings(); }
-            int nIndcam = ccConfigLeida.SelectedCameraIndex;
+            AppSettings configuracionLeida = AppSettings.LoadFromFile(_RutaConfigGalveTec);
+            if (configuracionLeida == null) { configuracionLeida = new AppSettings(); }
+            int indiceCamara = configuracionLeida.SelectedCameraIndex;
 
             // Check cameras from 0 to 9
             for (int i = 0; i < 10; i++)
@@ -81,9 +81,9 @@ namespace GalveTec
             CameraInfo selectedCam = null;
             // A negative saved index means no preference; otherwise it is used only if that camera
             // is still available now.
-            if (nIndcam >= 0)
+            if (indiceCamara >= 0)
             {
-                selectedCam = _aCamaras.FirstOrDefault(c => c.Index == nIndcam && c.IsAvailable);
+                selectedCam = _aCamaras.FirstOrDefault(c => c.Index == indiceCamara && c.IsAvailable);
             }
 
             if (selectedCam != null)

@@ -1017,10 +1017,10 @@ namespace GalveTec
             if (sender is not TextBox textBox) return;
 
             int id = Convert.ToInt32(textBox.Tag);
-            string dorsalIntroducido = textBox.Text.Trim();
+            string paisIntroducido = textBox.Text.Trim();
 
             // A blank country or nationality is refused and the stored value is put back.
-            if (string.IsNullOrWhiteSpace(dorsalIntroducido))
+            if (string.IsNullOrWhiteSpace(paisIntroducido))
             {
                 string tipoTexto = _tipoSeleccion == VarGlobal.SeleccionPilotos ? Textos.NacionalidadPiloto : Textos.PaisEscuderia;
                 MessageBox.Show($"El campo País es obligatorio para {tipoTexto}. Por favor, introdúzcalo.", Textos.ErrorTitulo, MessageBoxButton.OK, MessageBoxImage.Error);
@@ -1040,9 +1040,9 @@ namespace GalveTec
             if (itemParaGuardar != null)
             {
                 if (_tipoSeleccion == VarGlobal.SeleccionPilotos)
-                    ((Driver)itemParaGuardar).Nacionalidad = dorsalIntroducido;
+                    ((Driver)itemParaGuardar).Nacionalidad = paisIntroducido;
                 else
-                    ((Team)itemParaGuardar).Pais = dorsalIntroducido;
+                    ((Team)itemParaGuardar).Pais = paisIntroducido;
 
                 GuardarDatos();
             }

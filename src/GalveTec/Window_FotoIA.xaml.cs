@@ -170,13 +170,13 @@ namespace GalveTec
                 _cActualCam = selectedCamera;
 
                 // Guardar selección como preferencia
-                AppSettings CBconfiguracion = AppSettings.LoadFromFile(_RutaConfigGalveTec);
+                AppSettings configuracion = AppSettings.LoadFromFile(_RutaConfigGalveTec);
                 // The choice is saved only into an existing settings file; no new file is created
                 // here.
-                if (CBconfiguracion != null)
+                if (configuracion != null)
                 {
-                    CBconfiguracion.SelectedCameraIndex = selectedCamera.Index;
-                    CBconfiguracion.SaveToFile(_RutaConfigGalveTec);
+                    configuracion.SelectedCameraIndex = selectedCamera.Index;
+                    configuracion.SaveToFile(_RutaConfigGalveTec);
                 }
 
                 // Stop current preview if running
@@ -241,16 +241,16 @@ namespace GalveTec
                 }
 
                 // Save image
-                string lNameFileO = $"Foto_Holding_{DateTime.Now:yyyyMMdd_HHmmss}.jpg";
-                string lRutaArchivoO = Path.Combine(_RutaGuardarFoto, lNameFileO);
+                string nombreArchivo = $"Foto_Holding_{DateTime.Now:yyyyMMdd_HHmmss}.jpg";
+                string rutaArchivo = Path.Combine(_RutaGuardarFoto, nombreArchivo);
 
                 // ImWrite's result is not checked, so a failed write still adds the path to the
                 // history.
-                OpenCvSharp.Cv2.ImWrite(lRutaArchivoO, _ImagenRecortada);
+                OpenCvSharp.Cv2.ImWrite(rutaArchivo, _ImagenRecortada);
 
                 // Update history
-                _aPhotos.Add(lRutaArchivoO);
-                _RutaUltimaFoto = lRutaArchivoO;
+                _aPhotos.Add(rutaArchivo);
+                _RutaUltimaFoto = rutaArchivo;
 
 
                 // Display in image column

@@ -98,7 +98,7 @@ namespace GalveTec.Controls
         }
 
         // ============ VARIABLES PRIVADAS ============
-        private DispatcherTimer _timerProgreso;
+        private DispatcherTimer _timerTimeout;
         private DispatcherTimer _timerContador;
         private bool _estaVisible = false;
         private int _tiempoTotal;
@@ -488,7 +488,7 @@ namespace GalveTec.Controls
                 ActualizarTextoTiempoRestante();
                 if (_tiempoTotal > 0)
                 {
-                    IniciarTemporizador(_tiempoTotal);
+                    IniciarTemporizadorTimeout(_tiempoTotal);
                     IniciarTemporizadorContador();
                 }
 
@@ -509,9 +509,9 @@ namespace GalveTec.Controls
                 {
                     _tiempoTotal += segundosAdicionales;
 
-                    if (_timerProgreso != null)
+                    if (_timerTimeout != null)
                     {
-                        IniciarTemporizador(TiempoRestante);
+                        IniciarTemporizadorTimeout(TiempoRestante);
                     }
 
                     // La barra trabaja en porcentaje
@@ -533,10 +533,10 @@ namespace GalveTec.Controls
         /// </summary>
         private void DetenerTemporizadores()
         {
-            if (_timerProgreso != null)
+            if (_timerTimeout != null)
             {
-                _timerProgreso.Stop();
-                _timerProgreso = null;
+                _timerTimeout.Stop();
+                _timerTimeout = null;
             }
 
             if (_timerContador != null)
@@ -777,28 +777,28 @@ namespace GalveTec.Controls
         /// <summary>
         /// Iniciar el timer con tiempo específico
         /// </summary>
-        private void IniciarTemporizador(int tiempoSegundos)
+        private void IniciarTemporizadorTimeout(int tiempoSegundos)
         {
-            DetenerTemporizadorProgreso();
+            DetenerTemporizadorTimeout();
 
             // This timer fires once after the whole countdown and is what ends it. The one-second
             // counter below only drives the bar and the text, so a drift in its ticks never
             // changes when the timeout happens.
-            _timerProgreso = new DispatcherTimer
+            _timerTimeout = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(tiempoSegundos)
             };
 
-            _timerProgreso.Tick += Timer_Tick;
-            _timerProgreso.Start();
+            _timerTimeout.Tick += Timer_Tick;
+            _timerTimeout.Start();
         }
 
-        private void DetenerTemporizadorProgreso()
+        private void DetenerTemporizadorTimeout()
         {
-            if (_timerProgreso != null)
+            if (_timerTimeout != null)
             {
-                _timerProgreso.Stop();
-                _timerProgreso = null;
+                _timerTimeout.Stop();
+                _timerTimeout = null;
             }
         }
 
@@ -874,7 +874,7 @@ namespace GalveTec.Controls
 
             if (tiempoSegundos > 0)
             {
-                IniciarTemporizador(tiempoSegundos);
+                IniciarTemporizadorTimeout(tiempoSegundos);
                 IniciarTemporizadorContador();
             }
 
@@ -908,7 +908,7 @@ namespace GalveTec.Controls
                     _tiempoTotal = tiempoSegundos;
                     _tiempoTranscurrido = 0;
                     progressBar.Value = 0;
-                    IniciarTemporizador(tiempoSegundos);
+                    IniciarTemporizadorTimeout(tiempoSegundos);
                     IniciarTemporizadorContador();
                 }
 

@@ -389,8 +389,8 @@ namespace GalveTec.Controls
         /// </summary>
         private void ActualizarSegmentos()
         {
-            int gramosPorSegmento = 10;
-            int segmentosLlenos = (int)Math.Ceiling(this.Value / (double)gramosPorSegmento);
+            int porcentajePorSegmento = 10;
+            int segmentosLlenos = (int)Math.Ceiling(this.Value / (double)porcentajePorSegmento);
 
             // Redundant with coercion to 0–100, but keeps the count within the ten segments
             // regardless.
