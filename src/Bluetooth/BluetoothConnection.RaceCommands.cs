@@ -11,25 +11,25 @@ namespace Bluetooth
     public partial class BluetoothConnection : IDisposable
     {
         /// <summary>
-        /// Sends one timed mark to a single car as four commands, and retries through
-        /// SendAwaitingAcksAsync with 1500 and 50 passed as its timing arguments.
+        /// Sends one car its power, braking and lights as four commands through
+        /// SendAwaitingAcksAsync, with 1500 and 50 passed as its timing arguments.
         /// </summary>
-        private async Task<bool> SendTimedMarkAsync(int deviceId, int index, int count, bool flag)
+        private async Task<bool> SendCarSettingsAsync(int slot, int power, int braking, bool lightsOn)
         {
-            string mode = flag ? StringTable.gal() : StringTable.gam();
+            string lightsCommand = lightsOn ? StringTable.gal() : StringTable.gam();
             List<string> commands = new List<string>
             {
                 StringTable.gib(),
-                StringTable.gic() + index,
-                StringTable.gpo() + count,
-                mode
+                StringTable.gic() + power,
+                StringTable.gpo() + braking,
+                lightsCommand
             };
-            return await SendAwaitingAcksAsync(deviceId, commands, 1500, 50);
+            return await SendAwaitingAcksAsync(slot, commands, 1500, 50);
         }
 
         /// <summary>
-        /// Resets cars concurrently. The dictionary key is the device id and the value is (index,
-        /// count, flag). A null or empty map counts as success.
+        /// Resets cars concurrently. The dictionary key is the car's slot and the value is (power,
+        /// braking, lights on). A null or empty map counts as success.
         /// </summary>
         public async Task<bool> ResetCarsAsync(Dictionary<int, (int, int, bool)> pairs)
         {
@@ -41,8 +41,8 @@ namespace Bluetooth
             List<Task<bool>> tasks = new List<Task<bool>>();
             foreach (KeyValuePair<int, (int, int, bool)> pair in pairs)
             {
-                (int index, int count, bool flag) = pair.Value;
-                tasks.Add(SendTimedMarkAsync(pair.Key, index, count, flag));
+                (int power, int braking, bool lightsOn) = pair.Value;
+                tasks.Add(SendCarSettingsAsync(pair.Key, power, braking, lightsOn));
             }
 
             // All sends run in parallel. The result is true only when every car reported success,
