@@ -336,7 +336,7 @@ namespace GalveTec.Views
                 
                 if (selectedMonitor != null)
                 {
-                    var fromDevice = PresentationSource.FromVisual(this)?.CompositionTarget?.TransformFromDevice ?? System.Windows.Media.Matrix.Identity;
+                    var fromDevice = FromDevice();
                     screenWidth = selectedMonitor.Width * fromDevice.M11;
                     screenHeight = selectedMonitor.Height * fromDevice.M22;
                     screenLeft = selectedMonitor.X * fromDevice.M11;
@@ -395,6 +395,9 @@ namespace GalveTec.Views
 					if (match != null) mainMonitor = match;
 				}
 
+				// Monitor work areas are in raw pixels; this converts them to WPF units.
+				var fromDevice = FromDevice();
+
 				// Mostrar en todos los monitores que no sean el principal
 				foreach (var monitor in allMonitors)
 				{
@@ -408,7 +411,6 @@ namespace GalveTec.Views
 						false);
 					premiacionSecundario.SourceInitialized -= premiacionSecundario.PremiacionWindow_SourceInitialized;
 					premiacionSecundario.Owner = this;
-					var fromDevice = PresentationSource.FromVisual(this)?.CompositionTarget?.TransformFromDevice ?? System.Windows.Media.Matrix.Identity;
 					premiacionSecundario.Left = monitor.X * fromDevice.M11;
 					premiacionSecundario.Top = monitor.Y * fromDevice.M22;
 					premiacionSecundario.Width = monitor.Width * fromDevice.M11;
@@ -534,6 +536,15 @@ namespace GalveTec.Views
             _premiacionWindows.Clear();
 
             base.OnClosed(e);
+        }
+
+        /// <summary>
+        /// Scale from device pixels to WPF units for this window's screen; identity before it has
+        /// a presentation source.
+        /// </summary>
+        private System.Windows.Media.Matrix FromDevice()
+        {
+            return PresentationSource.FromVisual(this)?.CompositionTarget?.TransformFromDevice ?? System.Windows.Media.Matrix.Identity;
         }
 
         private void PremiacionWindow_SourceInitialized(object? sender, EventArgs e)
