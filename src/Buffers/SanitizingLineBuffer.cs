@@ -20,14 +20,14 @@ namespace Buffers
         }
 
         /// <summary>
-        /// A message is complete once the last start marker is followed by a terminator. Everything
+        /// A message is complete once the first start marker is followed by a terminator. Everything
         /// up to that point is returned, including text before the marker.
         /// </summary>
         public bool TryReceive(out string message)
         {
             message = null;
             string content = buffer.ToString();
-            int start = content.LastIndexOf(StringTable.gap(), StringComparison.Ordinal);
+            int start = content.IndexOf(StringTable.gap(), StringComparison.Ordinal);
             if (start < 0)
             {
                 return false;

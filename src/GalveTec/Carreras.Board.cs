@@ -89,7 +89,7 @@ namespace GalveTec
         /// <summary>
         /// Lights out: sets the lights to green and raceState to Salida (the race is on: sensor
         /// passes count laps and the finish conditions are checked) before the clock starts.
-        /// Exceptions are swallowed, so a failure part-way leaves the steps already done in place.
+        /// A failure part-way is shown, and the steps already done stay in place.
         /// </summary>
         private void StartRaceOnUi()
         {
@@ -123,8 +123,9 @@ namespace GalveTec
                 RefreshRacersList();
                 UpdateBoard();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(StringTable.gil() + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -43,8 +43,8 @@ namespace GalveTec
                 // Ordenar pilotos que completaron un número de vueltas
                 var ordenadosConVueltas = conVueltas
                     .OrderByDescending(p => p.Vueltas)
-                    .ThenBy(p => p.MejorTiempo)
                     .ThenBy(p => p.TiempoTotal)
+                    .ThenBy(p => p.MejorTiempo)
                     .ThenBy(p => p.PosMem)
                     .ToList();
 

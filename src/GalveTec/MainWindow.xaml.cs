@@ -939,8 +939,9 @@ namespace GalveTec
             finally
             {
                 // Runs on every exit, including each early return and both catch blocks.
-                // _isConnecting is cleared and the button state is recomputed, so the window
-                // never stays in the connecting state.
+                // The popup handlers are removed, _isConnecting is cleared and the button state is
+                // recomputed, so the window never stays in the connecting state.
+                DesuscribirEventosPopup(timeoutHandler, cancelHandler);
                 _isConnecting = false;
                 ActualizarEstadoBotones();
                 cancelacion.Dispose();

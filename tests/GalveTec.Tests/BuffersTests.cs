@@ -47,12 +47,12 @@ namespace GalveTec.Tests
                 var buffer = new SanitizingLineBuffer();
                 buffer.Send("Coche 1,A$$OK");
                 Assert.False(buffer.TryReceive(out _));
-                // The rest of the first block and the start of the next arrive in one chunk.
-                buffer.Send(",1$$Coche 2,B");
+                // The rest of the first block and the next block up to its OK line arrive in one chunk.
+                buffer.Send(",1$$Coche 2,B$$OK");
                 Assert.True(buffer.TryReceive(out string first));
                 Assert.Equal("Coche 1,A$$OK,1$$", first);
                 Assert.False(buffer.TryReceive(out _));
-                buffer.Send("$$OK,2$$");
+                buffer.Send(",2$$");
                 Assert.True(buffer.TryReceive(out string second));
                 Assert.Equal("Coche 2,B$$OK,2$$", second);
             }
@@ -81,7 +81,9 @@ namespace GalveTec.Tests
             ChunkProcessor.ResetCadenaTemp();
             string car = new string('C', 50), handset = new string('M', 50);
             Assert.Equal("", ChunkProcessor.CadenaOKEMPA("noise &EMPA,07," + car.Substring(0, 40)));
-            string joined = ChunkProcessor.CadenaOKEMPA(car.Substring(40) + " -, " + handset + ",\r\n");
+            // Past 100 characters, but the handset part is still arriving.
+            Assert.Equal("", ChunkProcessor.CadenaOKEMPA(car.Substring(40) + " -, " + handset.Substring(0, 45)));
+            string joined = ChunkProcessor.CadenaOKEMPA(handset.Substring(45) + ",\r\n");
             Assert.Equal("&EMPA,07," + car + " -, " + handset + ",", joined);
             Assert.True(ChunkProcessor.EsCadenaEMPACompleta(joined));
         }

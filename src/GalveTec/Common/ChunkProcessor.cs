@@ -85,8 +85,9 @@ namespace GalveTec.Common
                         int posicionFinal = cadenaEMPA.LastIndexOf(',');
                         
                         // Falls back to cutting at the last comma when the CRLF ending never
-                        // arrives but the message is already at least 100 characters.
-                        if (posicionFinal >= 0 && posicionFinal >= 50) // Asegurar que la coma esté en una posición válida
+                        // arrives but the message is already at least 100 characters and ends
+                        // with that comma (only a line end may follow it).
+                        if (posicionFinal >= 0 && posicionFinal >= 50 && string.IsNullOrWhiteSpace(cadenaEMPA.Substring(posicionFinal + 1))) // Asegurar que la coma esté en una posición válida
                         {
                             string cadenaCompleta = cadenaEMPA.Substring(0, posicionFinal + 1);
                             
